@@ -1,0 +1,22 @@
+/// <summary>
+/// No member stands for none. An unset value is ADD_TO_CART, which is 0.
+/// </summary>
+public enum BranchEventType
+{
+	ADD_TO_CART,
+	ADD_TO_WISHLIST,
+	VIEW_CART,
+	INITIATE_PURCHASE,
+	ADD_PAYMENT_INFO,
+	PURCHASE,
+	SPEND_CREDITS,
+	SEARCH,
+	VIEW_ITEM,
+	VIEW_ITEMS,
+	RATE,
+	SHARE,
+	COMPLETE_REGISTRATION,
+	COMPLETE_TUTORIAL,
+	ACHIEVE_LEVEL,
+	UNLOCK_ACHIEVEMENT
+}

@@ -1,0 +1,22 @@
+using Briralix.ColoringBook;
+using Briralix.Polygon2d;
+using Briralix.SplashScreens;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.UI;
+
+namespace Briralix.Polygon2d
+{
+    /// <summary>
+    /// Signal carrying the symbol item whose layer image should be found.
+    /// </summary>
+    public class FindLayerImageBySymbolSignal
+    {
+        public readonly LayerSymbolItem SymbolItem;
+
+        public FindLayerImageBySymbolSignal(LayerSymbolItem symbolItem)
+        {
+            SymbolItem = symbolItem;
+        }
+    }
+}

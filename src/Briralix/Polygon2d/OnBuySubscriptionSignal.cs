@@ -1,0 +1,7 @@
+namespace Briralix.Polygon2d
+{
+    /// <summary>
+    /// Carries no data; receiving it is the whole message.
+    /// </summary>
+    public class OnBuySubscriptionSignal { }
+}

@@ -1,0 +1,124 @@
+using System;
+using ModestTree;
+using Unity.Collections;
+using UnityEngine;
+
+namespace Briralix
+{
+    /// <summary>
+    /// CPU texture resizer that reads and writes raw pixel data directly.
+    /// </summary>
+    public class TextureScaler
+    {
+        public enum ImageFilterMode : byte
+        {
+            Nearest,
+            Biliner,
+            Average
+        }
+
+        public static Texture2D ResizeTexture(Texture2D pSource, int[] size, ImageFilterMode pFilterMode, float factor = 1)
+        {
+            // size must hold at least two entries: width, then height.
+            return ResizeTexture(pSource, size[0], size[1], pFilterMode, factor);
+        }
+        
+        public static Texture2D ResizeTexture(Texture2D pSource, int xWidth, int xHeight, ImageFilterMode pFilterMode, float factor = 1)
+        {
+            try
+            {
+                int       i;
+                // The raw data is read as 32-bit colours, so the source must be readable and use a
+                // four-byte-per-pixel format.
+                var       texColors     = pSource.GetRawTextureData<Color32>();
+                var       nativeTexture = new Vector2(pSource.width, pSource.height);
+                var       newImg        = new Texture2D(xWidth, xHeight, pSource.format, false);
+                var       numColors     = xWidth* xHeight;
+                var       newColors     = newImg.GetRawTextureData<Color32>();
+                // Number of source pixels for each target pixel: scaling 256x128 down to 64x32
+                // gives (4, 4).
+                var       vNativeSize   = new Vector2(nativeTexture.x / xWidth, nativeTexture.y / xHeight);
+                float     imageFrac     = vNativeSize.x * 0.5f;
+                float     areaYFrac     = vNativeSize.y * 0.5f;
+                Vector2   retX          = new Vector2();
+                // Target pixel i is at column i % width and row i / width; its source position
+                // scales by the source/target ratio.
+                for (i = 0; i < numColors; i++)
+                {
+                    var dx = i % (float)xWidth;
+                    var dy = Mathf.Floor(i / (float)xWidth);
+                    retX.x = (dx / xWidth) * nativeTexture.x;
+                    retX.y = (dy / xHeight) * nativeTexture.y;
+                    switch (pFilterMode)
+                    {
+                        case ImageFilterMode.Nearest:
+                        {
+                            // Rounding can land on the column equal to the source width, which
+                            // then reads the first pixel of the next row or goes past the end.
+                            retX.x = Mathf.Round(retX.x);
+                            retX.y = Mathf.Round(retX.y);
+                            var j = (int)((retX.y * nativeTexture.x) + retX.x);
+                            newColors[i] = texColors[j];
+                            break;
+                        }
+                        case ImageFilterMode.Biliner:
+                        {
+                            // Fractions weight the four neighbours; Ceil on the last row or column
+                            // can index past the data.
+                            var fracX     = retX.x - Mathf.Floor(retX.x);
+                            var fracY     = retX.y - Mathf.Floor(retX.y);
+                            var c1        = (int)(Mathf.Floor(retX.y) * nativeTexture.x + Mathf.Floor(retX.x));
+                            var c2        = (int)(Mathf.Floor(retX.y) * nativeTexture.x + Mathf.Ceil(retX.x));
+                            var c3        = (int)(Mathf.Ceil(retX.y)  * nativeTexture.x + Mathf.Floor(retX.x));
+                            var c4        = (int)(Mathf.Ceil(retX.y)  * nativeTexture.x + Mathf.Ceil(retX.x));
+                            var color     = Color.Lerp(Color.Lerp(texColors[c1], texColors[c2], fracX), Color.Lerp(texColors[c3], texColors[c4], fracX), fracY);
+                            newColors[i] = color;
+                            break;
+                        }
+                        case ImageFilterMode.Average:
+                        {
+                            int       j;
+                            // Window of about one source pixel step, centred and clamped to the
+                            // image. The names are swapped: ymin and xmax bound x, xmin and ymax
+                            // bound y.
+                            var       ymin = (int) Mathf.Max(Mathf.Floor(retX.x - imageFrac), 0);
+                            var       xmax = (int) Mathf.Min(Mathf.Ceil(retX.x  + imageFrac), nativeTexture.x);
+                            var       xmin = (int) Mathf.Max(Mathf.Floor(retX.y - areaYFrac), 0);
+                            var       ymax = (int) Mathf.Min(Mathf.Ceil(retX.y  + areaYFrac), nativeTexture.y);
+                            Color     readColor = new Color();
+                            var       blocks    = 0.0f;
+                            for (j = xmin; j < ymax; j++)
+                            {
+                                for (int x = ymin; x < xmax; x++)
+                                {
+                                    readColor += texColors[(int)((j * nativeTexture.x) + x)];
+                                    ++blocks;
+                                }
+                            }
+                            // An empty window makes blocks zero and the colour NaN.
+                            readColor /= blocks;
+                            // Every colour except pure white is scaled by factor; 1 leaves the
+                            // result unchanged.
+                            if (readColor != Color.white)
+                            {
+                                readColor *= factor;
+                            }
+                            newColors[i] = readColor;
+                            break;
+                        }
+                    }
+                }
+                // newImg is returned without calling Apply, so its pixels are not uploaded to the
+                // GPU here.
+                return newImg;
+
+            }
+            catch (Exception e)
+            {
+                // Any failure, such as an index out of range, is logged and the caller gets null.
+                DebugManager.LogException(e);
+                return null;
+            }
+        }
+    }
+}

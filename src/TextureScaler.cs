@@ -1,0 +1,357 @@
+using System;
+using UnityEngine;
+
+public class TextureScaler
+{
+    public enum ImageFilterMode
+    {
+        Nearest,
+        Biliner,
+        Average
+    }
+
+    /// <summary>
+    /// Resamples the top mip level of pSource on the CPU into a new xWidth by xHeight texture
+    /// without mipmaps. Needs a readable source; any exception is logged and null is returned, so
+    /// callers must check for null.
+    /// </summary>
+    public static Texture2D ResizeTexture(Texture2D pSource, int xWidth, int xHeight, ImageFilterMode pFilterMode, float factor = 1f)
+    {
+        try
+        {
+            int i;
+
+            Color[] newColors = pSource.GetPixels(0);
+            Vector2 sourceSize = new Vector2(pSource.width, pSource.height);
+            Texture2D newTexture = new Texture2D(xWidth, xHeight, pSource.format, false);
+            int newColorsLength =  xWidth * xHeight;
+            Color[] targetPixels = new Color[newColorsLength];
+            // Source pixels covered by one target pixel; halving a 100x100 source to 50x50 gives
+            // (2, 2).
+            Vector2 pixelSize = new Vector2(sourceSize.x / xWidth, sourceSize.y / xHeight);
+
+            // Half of that footprint, used by Average to span a box centred on the sample point.
+            float haislowx = pixelSize.x * 0.5f;
+            float haislowy = pixelSize.y * 0.5f;
+
+            Vector2 calcedPixel = new Vector2();
+
+            switch (pFilterMode)
+            {
+                case ImageFilterMode.Nearest:
+                    {
+                        // Target index i maps to column i % xWidth and row i / xWidth, the same
+                        // row-major order GetPixels and SetPixels use.
+                        for (i = 0; i < newColorsLength; i++)
+                        {
+                            float multX = (i % xWidth);
+                            float multY = Mathf.Floor(i / xWidth);
+
+                            calcedPixel.x = (multX / xWidth) * sourceSize.x;
+                            calcedPixel.y = (multY / xHeight) * sourceSize.y;
+                            // Rounding up can land one past the last source column or row, so an
+                            // index can exceed the source array near the right or top edge.
+                            calcedPixel.x = Mathf.Round(calcedPixel.x);
+                            calcedPixel.y = Mathf.Round(calcedPixel.y);
+
+                            // Row-major index into the source; with a 100 wide source, pixel (3,
+                            // 2) is 2 * 100 + 3 = 203.
+                            int num7 = (int)((calcedPixel.y * sourceSize.x) + calcedPixel.x);
+                            targetPixels[i] = newColors[num7];
+                        }
+                    }
+                    break;
+                case ImageFilterMode.Biliner:
+                    {
+                        for (i = 0; i < newColorsLength; i++)
+                        {
+                            float multX = (i % xWidth);
+                            float multY = Mathf.Floor(i / xWidth);
+
+                            calcedPixel.x = (multX / (float)xWidth) * sourceSize.x;
+                            calcedPixel.y = (multY / (float)xHeight) * sourceSize.y;
+
+                            // Fractional parts become the lerp weights between the floor and ceil
+                            // neighbours.
+                            float xPixelPos = calcedPixel.x - Mathf.Floor(calcedPixel.x);
+                            float yPixelPos = calcedPixel.y - Mathf.Floor(calcedPixel.y);
+
+                            int num5 = (int)((Mathf.Floor(calcedPixel.y) * sourceSize.x) + Mathf.Floor(calcedPixel.x));
+                            // Ceil equals floor on whole coordinates, so both neighbours are then
+                            // the same pixel and the weight is zero.
+                            int num6 = (int)((Mathf.Floor(calcedPixel.y) * sourceSize.x) + Mathf.Ceil(calcedPixel.x));
+                            int num7 = (int)((Mathf.Ceil(calcedPixel.y) * sourceSize.x) + Mathf.Floor(calcedPixel.x));
+                            int num8 = (int)((Mathf.Ceil(calcedPixel.y) * sourceSize.x) + Mathf.Ceil(calcedPixel.x));
+
+                            targetPixels[i] = Color.Lerp(Color.Lerp(newColors[num5], newColors[num6], xPixelPos), Color.Lerp(newColors[num7], newColors[num8], xPixelPos), yPixelPos);
+                        }
+                    }
+                    break;
+                case ImageFilterMode.Average:
+                    {
+                        for (i = 0; i < newColorsLength; i++)
+                        {
+                            float multX = (i % xWidth);
+                            float multY = Mathf.Floor(i / xWidth);
+
+                            calcedPixel.x = (multX / (float)xWidth) * sourceSize.x;
+                            calcedPixel.y = (multY / (float)xHeight) * sourceSize.y;
+
+                            // The box is clamped to the source bounds, so edge pixels average
+                            // fewer samples.
+                            int startPosX = (int)Mathf.Max(Mathf.Floor(calcedPixel.x - haislowx), 0);
+                            int endPosX = (int)Mathf.Min(Mathf.Ceil(calcedPixel.x + haislowx), sourceSize.x);
+
+                            int startPosY = (int)Mathf.Max(Mathf.Floor(calcedPixel.y - haislowy), 0);
+                            int endPosY = (int)Mathf.Min(Mathf.Ceil(calcedPixel.y + haislowy), sourceSize.y);
+
+                            Color tmpColor = new Color();
+                            float tmpFloat = 0f;
+                            for (int j = startPosY; j < endPosY; j++)
+                            {
+                                for (int k = startPosX; k < endPosX; k++)
+                                {
+                                    tmpColor += newColors[(int)((j * sourceSize.x) + k)];
+                                    tmpFloat += 1f;
+                                }
+                            }
+                            // tmpFloat counts the samples; a box of width 0 leaves it at zero and
+                            // gives a divide by zero.
+                            tmpColor /= tmpFloat;
+                            // Pure white is left unscaled; every other averaged colour, alpha
+                            // included, is multiplied by factor.
+                            if (tmpColor != Color.white)
+                            {
+                                tmpColor *= factor;
+                            }
+                            
+                            targetPixels[i] = tmpColor;
+                        }
+                    }
+                    break;
+            }
+
+            newTexture.SetPixels(targetPixels);
+            newTexture.Apply();
+            return newTexture;
+        }
+        catch (Exception e)
+        {
+            DebugManager.LogException(e);
+                
+            return null;
+        }
+    }
+
+    /// <summary>
+    /// Resizes the texture.
+    /// </summary>
+    /// <param name='texture'>
+    /// The texture to resize.
+    /// </param>
+    /// <param name='width'>
+    /// New width.
+    /// </param>
+    /// <param name='height'>
+    /// New height.
+    /// </param>
+    /// <param name='hasMipMap'>
+    /// Indicates whether the mipmaps will be (re)generated; defaults to <c>true</c>.
+    /// </param>
+    public static void ResizePro(Texture2D texture, int width, int height, bool hasMipMap = true)
+    {
+        // early exit if texture is null
+        if (texture == null)
+        {
+            Debug.LogWarning("ResizePro: Texture is null.");
+            return;
+        }
+
+        if (!SystemInfo.supportsRenderTextures)
+        {
+            Debug.LogWarning("ResizePro: System does not suport RenderTextures");
+            return;
+        }
+
+        if (width < 1)
+        {
+            width = 1;
+        }
+
+        if (height < 1)
+        {
+            height = 1;
+        }
+
+        // bilinear filter the incoming texture
+        RenderTexture rt = RenderTexture.GetTemporary(width, height);
+        // Resizes the texture in place on the GPU: the source is blitted into a temporary
+        // RenderTexture and read back into the resized texture.
+        rt.Create();
+        var oldRt = RenderTexture.active;
+        RenderTexture.active = rt;
+        rt.DiscardContents();
+        Graphics.Blit(texture, rt);
+
+        // resize the texture
+        texture.Resize(width, height, texture.format, hasMipMap);
+        texture.filterMode = FilterMode.Bilinear;
+        try
+        {
+            texture.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+            texture.Apply();
+        }
+        catch
+        {
+            Debug.LogError("Texture '" + texture.name + "' is not readable, the texture memory can not be accessed from scripts. You can make the texture readable in the Texture Import Settings.");
+        }
+
+        // Outside play mode the active target is cleared rather than restored to the previous one.
+        RenderTexture.active = Application.isPlaying ? oldRt : null;
+        RenderTexture.ReleaseTemporary(rt);
+    }
+
+    /// <summary>
+    /// Same GPU path, but leaves texture untouched and outputs a new texture; dstTexture is null
+    /// only when it returns early.
+    /// </summary>
+    public static void ResizePro(Texture2D texture, int width, int height, out Texture2D dstTexture, bool hasMipMap = true)
+    {
+        // early exit if texture is null
+        if (texture == null)
+        {
+            dstTexture = null;
+            Debug.LogWarning("ResizePro: Texture is null.");
+            return;
+        }
+
+        if (!SystemInfo.supportsRenderTextures)
+        {
+            dstTexture = null;
+            Debug.LogWarning("ResizePro: System does not suport RenderTextures");
+            return;
+        }
+
+        if (width < 1)
+        {
+            width = 1;
+        }
+
+        if (height < 1)
+        {
+            height = 1;
+        }
+
+        // bilinear filter the incoming texture
+        RenderTexture rt = RenderTexture.GetTemporary(width, height);
+        rt.Create();
+        RenderTexture oldRt = RenderTexture.active;
+        RenderTexture.active = rt;
+        rt.DiscardContents();
+        Graphics.Blit(texture, rt);
+
+        // resize the texture
+        Texture2D returnTexture = new Texture2D(width, height, texture.format, hasMipMap);
+        returnTexture.filterMode = FilterMode.Bilinear;
+        dstTexture = returnTexture;
+        dstTexture.ReadPixels(new Rect(0, 0, width, height), 0, 0);
+        dstTexture.Apply();
+
+        RenderTexture.active = Application.isPlaying ? oldRt : null;
+        RenderTexture.ReleaseTemporary(rt);
+    }
+
+    /// <summary>
+    /// Lanczos resample on the CPU into a new texture without mipmaps; the source must be readable.
+    /// </summary>
+    public static Texture2D downsampleLanczos3(Texture2D texture, int width, int height)
+    {
+        Texture2D outputTexture = new Texture2D(width, height, texture.format, false);
+        // Width and height are passed in the rows and columns slots, so the helper's row names
+        // hold widths.
+        outputTexture.SetPixels(downsampleLanczos3(texture.GetPixels(), texture.width, texture.height, width, height));
+        outputTexture.Apply();
+        return outputTexture;
+    }
+
+    static Color[] downsampleLanczos3(Color[] image, int oldRowCnt, int oldColCnt, int newRowCnt, int newColCnt)
+    {
+        int oldRow, oldCol, newRow, newCol;
+        int opp_i, opp_j;
+        float t;
+        Color[] newImage = new Color[newRowCnt * newColCnt];
+
+        float rowRatio = ((float)oldRowCnt) / ((float)newRowCnt);
+        float colRatio = ((float)oldColCnt) / ((float)newColCnt);
+
+        // Loops start at 4 and stop 4 short of the end, so a border of target pixels stays at
+        // default Color (all zero).
+        for (newRow = 4; newRow < (newRowCnt - 3) - 1; newRow++)
+        {
+            float rowOrig = ((float)newRow) * rowRatio;
+            oldRow = (int)Mathf.Floor(rowOrig);
+
+            for (newCol = 4; newCol < (newColCnt - 3) - 1; newCol++)
+            {
+                float colOrig = ((float)newCol) * colRatio;
+                oldCol = (int)Mathf.Floor(colOrig);
+
+                // The tap ranges are asymmetric: rows run -2 to +3 and columns -2 to +2 around the
+                // floor position.
+                for (opp_i = oldRow - 3 + 1; opp_i <= oldRow + 3; opp_i++)
+                {
+                    t = lanczos_filter(rowOrig - opp_i, 3);
+                    for (opp_j = oldCol - 3 + 1; opp_j < oldCol + 3; opp_j++)
+                    {
+                        newImage[(newRow * newColCnt) + newCol] += image[(opp_i * oldColCnt) + opp_j] * t *
+                                                                   lanczos_filter(colOrig - opp_j, 3);
+                    }
+                }
+            }
+        }
+
+        return newImage;
+    }
+
+    private static float lanczos_filter(float t, int a)
+    {
+        if (t < 0)
+        {
+            t = -t;
+        }
+
+        if (t < a)
+        {
+            // Lanczos kernel sinc(t) * sinc(t / a), nonzero only for |t| < a.
+            return clean(Sinc(t) * Sinc(t / a));
+        }
+
+        return 0;
+    }
+
+    private static float clean(float t)
+    {
+        // Tiny weights snap to zero so float noise is not added in.
+        if (Mathf.Abs(t) < 0.0000125f)
+        {
+            return 0;
+        }
+        else
+        {
+            return t;
+        }
+    }
+
+    private static float Sinc(float x)
+    {
+        x = x * Mathf.PI;
+        // Near zero sin(x)/x divides by almost nothing, so a Taylor series gives the value; at x =
+        // 0 it returns 1.
+        if (x < 0.01f && x > -0.01f)
+        {
+            return 1 + ((x * x) * ((-1 / 6f) + ((x * x) * (1 / 120f))));
+        }
+
+        return Mathf.Sin(x) / x;
+    }
+}

@@ -1,0 +1,7 @@
+/// <summary>
+/// Empty global-namespace alias of the namespaced image item.
+/// </summary>
+public class UIImageItem : Briralix.Polygon2d.UIImageItem
+{
+
+}

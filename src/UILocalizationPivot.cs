@@ -1,0 +1,50 @@
+using UnityEngine;
+
+/// <summary>
+/// Mirrors a RectTransform for inverse-anchor locales. Each flip is its own inverse, so localizing
+/// twice restores the original layout.
+/// </summary>
+[RequireComponent(typeof(RectTransform))]
+public class UILocalizationPivot : UILocalizationAbstract
+{
+    [SerializeField]
+    private RectTransform _rect;
+
+    [SerializeField]
+    private bool _rectAnchor = true;
+
+    [SerializeField]
+    private bool _position = true;
+
+    [SerializeField]
+    private bool _scale = true;
+
+    [SerializeField]
+    private bool _pivot = true;
+
+    protected override void Localize()
+    {
+        if (_rectAnchor)
+        {
+            // Both anchors must be flipped. For example, a min of 0.1 and a max of 0.3 become 0.9
+            // and 0.7.
+            _rect.anchorMin = _localizationManager.GetRectAnchor(_rect.anchorMin);
+            _rect.anchorMax = _localizationManager.GetRectAnchor(_rect.anchorMax);
+        }
+
+        if (_position)
+        {
+            _rect.anchoredPosition = _localizationManager.GetRectAnchoredPosition(_rect.anchoredPosition);
+        }
+
+        if (_scale)
+        {
+            _rect.localScale = _localizationManager.GetRectScale(_rect.localScale);
+        }
+
+        if (_pivot)
+        {
+            _rect.pivot = _localizationManager.GetRectAnchor(_rect.pivot);
+        }
+    }
+}

@@ -1,0 +1,8 @@
+using Zenject;
+
+/// <summary>
+/// UIImageList with preview.
+/// </summary>
+public class UIPreviewImageList : UIImageList
+{
+}
