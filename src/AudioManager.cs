@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Zenject;
+using Briralix.Polygon2d;
 
 /// <summary>
 /// Both components are required because stop and pause calls check the listener's enabled state

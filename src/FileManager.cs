@@ -6,6 +6,8 @@ using System.Threading.Tasks;
 using UnityEngine;
 using Zenject;
 using Object = UnityEngine.Object;
+using Briralix;
+using Briralix.Polygon2d;
 
 public class FileManager {
     /// <summary>
@@ -16,7 +18,7 @@ public class FileManager {
         public string Key;
         public byte[] Bytes;
         public TextureFormat TextureFormat;
-        public int[] Size;
+        public Vector2Int Size;
         public int Count;
         public List<Action<Texture2D>> Callbacks = new List<Action<Texture2D>>();
     }
@@ -40,7 +42,7 @@ public class FileManager {
     private readonly Dictionary<string, LoadingImage> _queueLoadingImages = new Dictionary<string, LoadingImage>();
 
     // CATEGORY IMAGE
-    public void LoadCategoryTexture(string key, string fileName, int[] size, TextureFormat format,
+    public void LoadCategoryTexture(string key, string fileName, Vector2Int size, TextureFormat format,
         Action<Texture2D> callback) {
         // An empty file name loads nothing and never calls the callback.
         if (!string.IsNullOrEmpty(fileName)) {
@@ -51,7 +53,7 @@ public class FileManager {
     }
 
     // COLLECTION IMAGE
-    public void LoadCollectionTexture(string key, string fileName, int[] size, TextureFormat format,
+    public void LoadCollectionTexture(string key, string fileName, Vector2Int size, TextureFormat format,
         Action<Texture2D> callback) {
         if (!string.IsNullOrEmpty(fileName)) {
             LoadTexture(key,
@@ -84,6 +86,11 @@ public class FileManager {
                 case GameEnums.ImageListMode.OurGames:
                     _storageManager.GetFile(GameEnums.FileDownloadPriority.Image,
                         System.IO.Path.Combine(_gameConfig.GetBundlePath(), _gameConfig.OurGamesBundlePath) + '/',
+                        fileName, true, callback);
+                    break;
+                case GameEnums.ImageListMode.News:
+                    _storageManager.GetFile(GameEnums.FileDownloadPriority.Image,
+                        System.IO.Path.Combine(_gameConfig.GetBundlePath(), _gameConfig.NewsBundlePath) + '/',
                         fileName, true, callback);
                     break;
             }
@@ -128,7 +135,7 @@ public class FileManager {
 
     // TEXTURES
     private void LoadTexture(string key, string path, string fileName, bool compressed, TextureFormat textureFormat,
-        int[] size, Action<Texture2D> callback) {
+        Vector2Int size, Action<Texture2D> callback) {
         // Every successful call increments the count, so each must be matched by one
         // UnloadImageTexture.
         if (_loadedTextures.ContainsKey(key)) {
@@ -161,7 +168,7 @@ public class FileManager {
         return false;
     }
 
-    public void LoadScreenshotFile(string imageKey, string fileName, bool ignoreDefault, Action<byte[], bool> callback,
+    public void LoadScreenshotFile(string imageKey, string fileName, bool ignoreDefault, Action<string, byte[], bool> callback,
         Action<Texture2D> textureCallback) {
         // Screenshots are cached by file name, not by image key, unlike the other loaders.
         if (_loadedTextures.ContainsKey(fileName)) {
@@ -179,11 +186,11 @@ public class FileManager {
                 if (hasUser && System.IO.File.Exists(filePath)) {
                     _storageManager.GetFile(GameEnums.FileDownloadPriority.Preview,
                         _gameConfig.GetScreenshotPath(true) + '/', fileName, true,
-                        result => { callback(result, true); });
+                        result => { callback(imageKey, result, true); });
                 } else if (!hasUser || !ignoreDefault) {
                     _storageManager.GetFile(GameEnums.FileDownloadPriority.Preview,
                         _gameConfig.GetScreenshotPath(false) + '/', fileName, true, result => {
-                            callback(result, false);
+                            callback(imageKey, result, false);
                         });
                 }
             } catch (Exception ex) {
@@ -193,7 +200,7 @@ public class FileManager {
     }
 
     // From bytes
-    public void LoadTextureFromBytes(string key, ref byte[] bytes, TextureFormat textureFormat, int[] size,
+    public void LoadTextureFromBytes(string key, ref byte[] bytes, TextureFormat textureFormat, Vector2Int size,
         Action<Texture2D> callback) {
         // Requests for a key already queued join that entry, so the bytes are decoded once for all
         // callers.
@@ -295,13 +302,108 @@ public class FileManager {
     }
 
     public void SaveScreenshot(string fileName, ref byte[] bytes, Action<string> callback) {
-        _coroutineManager.StartCoroutine(SaveScreenshotCoroutine(fileName, bytes, callback));
+        _coroutineManager.StartCoroutine(SaveScreenshotCoroutine(fileName, bytes, true, callback));
     }
 
-    private IEnumerator SaveScreenshotCoroutine(string fileName, byte[] bytes, Action<string> callback) {
+    /// <summary>
+    /// Saves the texture's raw data under the user or the default screenshots folder; async writes
+    /// on a worker thread, otherwise the file is written before this returns.
+    /// </summary>
+    public void SaveScreenshot(string fileName, Texture2D texture, bool user, bool async, Action<string> callback) {
+        var bytes = texture.GetRawTextureData();
+        SaveScreenshot(fileName, ref bytes, texture.width, texture.height, user, async, callback);
+    }
+
+    /// <summary>
+    /// The bytes are raw texture data of width x height, stored as they are; the reader takes the
+    /// size from the config.
+    /// </summary>
+    public void SaveScreenshot(string fileName, ref byte[] bytes, int width, int height, bool user, bool async,
+        Action<string> callback) {
+        if (async) {
+            _coroutineManager.StartCoroutine(SaveScreenshotCoroutine(fileName, bytes, user, callback));
+        } else {
+            string path = string.Format("{0}/{1}/", Application.persistentDataPath, _gameConfig.GetScreenshotPath(user));
+            FileManager.CreateDirectory(path);
+            System.IO.File.WriteAllBytes(path + fileName, bytes);
+            callback?.Invoke(path + fileName);
+        }
+    }
+
+    /// <summary>
+    /// Writes the picture shown by the unfinished-picture notification as a JPG; a null texture
+    /// deletes it.
+    /// </summary>
+    public void SaveUncompletedScreenshotForNotification(Texture2D texture, Action<string> callback) {
+        string path = System.IO.Path.Combine(Application.persistentDataPath, _gameConfig.GetScreenshotPath(true),
+            LocalPushesManager.LastWorkFileName);
+        if (texture == null) {
+            if (System.IO.File.Exists(path)) {
+                System.IO.File.Delete(path);
+            }
+            callback?.Invoke(null);
+        } else {
+            FileManager.CreateDirectory(System.IO.Path.GetDirectoryName(path));
+            System.IO.File.WriteAllBytes(path, texture.EncodeToJPG());
+            callback?.Invoke(path);
+        }
+    }
+
+    public void SaveUncompletedScreenshotForNotification(ref byte[] bytes, int width, int height, Action<string> callback) {
+        SaveUncompletedScreenshotForNotification(bytes, width, height, callback);
+    }
+
+    /// <summary>
+    /// The bytes are RGBA32 raw data of width x height; null deletes the notification picture.
+    /// </summary>
+    public void SaveUncompletedScreenshotForNotification(byte[] bytes, int width, int height, Action<string> callback) {
+        Texture2D texture = null;
+        if (bytes != null) {
+            texture = new Texture2D(width, height, TextureFormat.RGBA32, false);
+            texture.LoadRawTextureData(bytes);
+        }
+
+        SaveUncompletedScreenshotForNotification(texture, callback);
+        if (texture != null) {
+            Object.Destroy(texture);
+        }
+    }
+
+    public void DeleteScreenshot(string fileName) {
+        string path = string.Format("{0}/{1}/{2}", Application.persistentDataPath, _gameConfig.GetScreenshotPath(true),
+            fileName);
+        if (System.IO.File.Exists(path)) {
+            System.IO.File.Delete(path);
+        }
+    }
+
+    /// <summary>
+    /// Drops the cached asset bundle of a picture, so the next opening downloads it again.
+    /// </summary>
+    public void DeleteAsset(ImageModel image) {
+        BadAssetImageFile(image.Asset);
+    }
+
+    public void BadAssetImageFile(string fileName) {
+        string path = System.IO.Path.Combine(Application.persistentDataPath, _gameConfig.GetBundlePath(),
+            _gameConfig.GetImagesBundlePath(), fileName);
+        DebugManager.LogWarningFormat("Delete asset file: {0}", path);
+        if (System.IO.File.Exists(path)) {
+            System.IO.File.Delete(path);
+        }
+    }
+
+    /// <summary>
+    /// Forgets a loaded texture without destroying it, for an image that keeps showing it.
+    /// </summary>
+    public void RemoveImageTexture(string key) {
+        _loadedTextures.Remove(key);
+    }
+
+    private IEnumerator SaveScreenshotCoroutine(string fileName, byte[] bytes, bool user, Action<string> callback) {
         if (bytes != null && bytes.Length > 0) {
             string userScreenshotsPath = string.Format("{0}/{1}/", Application.persistentDataPath,
-                _gameConfig.GetScreenshotPath(true));
+                _gameConfig.GetScreenshotPath(user));
 
             // Writing runs off the main thread; Unity APIs must not be used inside.
             var task = Task.Run(() => {

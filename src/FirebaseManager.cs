@@ -3,6 +3,8 @@ using Firebase.Analytics;
 using Firebase.Extensions;
 using UnityEngine;
 using Zenject;
+using Briralix;
+using Briralix.Polygon2d;
 
 public class FirebaseManager : IInitializable
 {

@@ -34,7 +34,8 @@ public static class GameEnums
 		tutorial_next = 7,
 		after_gdpr,
 		top_banner,
-		promo_store_item
+		promo_store_item,
+		restart_image
 	}
 
 	public enum DatabaseStatus : byte
@@ -128,7 +129,8 @@ public static class GameEnums
 		saves_path = 30,
 		top_banners_path,
 		tutorial_image = 51,
-		export_path
+		export_path,
+		CloudTestId
 	}
 	public enum ImageColoringMode : byte
 	{
@@ -188,7 +190,9 @@ public static class GameEnums
 		Free7Days = 1,
 		Week,
 		Month,
-		Year
+		Year,
+		Other,
+		Day
 	}
 	public enum PaymentKeys : byte
 	{
@@ -323,8 +327,9 @@ public static class GameEnums
 	public enum Scenes : byte
 	{
 		Initialize,
+		MainMenu,
 		/// <summary>
-		/// Value 1 has no name, so Viewer is 2, ProjectList 3 and ImageList 4.
+		/// Viewer is 2, ProjectList 3 and ImageList 4.
 		/// </summary>
 		Viewer = 2,
 		ProjectList,
@@ -431,6 +436,13 @@ public static class GameEnums
 		first_bonus_image,
 		last_read_news,
 		cloud_sync_hint,
-		cloud_sync_hint_need_images
+		cloud_sync_hint_need_images,
+		FirstOpenLogged,
+		LastImageShowPremium,
+		isBeginner,
+		is_app_opened_firs_time_after_update,
+		IsShowedTopFreePage,
+		AdsDisabled,
+		RateUsPopupIsShown
 	}
 }

@@ -6,6 +6,9 @@ using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.Purchasing.Security;
 using Zenject;
+using Briralix;
+using Briralix.Localization;
+using Briralix.Polygon2d;
 
 public class IAPManager : IStoreListener, IInitializable
 {
@@ -113,7 +116,7 @@ public class IAPManager : IStoreListener, IInitializable
         {
             // Items of type Other are not registered with the store, so they will not be found by
             // product lookups.
-            if (item.Value.Type == GameEnums.PaymentType.Other)
+            if (item.Value.Type == GameEnums.PaidItemsTimeType.Other)
             {
                 continue;
             }
@@ -265,8 +268,8 @@ public class IAPManager : IStoreListener, IInitializable
             }
             else
             {
-                _nativePopupManager.ShowPopup(GameEnums.LocalizationKey.RESULTS, GameEnums.LocalizationKey.CONNECTION_NO_INTERNET_RESULT,
-                    GameEnums.LocalizationKey.OK);
+                _nativePopupManager.ShowPopup(LocalizationKey.RESULTS, LocalizationKey.CONNECTION_NO_INTERNET_RESULT,
+                    LocalizationKey.OK);
             }
             Debug.LogWarning("BuyProductID FAIL. Not initialized.");
         }
@@ -478,16 +481,16 @@ public class IAPManager : IStoreListener, IInitializable
         // period is zero.
         switch (item.Type)
         {
-            case GameEnums.PaymentType.Other:
-            case GameEnums.PaymentType.Day:
+            case GameEnums.PaidItemsTimeType.Other:
+            case GameEnums.PaidItemsTimeType.Day:
                 time = time.AddDays(item.Count);
                 break;
-            case GameEnums.PaymentType.Month:
+            case GameEnums.PaidItemsTimeType.Month:
                 // Count is cut to a whole number for months and years, e.g. 1.5 gives 1; days keep
                 // the fraction.
                 time = time.AddMonths((int) item.Count);
                 break;
-            case GameEnums.PaymentType.Year:
+            case GameEnums.PaidItemsTimeType.Year:
                 time = time.AddYears((int) item.Count);
                 break;
             default:

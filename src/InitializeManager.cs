@@ -1,4 +1,4 @@
-using GameEnums;
+using static GameEnums;
 using Newtonsoft.Json.Linq;
 using OneSignalPush.MiniJSON;
 using System;
@@ -6,6 +6,8 @@ using System.Collections;
 using System.Linq;
 using Zenject;
 using UnityEngine;
+using Briralix;
+using Briralix.Polygon2d;
 
 public class InitializeManager : IInitializable
 {
@@ -73,7 +75,7 @@ public class InitializeManager : IInitializable
     /// </summary>
     private void OnGdprInitialize()
     {
-        UserPrefsManager.SetBoolean(UserPrefsKeys.Gdpr, true);
+        UserPrefsManager.SetBoolean(UserPrefsKeys.gdpr, true);
         _gdprInitialize = true;
     }
 
@@ -136,7 +138,7 @@ public class InitializeManager : IInitializable
     private IEnumerator WaitLoadingConfigs()
     {
         //Gdpr
-        if (UserPrefsManager.GetBoolean(UserPrefsKeys.Gdpr))
+        if (UserPrefsManager.GetBoolean(UserPrefsKeys.gdpr))
         {
             _signalBus.Fire<GdprInitializeSignal>();
         }
@@ -147,7 +149,7 @@ public class InitializeManager : IInitializable
 
         yield return new WaitUntil(() => RuntimeGameConfig.IsInitialized);
 
-        if (_gdprWindow != null && !UserPrefsManager.GetBoolean(UserPrefsKeys.Gdpr))
+        if (_gdprWindow != null && !UserPrefsManager.GetBoolean(UserPrefsKeys.gdpr))
         {
             _gdprWindow.Show();
         }
@@ -197,7 +199,7 @@ public class InitializeManager : IInitializable
         if (_runtimeGameConfig.UserData.TutorialComplete > 0 ||
             (_runtimeGameConfig.ProgressImagesGlobal.Images != null && _runtimeGameConfig.ProgressImagesGlobal.Images.Count > 0) )
         {
-            _sceneLoader.LoadScene(Scenes.List);
+            _sceneLoader.LoadScene(Scenes.MainMenu);
         }
         else 
         {
@@ -208,11 +210,11 @@ public class InitializeManager : IInitializable
             if (_runtimeGameConfig.Configs.GetOpenTutorial)
             {
                 RuntimeGameConfig.ViewMode = ImageListMode.Tutorial;
-                _sceneLoader.LoadViewer(_gameConfig.GetGameConfigValue(GameConfigs.tutorial_image, string.Empty), false);
+                _sceneLoader.LoadViewer(_gameConfig.GetGameConfigValue(GameConfigs.tutorial_image, string.Empty), false, "initialize");
             }
             else
             {
-                _sceneLoader.LoadScene(Scenes.List);
+                _sceneLoader.LoadScene(Scenes.MainMenu);
             }
         }
     }

@@ -1,6 +1,8 @@
 using System.Collections;
 using UnityEngine;
 using Zenject;
+using Briralix;
+using Briralix.Polygon2d;
 
 /// <summary>
 /// Instance creates an object without injection, so its injected fields stay null. Only the
@@ -32,6 +34,12 @@ public class InternetManager : IInitializable
     {
         // Reachability only reflects the network type, not whether a server answers.
         return Application.internetReachability != NetworkReachability.NotReachable;
+    }
+
+    public static void OpenURL(string url)
+    {
+        AnalyticsManager.LogOpenUrl(url);
+        Application.OpenURL(url);
     }
 
     public static bool CheckWiFiConnection()

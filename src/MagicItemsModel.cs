@@ -14,8 +14,8 @@ public class MagicItemsModel
 	[JsonConverter(typeof(ByteEnumConverter<GameEnums.SymbolItems>))]
 	public Dictionary<GameEnums.SymbolItems, uint> MagicItems = new Dictionary<GameEnums.SymbolItems, uint>
 	{
-		{ GameEnums.SymbolItems.APPLE, 3 },
-		{ GameEnums.SymbolItems.BUCKET, 3 }
+		{ GameEnums.SymbolItems.MagicWand, 3 },
+		{ GameEnums.SymbolItems.AllIn, 3 }
 	};
 
 	[JsonProperty("magic_items_unlim", NullValueHandling = NullValueHandling.Ignore)]

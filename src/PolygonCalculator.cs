@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using Briralix;
 
 /// <summary>
 /// Builds the outer outline of a mesh from its triangles in the XY plane. The z coordinate is

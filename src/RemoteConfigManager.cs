@@ -4,6 +4,8 @@ using System.Threading.Tasks;
 using Firebase.RemoteConfig;
 using UnityEngine;
 using Zenject;
+using Briralix;
+using Briralix.Polygon2d;
 
 public class RemoteConfigManager : IInitializable
 {
@@ -167,15 +169,5 @@ public class RemoteConfigManager : IInitializable
         _runtimeGameConfig.SaveRemoteConfigs(true);
 
         IsComplete = true;
-    }
-}
-
-public class FirebaseInitializeSignal
-{
-    public bool IsComplete { get; }
-    
-    public FirebaseInitializeSignal(bool isComplete)
-    {
-        IsComplete = isComplete;
     }
 }

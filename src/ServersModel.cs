@@ -1,4 +1,4 @@
-using Global;
+using Briralix;
 using Newtonsoft.Json;
 
 using System;

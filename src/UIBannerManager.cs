@@ -2,6 +2,8 @@ using System;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
+using Briralix;
+using Briralix.Polygon2d;
 
 /// <summary>
 /// Base for banners: wires open/close buttons, back button handling, analytics and subscription
@@ -69,7 +71,7 @@ public abstract class UIBannerManager : MonoBehaviour, IInitializable
 		{
 			_openButton.onClick.AddListener(() =>
 			{
-				AudioManager.PlayOneShot(GameEnums.Sounds.UIButtonClick);
+				AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 				OnOpenClick();
 			});
 		}
@@ -77,7 +79,7 @@ public abstract class UIBannerManager : MonoBehaviour, IInitializable
 		{
 			_closeButton.onClick.AddListener(() =>
 			{
-				AudioManager.PlayOneShot(GameEnums.Sounds.UIButtonClick);
+				AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
 				if (_backButtonManager != null)
 				{
@@ -201,7 +203,7 @@ public abstract class UIBannerManager : MonoBehaviour, IInitializable
 	protected virtual void BuySubscription(GameEnums.PaymentKeys key)
 	{
 		if (iapManager == null) return;
-		AudioManager.PlayOneShot(GameEnums.Sounds.UIButtonClick);
+		AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
 		iapManager.BuySubscription(key, _id);
 	}
@@ -209,7 +211,7 @@ public abstract class UIBannerManager : MonoBehaviour, IInitializable
 	protected virtual void BuySubscription(GameEnums.PaymentKeys key, string id)
 	{
 		if (iapManager == null) return;
-		AudioManager.PlayOneShot(GameEnums.Sounds.UIButtonClick);
+		AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
 		iapManager.BuySubscription(key, id);
 	}

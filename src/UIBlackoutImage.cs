@@ -3,6 +3,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
 using Zenject;
+using Briralix;
 
 [RequireComponent(typeof(MaskableGraphic))]
 public class UIBlackoutImage : MonoBehaviour

@@ -5,6 +5,9 @@ using UnityEngine.Purchasing;
 using UnityEngine.UI;
 using UnityEngine;
 using Zenject;
+using Briralix;
+using Briralix.Localization;
+using Briralix.Polygon2d;
 
 /// <summary>
 /// Bottom banner that opens and closes by paging a vertical paginator.
@@ -109,7 +112,7 @@ public class UIBottomBanner : UIBannerManager
 		{
 			item._button.onClick.AddListener(() =>
 			{
-				AudioManager.PlayOneShot(GameEnums.Sounds.ToggleSwitch5CL);
+				AudioManager.PlayOneShot(GameEnums.Sounds.Switcher);
 
 				OnSelectItem(item);
 			});

@@ -1,4 +1,6 @@
 using Zenject;
+using Briralix;
+using Briralix.Polygon2d;
 
 public class UISaveBeforeBackButton : UIPressBackToAction
 {

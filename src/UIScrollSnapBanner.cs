@@ -2,6 +2,7 @@ using System.Collections;
 using UnityEngine;
 using UnityEngine.UI.Extensions;
 using Zenject;
+using Briralix;
 
 /// <summary>
 /// Banner that opens and closes by moving a scroll snap between _openedPage and _closedPage.

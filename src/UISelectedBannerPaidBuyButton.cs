@@ -1,4 +1,6 @@
 using UnityEngine;
+using Briralix;
+using Briralix.Polygon2d;
 
 public class UISelectedBannerPaidBuyButton : UIPaidBannerBuyButton
 {

@@ -3,6 +3,9 @@ using System.Linq;
 using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
+using Briralix;
+using Briralix.Localization;
+using Briralix.Polygon2d;
 
 /// <summary>
 /// Banner with selectable paid items; the buy button always purchases whichever item is currently

@@ -7,6 +7,9 @@ using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Zenject;
 using Object = UnityEngine.Object;
+using Briralix;
+using Briralix.Localization;
+using Briralix.Polygon2d;
 
 /// <summary>
 /// Result screen shown when a picture is opened or finished. In the viewer scene it grabs its own
@@ -161,7 +164,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     /// A replay video is only recorded in the viewer scene, after finishing a picture, outside the
     /// tutorial and above the lowest device power tier.
     /// </summary>
-    private bool canRecordVideo => gameScene && _currentStatus == Status.FinishColoring && !TutorialManager.Activate && _gameConfig.GetDevicePower > DevicePower.Low;
+    private bool canRecordVideo => gameScene && _currentStatus == Status.FinishColoring && !TutorialManager.Activate && _gameConfig.GetDevicePower > GameEnums.DevicePower.LOW;
     /// <summary>
     /// Sharing switches to the video only once a recording has produced a file path. OpenCoroutine
     /// clears the path on every open, so an old video is never offered.
@@ -231,7 +234,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     {
         _closeButton.onClick.AddListener(delegate
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
             _backButtonManager.OnClick(_backObject);
         });
         _continueButton.onClick.AddListener(OnContinueClick);
@@ -303,7 +306,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
     private void Open(ShowSharingMenuSignal signal)
     {
-        Open(signal.Status);
+        Open((Status)signal.Status);
     }
 
     /// <summary>
@@ -329,7 +332,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
     private void Open(ShowSharingMenuWithImageSignal signal)
     {
-        Open(signal.Status, signal.Texture);
+        Open((Status)signal.Status, signal.Texture?.Invoke() as Texture2D);
     }
 
     /// <summary>
@@ -338,7 +341,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     /// </summary>
     private void Open(Status status, Texture2D texture)
     {
-        AnalyticsManager.LogImageOpened(RuntimeGameConfig.ImageItemKey);
+        AnalyticsManager.LogImageOpened(RuntimeGameConfig.ImageItemKey, RuntimeGameConfig.CategoryItemKey);
         _hasClose = true;
         _signalBus.Fire<OnSharingZoominSignal>();
         if (texture != null)
@@ -367,7 +370,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
         // An image key missing from the image list counts as not premium.
         if (_runtimeGameConfig.Images.Images.ContainsKey(RuntimeGameConfig.ImageItemKey))
         {
-            SetPremiumImage(_runtimeGameConfig.CheckPremium(_runtimeGameConfig.Images.GetImage(RuntimeGameConfig.ImageItemKey)));
+            SetPremiumImage(_runtimeGameConfig.IsPremium(_runtimeGameConfig.Images.GetImage(RuntimeGameConfig.ImageItemKey)));
         }
         else
         {
@@ -401,16 +404,16 @@ public class UISharingMenu : MonoBehaviour, IInitializable
             switch (_currentStatus)
             {
                 case Status.AlreadyStarted:
-                    _titleText.text = _localizationManager.GetValue(GameEnums.LocalizationKey.sharing_menu_title_already_started);
+                    _titleText.text = _localizationManager.GetValue(LocalizationKey.sharing_menu_title_already_started);
                     break;
                 case Status.FinishColoring:
-                    _titleText.text = _localizationManager.GetValue(GameEnums.LocalizationKey.sharing_menu_title_finish_coloring);
+                    _titleText.text = _localizationManager.GetValue(LocalizationKey.sharing_menu_title_finish_coloring);
                     break;
                 case Status.CompleteImage:
-                    _titleText.text = _localizationManager.GetValue(GameEnums.LocalizationKey.sharing_menu_title_complete_image);
+                    _titleText.text = _localizationManager.GetValue(LocalizationKey.sharing_menu_title_complete_image);
                     break;
                 case Status.ShareImage:
-                    _titleText.text = _localizationManager.GetValue(GameEnums.LocalizationKey.sharing_menu_title_share_image);
+                    _titleText.text = _localizationManager.GetValue(LocalizationKey.sharing_menu_title_share_image);
                     break;
             }
         }
@@ -652,16 +655,16 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
             if (gameScene)
             {
-                if (InternetManager.CheckInternetConnection() && !TutorialManager.Activate && gameScene && !UserPrefsManager.GetBoolean(GameEnums.UserPrefsKeys.RateGame))
+                if (InternetManager.CheckInternetConnection() && !TutorialManager.Activate && gameScene && !UserPrefsManager.GetBoolean(GameEnums.UserPrefsKeys.disable_rateus))
                 {
                     // The rating prompt's threshold grows by 10 completed pictures each time it is
                     // shown: 3, then 13, then 23. The counter is saved before the prompt appears,
                     // so a dismissed prompt is not shown again at the same threshold.
-                    int rateCounter = UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.RateNativePopup);
+                    int rateCounter = UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.skip_rateus);
                     int progressCount = 3 + (rateCounter * 10);
                     if (_runtimeGameConfig.CompletedImages.Count >= progressCount)
                     {
-                        UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.RateNativePopup, rateCounter + 1, true);
+                        UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.skip_rateus, rateCounter + 1, true);
                         _nativePopupManager.ShowRate();
                     }
                 }
@@ -767,7 +770,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
     private void OnDeleteWatermarkClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         ShowPaidBanner();
     }
 
@@ -941,7 +944,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
                             } while (index >= list.Count || string.IsNullOrEmpty(id) || imageModel == null
                                                               || _runtimeGameConfig.ProgressImagesGlobal.Images.ContainsKey(
                                                                   id));
-                        } while (skipPremium && _runtimeGameConfig.CheckPremium(imageModel));
+                        } while (skipPremium && _runtimeGameConfig.IsPremium(imageModel));
                     }
 
                     // When the progress dictionary is null, this returns the image at imageKey's
@@ -1016,7 +1019,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     /// </summary>
     private void OnContinueClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         if (_currentStatus == Status.AlreadyStarted)
         {
             _signalBus.Fire(new ContinueColoringImageSignal(true));
@@ -1034,7 +1037,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     /// </summary>
     private void OnRestartAdvClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         _restartConfirmScrollSnap.ChangePage(0);
         _backButtonManager.AddAction(() => OnRestartAdvNonConfirmClick(), _backConfirmObject);
     }
@@ -1069,7 +1072,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
         }
         else
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         }
     }
 
@@ -1080,9 +1083,9 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     /// </summary>
     private void OnRestartClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         if (_iapManager.HasSubscription()
-            || !_runtimeGameConfig.CheckPremium(_runtimeGameConfig.Images.GetImage(RuntimeGameConfig.ImageItemKey)))
+            || !_runtimeGameConfig.IsPremium(_runtimeGameConfig.Images.GetImage(RuntimeGameConfig.ImageItemKey)))
         {
             _hasClose = false;
             _signalBus.Fire<ContinueColoringImageSignal>(new ContinueColoringImageSignal(false));
@@ -1156,7 +1159,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
             {
                 _closeButton.gameObject.SetActive(true);
             }
-        }, GameEnums.BannerPlacements.delete_watermark);
+        }, GameEnums.BannerPlacements.watermark);
     }
 
     /// <summary>
@@ -1164,7 +1167,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     /// </summary>
     private void OnNextImageClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         CancelVideoRecord(() => LoadNextImage(_nextImageId));
     }
 
@@ -1187,7 +1190,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     private void CheckPremiumAndLoadNextImage(string nextImageId)
     {
         ImageModel image = _runtimeGameConfig.Images.GetImage(nextImageId);
-        if (_runtimeGameConfig.CheckPremium(image) && !_iapManager.HasSubscription())
+        if (_runtimeGameConfig.IsPremium(image) && !_iapManager.HasSubscription())
         {
             if (!_adsManager.CanRewardAd() && _gameConfig.ShowSpecialBanner)
             {
@@ -1213,7 +1216,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
                 _paidBanner.OpenBanner(delegate(bool result)
                 {
                     LoadNextImage(nextImageId, true);
-                }, GameEnums.BannerPlacements.tutor_pass);
+                }, GameEnums.BannerPlacements.tutorial_next);
             }
             else
             {
@@ -1249,11 +1252,11 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
         RuntimeGameConfig.CategoryItemKey = category;
         RuntimeGameConfig.ViewMode = mode;
-        AnalyticsManager.LogNextImageOpened(imageId);
+        AnalyticsManager.LogNextImageOpened(imageId, "next");
         _sceneLoader.LoadViewer(imageId,
             !skipAds && !_iapManager.HasSubscription()
                      && _runtimeGameConfig.ProgressImagesGlobal.Images != null
-                     && _runtimeGameConfig.ProgressImagesGlobal.Images.Count > 2);
+                     && _runtimeGameConfig.ProgressImagesGlobal.Images.Count > 2, "next");
     }
 
     /// <summary>
@@ -1266,13 +1269,13 @@ public class UISharingMenu : MonoBehaviour, IInitializable
         {
             if (InternetManager.CheckInternetConnection())
             {
-                _sceneLoader.LoadScene(GameEnums.Scenes.Gallery);
+                _sceneLoader.LoadScene(GameEnums.Scenes.MainMenu);
             }
             else
             {
-                _nativePopupManager.ShowPopup(GameEnums.LocalizationKey.popup_network_connection_header,
-                    GameEnums.LocalizationKey.popup_network_connection_message,
-                    GameEnums.LocalizationKey.popup_network_connection_positive);
+                _nativePopupManager.ShowPopup(LocalizationKey.popup_network_connection_header,
+                    LocalizationKey.popup_network_connection_message,
+                    LocalizationKey.popup_network_connection_positive);
             }
         }
         else
@@ -1283,7 +1286,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
     private void OnGoToGalleryClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         if (gameScene)
         {
             CancelVideoRecord(OnGoToGallery);
@@ -1363,7 +1366,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
     private void OnSaveImageClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         if (_saveImageButton.Active)
         {
             AnalyticsManager.LogSharingSaveClick(RuntimeGameConfig.ImageItemKey);
@@ -1384,7 +1387,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     {
         if (!currentVideoRecord)
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
             _videoSharingRotateTweener.Stop(true);
             _videoSharingScaleTweener.Stop(true);
             _signalBus.Fire<ColoringReplayPlaySignal>();
@@ -1401,7 +1404,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
         {
             currentVideoRecord = _videoRecorder.StartRecording(_gameConfig.UserScreenshotsResolution,
                 !_iapManager.HasSubscription(),
-                () => _signalBus.Fire<ColoringReplayPlaySignal>());
+                _ => _signalBus.Fire<ColoringReplayPlaySignal>());
         }
     }
 
@@ -1409,7 +1412,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     /// The callback always runs, either right away or after the recorder has finished, so the
     /// actions that follow never overlap an active recording.
     /// </summary>
-    private void CancelVideoRecord(Action callback)
+    public void CancelVideoRecord(Action callback)
     {
         if (currentVideoRecord)
         {
@@ -1474,7 +1477,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
     private void OnNativeSharingClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         if (_nativeShareButton.Active)
         {
             _nativeShareButton.PlayLoading();
@@ -1497,9 +1500,9 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     {
         SaveImage(GetPngBytes(), delegate(string fullPath)
         {
-            string subject = _localizationManager.GetValue(GameEnums.LocalizationKey.sharing_share_subject);
+            string subject = _localizationManager.GetValue(LocalizationKey.sharing_share_subject);
             string path = fullPath;
-            string message = _localizationManager.GetValue(GameEnums.LocalizationKey.sharing_share_message);
+            string message = _localizationManager.GetValue(LocalizationKey.sharing_share_message);
             NativeShare.Share(subject, path, null, message, "image/png", true, "Select sharing app");
             AnalyticsManager.LogSharing(RuntimeGameConfig.ImageItemKey, "imageNative");
             callback.Invoke();
@@ -1508,9 +1511,9 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
     private void OnNativeSharingVideo(Action callback)
     {
-        string subject = _localizationManager.GetValue(GameEnums.LocalizationKey.sharing_share_subject);
+        string subject = _localizationManager.GetValue(LocalizationKey.sharing_share_subject);
         string path = _videoFilePath;
-        string message = _localizationManager.GetValue(GameEnums.LocalizationKey.sharing_share_message);
+        string message = _localizationManager.GetValue(LocalizationKey.sharing_share_message);
         NativeShare.Share(subject, path, null, message, "video/mp4", true, "Select sharing app");
         callback.SafeInvoke();
         AnalyticsManager.LogSharing(RuntimeGameConfig.ImageItemKey, "videoNative");
@@ -1518,7 +1521,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
     private void OnFacebookSharingClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         if (_fbShareButton.Active)
         {
             _fbShareButton.PlayLoading();
@@ -1549,7 +1552,7 @@ public class UISharingMenu : MonoBehaviour, IInitializable
 
     private void OnInstagramShareButtonClick()
     {
-        AudioManager.PlayOneShot(GameEnums.Sounds.UI_Click);
+        AudioManager.PlayOneShot(GameEnums.Sounds.Button);
         if (_instagramShareButton.Active)
         {
             _instagramShareButton.PlayLoading();
@@ -1610,9 +1613,9 @@ public class UISharingMenu : MonoBehaviour, IInitializable
     /// </summary>
     private void OpenSettingsDialog()
     {
-        _nativePopupManager.ShowPopup(GameEnums.LocalizationKey.popup_network_connection_header,
-            GameEnums.LocalizationKey.popup_network_connection_message,
-            new Dictionary<GameEnums.LocalizationKey, Action> { { GameEnums.LocalizationKey.popup_network_connection_positive, OpenSettings }, { GameEnums.LocalizationKey.popup_skip, () => { } } });
+        _nativePopupManager.ShowPopup(LocalizationKey.popup_network_connection_header,
+            LocalizationKey.popup_network_connection_message,
+            new Dictionary<LocalizationKey, Action> { { LocalizationKey.popup_network_connection_positive, OpenSettings }, { LocalizationKey.popup_skip, () => { } } });
     }
 
     private void OpenSettings()

@@ -4,6 +4,8 @@ using UnityEngine;
 using UnityEngine.UI;
 using UnityEngine.UI.Extensions;
 using Zenject;
+using Briralix;
+using Briralix.Polygon2d;
 
 /// <summary>
 /// Scrollable symbol list that slides in when filled and slides out when the picture is complete.
@@ -55,12 +57,12 @@ public class UISymbolsPanel : MonoBehaviour
 		}
 	}
 
-	public void SetSymbols(List<LayerSymbolItem> symbols)
+	public void SetSymbols(List<Briralix.Polygon2d.LayerSymbolItem> symbols)
 	{
 		_coroutineManager.StartCoroutine(SetSymbolsCoroutine(symbols));
 	}
 
-	private IEnumerator SetSymbolsCoroutine(List<LayerSymbolItem> symbols)
+	private IEnumerator SetSymbolsCoroutine(List<Briralix.Polygon2d.LayerSymbolItem> symbols)
 	{
 		// Occlusion is cleared and grid components turned back on before items change, otherwise
 		// it keeps stale entries.

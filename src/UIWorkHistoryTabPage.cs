@@ -1,6 +1,7 @@
 using UnityEngine;
 
 using Zenject;
+using Briralix.Polygon2d;
 
 /// <summary>
 /// Tab page that brackets its show and hide with drag signals for the work history list.

@@ -1,4 +1,3 @@
-using Global;
 using Newtonsoft.Json;
 
 using System;
@@ -29,8 +28,8 @@ public class UserDataModel
       [JsonProperty("rewarded")]
       public Dictionary<GameEnums.RemoteConfigs, int> Rewarded = new Dictionary<GameEnums.RemoteConfigs, int>
     {
-      { GameEnums.RemoteConfigs.RewardedLimitDayGems, 0},
-      { GameEnums.RemoteConfigs.RewardedLimitFruitGems, 0}
+      { GameEnums.RemoteConfigs.image_unlock_reward_limit_per_day, 0},
+      { GameEnums.RemoteConfigs.booster_unlock_reward_limit_per_day, 0}
     };
 
       /// <summary>

@@ -1,4 +1,5 @@
 using Zenject;
+using Briralix.Polygon2d;
 
 public class VibroManager
 {

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using Zenject;
+using Briralix;
+using Briralix.Polygon2d;
 
 /// <summary>
 /// Reads one-finger pans, two-finger pinches, mouse drags and scroll, and double taps, and moves
@@ -70,6 +72,11 @@ public class ViewerCameraManager : IInitializable, ITickable
     /// The smallest ZoomCoef allowed. With limits (2, 10) this is 0.2.
     /// </summary>
     public float MinZoomCoef => _cameraMinMaxOrthoZoom.x / _cameraMinMaxOrthoZoom.y;
+
+    /// <summary>
+    /// The camera starts fully zoomed out (see Initialize), which is a ZoomCoef of 1.
+    /// </summary>
+    public float StartZoomCoef => 1f;
     public TouchPhase TouchPhase => _touchPhase;
 
     private Vector3 _lastPanPosition;
@@ -113,7 +120,7 @@ public class ViewerCameraManager : IInitializable, ITickable
         _signalBus.Subscribe<OnSharingZoominSignal>(OnSharingZoomin);
         _signalBus.Subscribe<OnSharingZoomoutFinishedSignal>(OnSharingZoomoutFinished);
         _signalBus.Subscribe<ShowSharingMenuSignal>(OnShowSharingMenu);
-        _cameraTranslateSpeed = _gameConfig.CameraTranslateSpeed;
+        _cameraTranslateSpeed = _gameConfig.GetCameraTranslateSpeed;
     }
 
     public void Tick()
@@ -339,7 +346,7 @@ public class ViewerCameraManager : IInitializable, ITickable
 
                         // The speed is multiplied by ZoomCoef, so a pinch feels the same at every
                         // zoom level.
-                        ZoomCamera(_newDistance - _oldDistance, _gameConfig.CameraOrthoZoomSpeedTouch * ZoomCoef);
+                        ZoomCamera(_newDistance - _oldDistance, _gameConfig.GetCameraOrthoZoomSpeed * ZoomCoef);
 
                         _lastZoomPositions = _newZoomPositions;
                         _oldDistance = _newDistance;
@@ -429,7 +436,7 @@ public class ViewerCameraManager : IInitializable, ITickable
         // Check for scrolling to zoom the camera
         var scroll = Input.GetAxis("Mouse ScrollWheel");
 
-        ZoomCamera(scroll, _gameConfig.CameraOrthoZoomSpeedMouse);
+        ZoomCamera(scroll, _gameConfig.GetCameraOrthoZoomSpeedMouse);
     }
 
     private void PanCamera(Vector3 offset)

@@ -3,7 +3,7 @@ namespace Briralix {
     using System.Collections;
     using AppodealAds.Unity.Api;
     using AppodealAds.Unity.Common;
-    using GameEnums;
+    using static GameEnums;
     using Briralix.Polygon2d;
     using UnityEngine;
     using Zenject;
@@ -238,12 +238,12 @@ namespace Briralix {
             if (_runtimeGameConfig.RewardedLimit.Timestamp == DateTime.Today) {
                 switch (id) {
                     case Appodeal.REWARDED_VIDEO:
-                        if (_runtimeGameConfig.RewardedLimit.GetValue(RemoteConfigs.image_unlock_reward_limit_per_day) >= _gameConfig.GetRemoteConfigValue<int>(RemoteConfigs.ads_image_unlock_rewarded_limit)) {
+                        if (_runtimeGameConfig.RewardedLimit.GetValue(RemoteConfigs.image_unlock_reward_limit_per_day) >= _gameConfig.GetRemoteConfigValue<int>(RemoteConfigs.image_unlock_reward_limit_per_day)) {
                             return false;
                         }
                         break;
                     case BOOSTER_REWARD:
-                        if (_runtimeGameConfig.RewardedLimit.GetValue(RemoteConfigs.booster_unlock_reward_limit_per_day) >= _gameConfig.GetRemoteConfigValue<int>(RemoteConfigs.ads_booster_rewarded_limit)) {
+                        if (_runtimeGameConfig.RewardedLimit.GetValue(RemoteConfigs.booster_unlock_reward_limit_per_day) >= _gameConfig.GetRemoteConfigValue<int>(RemoteConfigs.booster_unlock_reward_limit_per_day)) {
                             return false;
                         }
                         break;
@@ -257,13 +257,13 @@ namespace Briralix {
             return Appodeal.isLoaded(Appodeal.REWARDED_VIDEO) && Appodeal.canShow(Appodeal.REWARDED_VIDEO, GetPlacement(id));
         }
         public void PlayRewardAd(Action rewardCallback, Action cancelCallback = null) {
-            PlayRewardAd(GameEnums.RewardType.Monetary, rewardCallback, Appodeal.REWARDED_VIDEO, cancelCallback);
+            PlayRewardAd(GameEnums.RewardType.UNLOCK_IMAGE, rewardCallback, Appodeal.REWARDED_VIDEO, cancelCallback);
         }
         public void PlayFakeInterRewardAd(byte placement, Action rewardCallback, Action cancelCallback = null) {
-            PlayRewardAd(GameEnums.RewardType.Stimulating, rewardCallback, Appodeal.INTERSTITIAL + placement, cancelCallback);
+            PlayRewardAd(GameEnums.RewardType.FAKE_INTER, rewardCallback, Appodeal.INTERSTITIAL + placement, cancelCallback);
         }
         public void PlayBoosterRewardAd(Action rewardCallback, Action cancelCallback = null) {
-            PlayRewardAd(GameEnums.RewardType.Booster, rewardCallback, BOOSTER_REWARD, cancelCallback);
+            PlayRewardAd(GameEnums.RewardType.GET_BOOSTER, rewardCallback, BOOSTER_REWARD, cancelCallback);
         }
         /// <summary>
         /// The view is counted and saved before the ad is shown, so a cancelled or failed video

@@ -37,7 +37,7 @@ namespace Briralix
         [InjectOptional]
         private readonly AdsManager _adsManager;
         [InjectOptional]
-        private readonly UIWinMenu _winMenu;
+        private readonly UISharingMenu _winMenu;
 
         private bool _canShownInter;
 
@@ -156,8 +156,8 @@ namespace Briralix
                 }
 
                 // The interstitial type comes from remote config and defaults to MaxAppLovin.
-                var type = _gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.shown_first_inter_prob, AdsManager.InterstitialType.MaxAppLovin);
-                _adsManager.CheckAndPlayAds(ads, AdsManager.InterstitialPlacement.LoadViewer, type, callback);
+                var type = _gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.ads_game_start_type, AdsManager.InterstitialType.Interstitial);
+                _adsManager.CheckAndPlayAds(ads, AdsManager.InterstitialPlacement.StartColoring, type, callback);
             }
             else
             {

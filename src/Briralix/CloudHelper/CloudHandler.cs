@@ -69,9 +69,9 @@ namespace Briralix.CloudHelper
         private void CheckDialog()
         {
             if (!string.IsNullOrEmpty(RuntimeGameConfig.ImageItemKey) &&
-                UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.CloudRemindStep) >= 0)
+                UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.cloud_sync_hint) >= 0)
             {
-                var lastImagesCount = UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.CloudImagesCount);
+                var lastImagesCount = UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.cloud_sync_hint_need_images);
                 if (lastImagesCount == 0)
                 {
                     var newImagesCount = GetCurrentImagesCount();
@@ -83,11 +83,11 @@ namespace Briralix.CloudHelper
                         newImagesCount = newImagesCount + 1;
                     }
 
-                    UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.CloudImagesCount, newImagesCount);
+                    UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.cloud_sync_hint_need_images, newImagesCount);
                 }
                 else
                 {
-                    if (GetCurrentImagesCount() >= UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.CloudImagesCount))
+                    if (GetCurrentImagesCount() >= UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.cloud_sync_hint_need_images))
                     {
                         ShowDialog();
                     }
@@ -112,17 +112,17 @@ namespace Briralix.CloudHelper
 
         private void OnDismissDialog()
         {
-            int currentStep = UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.CloudRemindStep);
+            int currentStep = UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.cloud_sync_hint);
             if (currentStep >= 0 && currentStep < 2)
             {
-                UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.CloudRemindStep, ++currentStep);
+                UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.cloud_sync_hint, ++currentStep);
                 
                 var newImagesCount = GetCurrentImagesCount();
-                UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.CloudImagesCount, newImagesCount + 5);
+                UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.cloud_sync_hint_need_images, newImagesCount + 5);
             }
             else
             {
-                UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.CloudRemindStep, -2);
+                UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.cloud_sync_hint, -2);
             }
         }
         
@@ -157,7 +157,7 @@ namespace Briralix.CloudHelper
             {
                 if (_initCoroutine == null)
                 {
-                    UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.CloudRemindStep, -1);
+                    UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.cloud_sync_hint, -1);
                     _initCoroutine = _coroutineManager.StartCoroutine(InitCoroutine());
                 }
             }

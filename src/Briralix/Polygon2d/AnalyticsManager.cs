@@ -727,6 +727,11 @@ namespace Briralix.Polygon2d
             parameters["action"] = id;
             LogEvent("zooming_use", parameters);
         }
+
+        public static void LogDoubleTap()
+        {
+            LogEvent("double_tap");
+        }
         #endregion Game Events.
 
         #region Music Events
@@ -760,6 +765,13 @@ namespace Briralix.Polygon2d
             Dictionary<string, object> parameters = new Dictionary<string, object>();
             parameters["image_id"] = imageId;
             LogEvent("shareBtn_tapped", parameters);
+        }
+
+        public static void LogSharingSaveClick(string imageId)
+        {
+            Dictionary<string, object> parameters = new Dictionary<string, object>();
+            parameters["image_id"] = imageId;
+            LogEvent("saveBtn_tapped", parameters);
         }
 
         public static void LogSharingOpened(string imageId)

@@ -302,8 +302,8 @@ namespace Briralix.Polygon2d
                     // by a minimum item count. For example, 20 symbols at 0.1 take the top 2, and
                     // each must still reach the item limit. Both defaults of 0 yield an empty
                     // list.
-                    _superSymbols = _generateSymbols.OrderByDescending(i => i.ItemsCount).Take((int)(_generateSymbols.Count * _gameConfig.GetRemoteConfigValue<float>(GameEnums.RemoteConfigs.CheerSymbolsPercentLimit, 0f)))
-                        .Where(i => i.ItemsCount >= _gameConfig.GetRemoteConfigValue<int>(GameEnums.RemoteConfigs.CheerSymbolsItemLimit, 0)).ToList();
+                    _superSymbols = _generateSymbols.OrderByDescending(i => i.ItemsCount).Take((int)(_generateSymbols.Count * _gameConfig.GetRemoteConfigValue<float>(GameEnums.RemoteConfigs.cheer_number, 0f)))
+                        .Where(i => i.ItemsCount >= _gameConfig.GetRemoteConfigValue<int>(GameEnums.RemoteConfigs.cheer_element_number, 0)).ToList();
                 }
                 else
                 {
@@ -692,7 +692,7 @@ namespace Briralix.Polygon2d
                 _timeSession = Time.timeSinceLevelLoad;
 
                 _isSymbolUsed = true;
-                RealtimeSaveData(_gameConfig.GetRemoteConfigValue<float>(GameEnums.RemoteConfigs.ProgressImageTimeInterval, 0f));
+                RealtimeSaveData(_gameConfig.GetRemoteConfigValue<float>(GameEnums.RemoteConfigs.runtime_save_progress_timeout, 0f));
             }
         }
 
@@ -943,7 +943,7 @@ namespace Briralix.Polygon2d
                     {
                         _signalBus.Fire(new UnlockMusicSignal(() =>
                         {
-                            AudioManager.PlayOneShot(GameEnums.Sounds.ApplauseSound);
+                            AudioManager.PlayOneShot(GameEnums.Sounds.Applause);
 
                             _signalBus.Fire(new PlayResultSignal());
                             _signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.FinishColoring));
@@ -961,7 +961,7 @@ namespace Briralix.Polygon2d
 
         private void CompleteImage()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.ApplauseSound);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Applause);
 
             StopRealtimeSaveData();
             // Any pending delayed save is cancelled and an immediate save runs in its place.

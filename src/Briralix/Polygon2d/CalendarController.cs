@@ -1,4 +1,3 @@
-using Briralix.Common;
 using Briralix.Localization;
 using System;
 using System.Collections.Generic;

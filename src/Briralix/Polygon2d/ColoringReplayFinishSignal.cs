@@ -1,7 +1,6 @@
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
-using Briralix.ColoringBook;
 
 namespace Briralix.Polygon2d
 {

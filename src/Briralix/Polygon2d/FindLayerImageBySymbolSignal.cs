@@ -1,6 +1,4 @@
-using Briralix.ColoringBook;
 using Briralix.Polygon2d;
-using Briralix.SplashScreens;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

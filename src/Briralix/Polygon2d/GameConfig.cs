@@ -1,8 +1,7 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
-using Common;
-using GameDictionaries;
+using static Briralix.Polygon2d.GameDictionaries;
 using Briralix.Localization;
 using Briralix.Polygon2d.Localization;
 using UnityEngine;
@@ -68,6 +67,7 @@ namespace Briralix.Polygon2d
         public string DefaultServer;
 
         public RemoteConfigDictionary RemoteConfigs;
+        public RemoteConfigDictionary RemoteConfigKeys;
 
         [Header("Settings")]
         public Vector2 AssetImagePosition = new Vector2(0f, 20f);
@@ -191,7 +191,7 @@ namespace Briralix.Polygon2d
 
                 if (_magicAllInActivateCoef < 0)
                 {
-                    _magicAllInActivateCoef = GetRemoteConfigValue(GameEnums.RemoteConfigs.show_magic_all_in, 0f);
+                    _magicAllInActivateCoef = GetRemoteConfigValue(GameEnums.RemoteConfigs.hat_booster_activate_percents, 0f);
                 }
 
                 return _magicAllInActivateCoef;
@@ -202,14 +202,14 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.images_count_for_hat, 0);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.images_before_show_hat_window, 0);
             }
         }
         public int GetShowCanceledUnlimitedBoostersBannerPerDay
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.special_reward_after_cancellation, 0);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.show_canceled_unlimited_boosters_banner_per_day, 0);
             }
         }
         public int GetAdsWhiteScreenTime
@@ -272,7 +272,7 @@ namespace Briralix.Polygon2d
             get
             {
                 Dictionary<GameEnums.SymbolItems, uint> boosters = new Dictionary<GameEnums.SymbolItems, uint>();
-                string rawConfig = GetRemoteConfigValue(GameEnums.RemoteConfigs.peek_multiple_reward, "");
+                string rawConfig = GetRemoteConfigValue(GameEnums.RemoteConfigs.boosters_rewarded_count, "");
                 Regex regex = new Regex(@"(\d+)(\-)(\d+)");
                 MatchCollection matchCollection = regex.Matches(rawConfig);
                 foreach (Match match in matchCollection)
@@ -295,7 +295,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.zoom_speed, 0f);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.camera_ortho_zoom_speed, 0f);
             }
         }
 
@@ -303,7 +303,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.zoom_speed_mouse, 0f);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.camera_ortho_zoom_speed_mouse, 0f);
             }
         }
 
@@ -311,7 +311,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.shift_speed, 0f);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.camera_translate_speed, 0f);
             }
         }
 
@@ -319,7 +319,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.shift_speed_mouse, 0f);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.camera_translate_speed_mouse, 0f);
             }
         }
 
@@ -329,7 +329,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                if (_numbersOpacityLight < 0) _numbersOpacityLight = GetRemoteConfigValue(GameEnums.RemoteConfigs.symbol_opacity, 0f);
+                if (_numbersOpacityLight < 0) _numbersOpacityLight = GetRemoteConfigValue(GameEnums.RemoteConfigs.numbers_opacity_light, 0f);
                 return _numbersOpacityLight;
             }
         }
@@ -340,7 +340,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                if (_numbersOpacityDark < 0) _numbersOpacityDark = GetRemoteConfigValue(GameEnums.RemoteConfigs.external_symbol_opacity, 0f);
+                if (_numbersOpacityDark < 0) _numbersOpacityDark = GetRemoteConfigValue(GameEnums.RemoteConfigs.numbers_opacity_dark, 0f);
                 return _numbersOpacityDark;
             }
         }
@@ -351,7 +351,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                if (_numbersOpacityActive < 0) _numbersOpacityActive = GetRemoteConfigValue(GameEnums.RemoteConfigs.symbol_enabled_opacity, 0f);
+                if (_numbersOpacityActive < 0) _numbersOpacityActive = GetRemoteConfigValue(GameEnums.RemoteConfigs.numbers_opacity_active, 0f);
                 return _numbersOpacityActive;
             }
         }
@@ -362,14 +362,14 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                if (_numbersOpacityWhite < 0) float.TryParse(GetRemoteConfigValue(GameEnums.RemoteConfigs.symbol_specular_size, ""), out _numbersOpacityWhite);
+                if (_numbersOpacityWhite < 0) float.TryParse(GetRemoteConfigValue(GameEnums.RemoteConfigs.numbers_opacity_white, ""), out _numbersOpacityWhite);
                 return _numbersOpacityWhite;
             }
         }
 
         public int GetDailyRewardTime()
         {
-            string value = GetRemoteConfigValue(GameEnums.RemoteConfigs.new_reward_time, "");
+            string value = GetRemoteConfigValue(GameEnums.RemoteConfigs.daily_reward_time, "");
 
             Regex rgx = new Regex(@"(\d{1,2})\:(\d{1,2})");
             if (rgx.IsMatch(value))
@@ -382,7 +382,7 @@ namespace Briralix.Polygon2d
 
         public int GetDailyRewardTimeNotification()
         {
-            string value = GetRemoteConfigValue(GameEnums.RemoteConfigs.new_reward_time_push, "");
+            string value = GetRemoteConfigValue(GameEnums.RemoteConfigs.daily_reward_notification_time, "");
 
 
             Regex rgx = new Regex(@"(\d{1,2})\:(\d{1,2})");
@@ -400,7 +400,7 @@ namespace Briralix.Polygon2d
             get
             {
                 Dictionary<GameEnums.SymbolItems, int> boosters = new Dictionary<GameEnums.SymbolItems, int>();
-                string rawConfig = GetRemoteConfigValue(GameEnums.RemoteConfigs.new_reward_type, "");
+                string rawConfig = GetRemoteConfigValue(GameEnums.RemoteConfigs.daily_reward_boosters, "");
                 Regex regex = new Regex(@"(\d+)(\-)(\d+)");
                 MatchCollection matchCollection = regex.Matches(rawConfig);
                 foreach (Match match in matchCollection)
@@ -423,7 +423,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.new_reward_count_days, 0);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.daily_reward_min_boosters, 0);
             }
         }
 
@@ -431,7 +431,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.new_reward_count_days_max, 0);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.daily_reward_max_boosters, 0);
             }
         }
 
@@ -439,7 +439,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.new_reward_boosters_per_day, 0);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.daily_reward_min_count, 0);
             }
         }
 
@@ -447,7 +447,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.new_reward_boosters_per_day_max, 0);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.daily_reward_max_count, 0);
             }
         }
 
@@ -455,7 +455,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.hightlight_pulse_count, 0);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.highlight_pulse_count, 0);
             }
         }
 
@@ -463,7 +463,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.hightlight_delay, 0f);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.highlight_delay, 0f);
             }
         }
 
@@ -479,7 +479,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetGameConfigValue(GameEnums.GameConfigs.TOP_BANNERS_PATH);
+                return GetGameConfigValue(GameEnums.GameConfigs.top_banners_path);
             }
         }
 
@@ -532,22 +532,22 @@ namespace Briralix.Polygon2d
             {
                 case GameEnums.Placements.InterGameStart_phone:
                 case GameEnums.Placements.InterGameStart_iphone:
-                    RemoteConfigs.TryGetValue(GameEnums.RemoteConfigs.interstitial_isp_phone, out adsName);
+                    RemoteConfigs.TryGetValue(GameEnums.RemoteConfigs.ads_game_start_phone_placement, out adsName);
                     break;
 
                 case GameEnums.Placements.InterGameStart_tablet:
                 case GameEnums.Placements.InterGameStart_ipad:
-                    RemoteConfigs.TryGetValue(GameEnums.RemoteConfigs.interstitial_isp_tablet, out adsName);
+                    RemoteConfigs.TryGetValue(GameEnums.RemoteConfigs.ads_game_start_tablet_placement, out adsName);
                     break;
 
                 case GameEnums.Placements.InterGameLeft_phone:
                 case GameEnums.Placements.InterGameLeft_iphone:
-                    RemoteConfigs.TryGetValue(GameEnums.RemoteConfigs.interstitial_leaving_phone, out adsName);
+                    RemoteConfigs.TryGetValue(GameEnums.RemoteConfigs.ads_game_left_phone_placement, out adsName);
                     break;
 
                 case GameEnums.Placements.InterGameLeft_tablet:
                 case GameEnums.Placements.InterGameLeft_ipad:
-                    RemoteConfigs.TryGetValue(GameEnums.RemoteConfigs.interstitial_leaving_tablet, out adsName);
+                    RemoteConfigs.TryGetValue(GameEnums.RemoteConfigs.ads_game_left_tablet_placement, out adsName);
                     break;
             }
 
@@ -616,22 +616,31 @@ namespace Briralix.Polygon2d
 
         public string GetScreenshotPath(bool userPath)
         {
-            return Path.Combine(GetGameConfigValue(GameEnums.GameConfigs.SCREENSHOT_BUNDLE), userPath ? GetGameConfigValue(GameEnums.GameConfigs.SCREENSHOT_NEW_PATH) : GetGameConfigValue(GameEnums.GameConfigs.SCREENSHOT_DEFAULT_PATH));
+            return Path.Combine(GetGameConfigValue(GameEnums.GameConfigs.screenshots_path), userPath ? GetGameConfigValue(GameEnums.GameConfigs.screenshots_user) : GetGameConfigValue(GameEnums.GameConfigs.screenshots_default));
         }
 
         public string GetBundlePath()
         {
-            return GetGameConfigValue(GameEnums.GameConfigs.BASE_BUNDLE_PATH);
+            return GetGameConfigValue(GameEnums.GameConfigs.bundle_path);
         }
 
         public string GetDataPath()
         {
-            return Path.Combine(Application.persistentDataPath, GetGameConfigValue(GameEnums.GameConfigs.DATA_PATH));
+            return Path.Combine(Application.persistentDataPath, GetGameConfigValue(GameEnums.GameConfigs.data_path));
         }
 
         public string GetSavesPath()
         {
-            return Path.Combine(Application.persistentDataPath, GetGameConfigValue(GameEnums.GameConfigs.SAVES_PATH));
+            return Path.Combine(Application.persistentDataPath, GetGameConfigValue(GameEnums.GameConfigs.saves_path));
+        }
+
+        public string GetRemoteConfigKey(GameEnums.RemoteConfigs key)
+        {
+            RemoteConfigKeys.TryGetValue(key, out var value);
+            // With no mapping, the enum name itself is the remote key, so unmapped entries still
+            // resolve.
+            if (string.IsNullOrEmpty(value)) value = key.ToString();
+            return value;
         }
 
         public string GetRemoteConfigValue(GameEnums.RemoteConfigs key, string defaultValue = "")
@@ -684,7 +693,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                return GetRemoteConfigValue(GameEnums.RemoteConfigs.min_images_to_unlock, 0);
+                return GetRemoteConfigValue(GameEnums.RemoteConfigs.complete_images_for_unlock_music, 0);
             }
         }
 

@@ -72,7 +72,7 @@ namespace Briralix.Polygon2d
 		
 		#region LocalizationDictionary
 		[Serializable]
-		public class LocalizationDictionary : SerializableDictionary<Localization.LocalizationKey, string>{ }
+		public class LocalizationDictionary : SerializableDictionary<Briralix.Localization.LocalizationKey, string>{ }
 		#endregion
 		
 		#region UserPrefsDictionary

@@ -20,6 +20,7 @@ namespace Briralix.Polygon2d
 			Container.DeclareSignal<ContinueColoringImageSignal>().OptionalSubscriber();
 			Container.DeclareSignal<ProgressImageUpdateSignal>().OptionalSubscriber();
 			Container.DeclareSignal<ScreenshotImageUpdateSignal>().OptionalSubscriber();
+			Container.DeclareSignal<OnUIImageLoadImageSignal>().OptionalSubscriber();
 		}
 	}
 }

@@ -20,7 +20,7 @@ namespace Briralix.Polygon2d
 
 			// The GDPR window is created only while the GdprShow preference is false, defaulting
 			// to false when unset.
-			if (!UserPrefsManager.GetBoolean(GameEnums.UserPrefsKeys.GdprShow, false))
+			if (!UserPrefsManager.GetBoolean(GameEnums.UserPrefsKeys.gdpr, false))
 			{
 				Container.BindInterfacesAndSelfTo<UIGdprWindow>().FromComponentInNewPrefabResource("UIGdprWindow").AsSingle().NonLazy();
 			}

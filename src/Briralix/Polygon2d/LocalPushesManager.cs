@@ -3,7 +3,7 @@ using System.IO;
 using System.Linq;
 using Newtonsoft.Json;
 using Briralix.Localization;
-using Briralix.Localization.Keys;
+using MenuKeys = Briralix.Localization.LocalizationKey;
 using UnityEngine;
 using Zenject;
 using Random = UnityEngine.Random;
@@ -203,21 +203,21 @@ namespace Briralix.Polygon2d
             if (pause)
             {
                 var currentDate = DateTime.Now;
-                var nextDate = currentDate.AddHours(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.NextSaveImageTimeMin, 0));
-                if (nextDate.TimeOfDay.Hours < int.Parse(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.NextSaveImageTimeMax, "")))
+                var nextDate = currentDate.AddHours(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.uncompleted_image_notification_min_hours, 0));
+                if (nextDate.TimeOfDay.Hours < int.Parse(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.uncompleted_image_notification_max_hours, "")))
                 {
-                    nextDate = currentDate.Date.AddHours(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.NextSaveImageTimeMax, 0));
+                    nextDate = currentDate.Date.AddHours(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.uncompleted_image_notification_max_hours, 0));
                 }
 
                 // A time in the past, on a later day or at or after the start-of-day hour is moved
                 // to tomorrow at the max hour.
                 if (nextDate < currentDate || nextDate.Date > currentDate.Date
-                    || nextDate.TimeOfDay.Hours >= _gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.NextSaveImageTimeStartDay, 0))
+                    || nextDate.TimeOfDay.Hours >= _gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.uncompleted_image_notification_delay_hours, 0))
                 {
-                    nextDate = currentDate.Date.AddDays(1).AddHours(int.Parse(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.NextSaveImageTimeMax, "")));
+                    nextDate = currentDate.Date.AddDays(1).AddHours(int.Parse(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.uncompleted_image_notification_max_hours, "")));
                 }
 
-                if (nextDate.TimeOfDay.Hours < _gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.NextSaveImageTimeStartDay, 0))
+                if (nextDate.TimeOfDay.Hours < _gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.uncompleted_image_notification_delay_hours, 0))
                 {
                     string path = Path.Combine(Application.persistentDataPath, _gameConfig.GetScreenshotPath(true),
                         LastWorkFileName);

@@ -15,6 +15,7 @@ namespace Briralix.Polygon2d
 			Container.DeclareSignal<SyncFinishSignal>().OptionalSubscriber();
 
 			Container.DeclareSignal<OpenMainTabPageSignal>().OptionalSubscriber();
+			Container.DeclareSignal<StreakFireSignal>().OptionalSubscriber();
 			
 			// Both components get new GameObjects and are built at install time.
 			Container.BindInterfacesAndSelfTo<UserReportingScript>().FromNewComponentOnNewGameObject().AsSingle().NonLazy();

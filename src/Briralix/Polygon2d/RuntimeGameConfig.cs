@@ -640,7 +640,7 @@ namespace Briralix.Polygon2d
             if (UserData.Subscriptions != null)
             {
                 SaveObject(@"UserData.save", UserData, async);
-                UserPrefsManager.SetString(GameEnums.UserPrefsKeys.LastValidPersistentDataPath, Application.persistentDataPath, true);
+                UserPrefsManager.SetString(GameEnums.UserPrefsKeys.last_assets_folder, Application.persistentDataPath, true);
             }
         }
 
@@ -691,7 +691,7 @@ namespace Briralix.Polygon2d
 
         private void SaveObject(string fileName, object obj, bool async = false)
         {
-            SaveObject(GameEnums.GameConfigs.SavesFolder, fileName, obj, async);
+            SaveObject(GameEnums.GameConfigs.data_path, fileName, obj, async);
         }
 
         private void SaveObject(GameEnums.GameConfigs path, string fileName, object obj, bool async = false)
@@ -942,9 +942,9 @@ namespace Briralix.Polygon2d
                     {
                         _userData = result;
                         
-                        if (result == null && !string.IsNullOrEmpty(UserPrefsManager.GetString(GameEnums.UserPrefsKeys.LastValidPersistentDataPath)))
+                        if (result == null && !string.IsNullOrEmpty(UserPrefsManager.GetString(GameEnums.UserPrefsKeys.last_assets_folder)))
                         {
-                            AnalyticsManager.LogLostStreamingAssets(Application.persistentDataPath, UserPrefsManager.GetString(GameEnums.UserPrefsKeys.LastValidPersistentDataPath), "UserData.save");
+                            AnalyticsManager.LogLostStreamingAssets(Application.persistentDataPath, UserPrefsManager.GetString(GameEnums.UserPrefsKeys.last_assets_folder), "UserData.save");
                         }
 
                         coroutinesCount--;
@@ -1210,7 +1210,7 @@ namespace Briralix.Polygon2d
         /// </summary>
         private IEnumerator LoadAsync<T>(string fileName, Action<T> callback, bool ignoreSaved = false) where T : class
         {
-            yield return LoadAsync<T>(GameEnums.GameConfigs.SavesFolder, fileName, callback, ignoreSaved);
+            yield return LoadAsync<T>(GameEnums.GameConfigs.data_path, fileName, callback, ignoreSaved);
         }
 
         private IEnumerator LoadAsync<T>(GameEnums.GameConfigs path, string fileName, Action<T> callback, bool ignoreSaved = false) where T : class
@@ -1285,7 +1285,7 @@ namespace Briralix.Polygon2d
                 fileName += ".save";
             
             _coroutineManager.StartCoroutine(LoadAsync<ProgressImagesLocalModel.SavedImageModel>(
-                GameEnums.GameConfigs.ProgressImages, fileName, callback));
+                GameEnums.GameConfigs.saves_path, fileName, callback));
         }
         
         public void SaveProgressImage(string fileName, ProgressImagesLocalModel.SavedImageModel image)
@@ -1293,7 +1293,7 @@ namespace Briralix.Polygon2d
             if (!fileName.EndsWith(".save"))
                 fileName += ".save";
             
-            SaveObject(GameEnums.GameConfigs.ProgressImages, fileName, image);
+            SaveObject(GameEnums.GameConfigs.saves_path, fileName, image);
         }
 
         private string GetLocalPath(GameEnums.GameConfigs path, string fileName, bool streamingPath = false, bool checkOldFolder = false)
@@ -1303,7 +1303,7 @@ namespace Briralix.Polygon2d
 
         private static string GetLocalPath(string path, string fileName, bool streamingPath = false, bool checkOldFolder = false)
         {
-            string localPath = UserPrefsManager.GetString(GameEnums.UserPrefsKeys.LastValidPersistentDataPath);
+            string localPath = UserPrefsManager.GetString(GameEnums.UserPrefsKeys.last_assets_folder);
             if (streamingPath || (!checkOldFolder))
             {
                 localPath = streamingPath ? Application.streamingAssetsPath : Application.persistentDataPath;
@@ -1324,10 +1324,10 @@ namespace Briralix.Polygon2d
             try
             {
                 if (_gameConfig != null &&
-                    Directory.Exists(GetLocalPath(GameEnums.GameConfigs.ProgressImages, string.Empty))
+                    Directory.Exists(GetLocalPath(GameEnums.GameConfigs.saves_path, string.Empty))
                 )
                 {
-                    var files = new DirectoryInfo(GetLocalPath(GameEnums.GameConfigs.ProgressImages, string.Empty))
+                    var files = new DirectoryInfo(GetLocalPath(GameEnums.GameConfigs.saves_path, string.Empty))
                         .GetFiles("*.save");
                     if (files.Length > 0)
                     {

@@ -1,4 +1,3 @@
-using Briralix.ColoringBook;
 using UnityEngine;
 
 namespace Briralix.Polygon2d

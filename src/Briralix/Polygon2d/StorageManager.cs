@@ -540,5 +540,47 @@ namespace Briralix.Polygon2d
         {
             return File.Exists(path);
         }
+
+        /// <summary>
+        /// Only the first asset name in the bundle is instantiated. By default every loaded bundle is
+        /// unloaded first, including objects already loaded from them.
+        /// </summary>
+        public static IEnumerator CreateObjectFromFile(byte[] bytes, Transform parent = null, Vector2 position = default,
+            Action<GameObject> callback = null, bool unloadedAllAssetBundles = true)
+        {
+            if (bytes != null && bytes.Length > 0)
+            {
+                if (unloadedAllAssetBundles)
+                {
+                    // Passing true also destroys assets already loaded from other bundles, so
+                    // instances that still use them can lose their content.
+                    AssetBundle.UnloadAllAssetBundles(true);
+                }
+
+                var bundle = AssetBundle.LoadFromMemoryAsync(bytes);
+                yield return bundle;
+
+                if (bundle != null && bundle.assetBundle != null)
+                {
+                    var assetLoadRequest = bundle.assetBundle.LoadAssetAsync<GameObject>(bundle.assetBundle.GetAllAssetNames()[0]);
+                    yield return assetLoadRequest;
+
+                    if (assetLoadRequest != null && assetLoadRequest.asset != null)
+                    {
+                        var obj = UnityEngine.Object.Instantiate(assetLoadRequest.asset as GameObject, position, Quaternion.identity, parent);
+                        // Unload(false) frees the bundle but keeps the new instance and its assets
+                        // alive.
+                        bundle.assetBundle.Unload(false);
+                        callback.SafeInvoke(obj);
+                        yield break;
+                    }
+                }
+            }
+
+            DebugManager.LogError("Failed CreateObjectFromFile");
+            // Every failure path reaches this line, so the callback is always invoked exactly once,
+            // with null on failure.
+            callback.SafeInvoke(null);
+        }
     }
 }

@@ -45,7 +45,7 @@ namespace Briralix.Polygon2d
                 _confirmDialog.Open(_coroutineManager, ()=> { ConfirmAllIn(rewardCallback); }, ()=> { DeclineAllIn(declineCallback); });
                 _backButtonManager.AddAction(() => { DeclineAllIn(declineCallback); }, _backObject);
             }
-            else if (!UserPrefsManager.GetBoolean(GameEnums.UserPrefsKeys.AllInReward))
+            else if (!UserPrefsManager.GetBoolean(GameEnums.UserPrefsKeys.all_in_dialog_hide))
             {
                 _blur.Activate();
                 _rewardDialog.Open(_coroutineManager, ()=> { ConfirmReward(rewardCallback); }, ()=> { DeclineReward(declineCallback); });
@@ -118,7 +118,7 @@ namespace Briralix.Polygon2d
             if (_noShowAgainToggle.isOn)
             {
                 // Stored only when ticked; unticking never clears an earlier choice.
-                UserPrefsManager.SetBoolean(GameEnums.UserPrefsKeys.AllInReward, true, true);
+                UserPrefsManager.SetBoolean(GameEnums.UserPrefsKeys.all_in_dialog_hide, true, true);
             }
         }
 

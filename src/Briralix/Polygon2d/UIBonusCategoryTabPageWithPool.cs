@@ -73,12 +73,12 @@ namespace Briralix.Polygon2d
         
         protected virtual void FindMoreClick()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
             // Nothing opens when the remote store URL is empty.
-            if (!string.IsNullOrEmpty(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.CrossTierStoreUrlId)))
+            if (!string.IsNullOrEmpty(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.find_more_link)))
             {
-                InternetManager.OpenURL(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.CrossTierStoreUrlId));
+                InternetManager.OpenURL(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.find_more_link));
             }
         }
     }

@@ -38,8 +38,8 @@ namespace Briralix.Polygon2d
 			base.Awake();
 			_rewardAdsButton.onClick.AddListener(OnRewardAdsClick);
 			_subscriptionButton.onClick.AddListener(OnSubscriptionClick);
-			onOpenBanner += OnOpenBanner;
-			onCloseBanner += OnCloseBanner;
+			OnOpen += OnOpenBanner;
+			OnClose += OnCloseBanner;
 			_rewardedScrollSnap.OnSelectionChangeEndEvent.AddListener(OnRewardSelectionChangeEndEvent);
 
 			// Puts the ad option first and highlights it at start.
@@ -109,7 +109,7 @@ namespace Briralix.Polygon2d
 		}
 		private void OnRewardAdsClick()
 		{
-			AudioManager.PlayOneShot(GameEnums.Sounds.OnButtonClick);
+			AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 			if (_adsManager.CanBoosterRewardAd())
 			{
 				AnalyticsManager.LogRewardedAdBooster(RuntimeGameConfig.ImageItemKey, _itemId.ToString(), UISymbolItem.LastColor);
@@ -151,7 +151,7 @@ namespace Briralix.Polygon2d
 		}
 		private void OnSubscriptionClick()
 		{
-			AudioManager.PlayOneShot(GameEnums.Sounds.OnButtonClick);
+			AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 			// Page 2 is shown while the paid banner is open; on cancel the menu returns to the
 			// page it opened on unless a purchase already closed it.
 			_scrollSnap.ChangePage(2);
@@ -170,7 +170,7 @@ namespace Briralix.Polygon2d
 						_scrollSnap.ChangePage(_openedPage);
 					}
 				}
-			}, GameEnums.BannerPlacements.subscription);
+			}, GameEnums.BannerPlacements.boosters);
 		}
 		private void OnOpenBanner()
 		{

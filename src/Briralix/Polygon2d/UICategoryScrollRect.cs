@@ -1,5 +1,4 @@
 using System.Collections;
-using Signals;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;

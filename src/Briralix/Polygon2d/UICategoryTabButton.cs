@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Signals;
 using Zenject;
 using Briralix.Localization;
 

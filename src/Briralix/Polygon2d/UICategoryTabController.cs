@@ -15,7 +15,7 @@ namespace Briralix.Polygon2d
         {
             public string GetName()
             {
-                if (mode != GameEnums.ImageListMode.Standard)
+                if (mode != GameEnums.ImageListMode.None)
                     return mode.ToString();
                 if (!string.IsNullOrEmpty(name))
                     return name;

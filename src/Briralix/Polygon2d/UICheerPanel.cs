@@ -42,7 +42,7 @@ namespace Briralix.Polygon2d
 				// two tweens don't fight.
 				if (_shown)
 				{
-					_tweener.Delay = _gameConfig.GetRemoteConfigValue<float>(GameEnums.RemoteConfigs.win_cheer_time);
+					_tweener.Delay = _gameConfig.GetRemoteConfigValue<float>(GameEnums.RemoteConfigs.cheer_element_time);
 					_tweener.Play(false, _coroutineManager, () =>
 					{
 						_shown = false;

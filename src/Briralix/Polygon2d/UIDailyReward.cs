@@ -34,8 +34,8 @@ namespace Briralix.Polygon2d
 
 			_getButton.onClick.AddListener(OnGetButtonClick);
 
-            OnOpenEvent += OnOpenBanner;
-            OnCloseEvent += OnCloseBanner;
+            OnOpen += OnOpenBanner;
+            OnClose += OnCloseBanner;
 		}
 
 		/// <summary>
@@ -224,16 +224,16 @@ namespace Briralix.Polygon2d
 
 		private void OnGetButtonClick()
 		{
-			AudioManager.PlayOneShot(GameEnums.Sounds.sound_btn_click);
+			AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 			// For the first three gifts the button pages to a second text the first time instead
 			// of closing.
 			if(!_nextStep && _textScrollSnap != null && _buttonTextScrollSnap != null)
 			{
-				int count = UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.INT_DAILY_REWARD_COUNT, 0);
+				int count = UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.daily_reward_count, 0);
 
 				if(count < 3)
 				{
-					UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.INT_DAILY_REWARD_COUNT, count + 1, true);
+					UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.daily_reward_count, count + 1, true);
 
 					_textScrollSnap.ChangePage(1);
 					_buttonTextScrollSnap.ChangePage(1);

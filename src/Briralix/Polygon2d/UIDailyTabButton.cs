@@ -28,7 +28,7 @@ namespace Briralix.Polygon2d
                 return;
 
             // skip if the badge for tomorrow was already seen
-            var lastDailyNotificationCheck = UserPrefsManager.GetObj<object>(GameEnums.UserPrefsKeys.LastDailyNotificationDate, null);
+            var lastDailyNotificationCheck = UserPrefsManager.GetObj<object>(GameEnums.UserPrefsKeys.daily_badge_date, null);
             // The stored value is checked as a DateTime before casting, because a missing or
             // differently typed entry must not throw.
             if (lastDailyNotificationCheck != null && lastDailyNotificationCheck is DateTime && (DateTime)lastDailyNotificationCheck == tomorrowDate)
@@ -53,7 +53,7 @@ namespace Briralix.Polygon2d
             if (_badge.activeSelf && status)
             {
                 _badge.SetActive(false);
-                UserPrefsManager.SetObj(GameEnums.UserPrefsKeys.LastDailyNotificationDate, DateTime.Today.AddDays(1), true);
+                UserPrefsManager.SetObj(GameEnums.UserPrefsKeys.daily_badge_date, DateTime.Today.AddDays(1), true);
             }
         }
     }

@@ -34,8 +34,8 @@ namespace Briralix.Polygon2d
         {
             base.Awake();
             _coloredButton.onClick.AddListener(OnColoredImageClick);
-            OnOpenBannerEvent += OnOpenBanner;
-            OnCloseBannerEvent += OnCloseBanner;
+            OnOpen += OnOpenBanner;
+            OnClose += OnCloseBanner;
         }
 
         public override void Initialize()

@@ -551,7 +551,7 @@ namespace Briralix.Polygon2d
                 }
                 else
                 {
-                    AudioManager.PlayOneShot(GameEnums.Sounds.click_big);
+                    AudioManager.PlayOneShot(GameEnums.Sounds.OpenImage);
                     RuntimeGameConfig.ImageItemKey = _imageItem.Key;
                     // Zooms the tile in place and hides lock markers while zoomed; other tiles
                     // react to the signal by zooming out.
@@ -571,7 +571,7 @@ namespace Briralix.Polygon2d
 
         protected virtual void StartColoringImage(bool forceDisableAds)
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.click_continue);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
             CheckImageForStartColoringImage(forceDisableAds);
         }
 

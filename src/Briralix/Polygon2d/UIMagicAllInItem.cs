@@ -140,7 +140,7 @@ namespace Briralix.Polygon2d
 
         protected virtual void ConfirmAllIn()
         {
-            _viewerManager.ClickAction(_symbol);
+            _viewerManager.ClickAction(_symbol, null, Vector2.zero);
         }
 
         protected virtual void DeclineAllIn()

@@ -30,7 +30,7 @@ namespace Briralix.Polygon2d
 					// With no usable remembered symbol (none, special type or finished), asks for
 					// the next symbol first; the signal's callback replaces the target before it
 					// is searched.
-					if (_oldSymbolItem == null || _oldSymbolItem.ItemType != GameEnums.SymbolTypes.Default || _oldSymbolItem.IsComplete)
+					if (_oldSymbolItem == null || _oldSymbolItem.ItemType != GameEnums.SymbolItems.Symbol || _oldSymbolItem.IsComplete)
 					{
 						_signalBus.Fire(new GetNextSymbolSignal((s) =>
 						{

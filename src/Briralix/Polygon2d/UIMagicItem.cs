@@ -111,7 +111,7 @@ namespace Briralix.Polygon2d
             {
                 if (CanUse)
                 {
-                    AudioManager.PlayOneShot(GameEnums.Sounds.UIGlow);
+                    AudioManager.PlayOneShot(GameEnums.Sounds.SelectBuster);
                     base.SelectSymbol();
                 }
                 else
@@ -173,7 +173,7 @@ namespace Briralix.Polygon2d
                         {
                             SelectSymbol();
                         }
-                    }, GameEnums.BannerPlacements.Booster);
+                    }, GameEnums.BannerPlacements.boosters);
                 }
                 else
                 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using Facebook.Unity;
-using Briralix.Polygon2d.Inventory;
 using Briralix.Localization;
 using UnityEngine;
 using Zenject;
@@ -97,7 +96,7 @@ namespace Briralix.Polygon2d
             if (popularImages.Count >= 10)
             {
                 coroutines++;
-                CreateCategoryTabPage(GameEnums.ImageListMode.Popular, LocalizationKey.popular.ToString(), popularImages, _ => coroutines--);
+                CreateCategoryTabPage(GameEnums.ImageListMode.Populars, LocalizationKey.popular.ToString(), popularImages, _ => coroutines--);
             }
 
             if (_runtimeGameConfig.Categories != null && _runtimeGameConfig.Categories.Categories != null)
@@ -267,7 +266,7 @@ namespace Briralix.Polygon2d
                 }
                 else
                 {
-                    _sceneLoader.LoadScene(GameEnums.Scenes.Progress);
+                    _sceneLoader.LoadScene(GameEnums.Scenes.Initialize);
                 }
             }
             else

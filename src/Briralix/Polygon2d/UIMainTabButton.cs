@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using UnityEngine.UI;
-using Signals;
 using Zenject;
 
 namespace Briralix.Polygon2d
@@ -36,7 +35,16 @@ namespace Briralix.Polygon2d
 
         static void OnClick()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.Tab);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
+        }
+
+        public void SetAction(Action callback)
+        {
+            _button.onClick.AddListener(() =>
+            {
+                OnClick();
+                callback();
+            });
         }
 
         public void Activate()

@@ -191,7 +191,7 @@ namespace Briralix.Polygon2d
 
         public void OpenMyWorks()
         {
-            OpenPage(GameEnums.MainMenuTabs.Works);
+            OpenPage(GameEnums.MainMenuTabs.MyWorks);
         }
 
         private bool GetPageNumber(GameEnums.MainMenuTabs tabId, ref int pageId)

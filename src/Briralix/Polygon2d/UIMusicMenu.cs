@@ -3,7 +3,7 @@ using UnityEngine.UI;
 using System.Linq;
 using System.Collections;
 using System.Collections.Generic;
-using MusicsModel;
+using static MusicsModel;
 using Zenject;
 using UnityEngine.UI.Extensions;
 using Briralix.Localization;
@@ -96,17 +96,17 @@ namespace Briralix.Polygon2d
         {
             _closeButton.onClick.AddListener(() =>
             {
-                AudioManager.PlayOneShot(GameEnums.Sounds.UITap1);
+                AudioManager.PlayOneShot(GameEnums.Sounds.Button);
                 _backButtonManager.OnClick(_backObject);
             });
             _unlockedOkButton.onClick.AddListener(() =>
             {
-                AudioManager.PlayOneShot(GameEnums.Sounds.UITap1);
+                AudioManager.PlayOneShot(GameEnums.Sounds.Button);
                 _backButtonManager.OnClick(_backUnlockedObject);
             });
             _unlockedCloseButton.onClick.AddListener(() =>
             {
-                AudioManager.PlayOneShot(GameEnums.Sounds.UITap1);
+                AudioManager.PlayOneShot(GameEnums.Sounds.Button);
                 _backButtonManager.OnClick(_backUnlockedObject);
             });
             _openAllButton.onClick.AddListener(OpenAll);
@@ -395,7 +395,7 @@ namespace Briralix.Polygon2d
 
         void OpenAll()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.UITap1);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
             AnalyticsManager.LogUnlockAllMusicTapped();
 
             // The snap moves to the banner page while it is shown and always returns to the
@@ -412,7 +412,7 @@ namespace Briralix.Polygon2d
                     }
                 }
                 _scrollSnap.ChangePage(1);
-            }, GameEnums.BannerPlacements.MusicMenu);
+            }, GameEnums.BannerPlacements.musics);
         }
 
         private void Initialize(Dictionary<string, MusicModel> items)

@@ -23,7 +23,7 @@ namespace Briralix.Polygon2d
             // The badge shows when there are news items and the config news version is above the
             // last one seen, which defaults to 0.
             if (_runtimeGameConfig.News != null && _runtimeGameConfig.News.Items.Count > 0 &&
-                _runtimeGameConfig.Versions.News > UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.NewsVersion, 0))
+                _runtimeGameConfig.Versions.News > UserPrefsManager.GetInt(GameEnums.UserPrefsKeys.last_read_news, 0))
             {
                 _badge.SetActive(true);
             }
@@ -40,7 +40,7 @@ namespace Briralix.Polygon2d
                 _badge.SetActive(false);
                 // Marks the current news version as seen, so the badge stays hidden until the
                 // version increases.
-                UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.NewsVersion, (int)_runtimeGameConfig.Versions.News, true);
+                UserPrefsManager.SetInt(GameEnums.UserPrefsKeys.last_read_news, (int)_runtimeGameConfig.Versions.News, true);
             }
         }
     }

@@ -50,7 +50,7 @@ namespace Briralix.Polygon2d
                     {
                         _loadingTexture = true;
 
-                        _fileManager.LoadCollectionPreviewTexture(_imageItem.Value.Image, GameEnums.ImageListMode.OurApps, _imageItem.Value.Image,
+                        _fileManager.LoadCollectionPreviewTexture(_imageItem.Value.Image, GameEnums.ImageListMode.OurGames, _imageItem.Value.Image,
                             result =>
                             {
                                 _loadingTexture = false;

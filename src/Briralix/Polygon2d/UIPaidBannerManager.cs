@@ -4,7 +4,6 @@ using UnityEngine.UI;
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using Briralix.Entities;
 using Briralix.Localization;
 
 namespace Briralix.Polygon2d
@@ -62,7 +61,7 @@ namespace Briralix.Polygon2d
         {
             banner.DisableWindow();
             banner.SetCloseCallback(() => {
-                AudioManager.PlayOneShot(GameEnums.Sounds.ClickButton);
+                AudioManager.PlayOneShot(GameEnums.Sounds.Button);
                 CloseBanner();
             });
             banner.SetBuyAction(BuySubscription);
@@ -85,11 +84,11 @@ namespace Briralix.Polygon2d
                     TutorialManager.Activate && 
                     _runtimeGameConfig.Configs.GetShowBannerAfterGdpr && 
                     iapManager.NonSubscriptions() && 
-                    !UserPrefsManager.GetBoolean(GameEnums.UserPrefsKeys.ShowBannerAfterGDPR))
+                    !UserPrefsManager.GetBoolean(GameEnums.UserPrefsKeys.show_after_gdpr_banner))
                 {
                     // The flag is stored before opening so the post-consent banner shows once,
                     // even if the app quits while it is open.
-                    UserPrefsManager.SetBoolean(GameEnums.UserPrefsKeys.ShowBannerAfterGDPR, true);
+                    UserPrefsManager.SetBoolean(GameEnums.UserPrefsKeys.show_after_gdpr_banner, true);
                     OpenAfterGdprBanner(_ => { }, GameEnums.BannerPlacements.after_gdpr);
                     return;
                 }

@@ -80,8 +80,8 @@ namespace Briralix.Polygon2d {
 			_rewardAdsButton.onClick.AddListener(OnRewardAdsClick);
 			_subscriptionButton.onClick.AddListener(OnSubscriptionClick);
 
-			OnBannerOpenEvent += OnOpenBanner;
-			OnBannerCloseEvent += OnCloseBanner;
+			OnOpen += OnOpenBanner;
+			OnClose += OnCloseBanner;
 			
 			_rewardedScrollSnap.OnSelectionChangeEndEvent.AddListener(OnRewardSelectionChangeEndEvent);
 
@@ -171,7 +171,7 @@ namespace Briralix.Polygon2d {
 		}
 
 		private void OnRewardAdsClick() {
-			AudioManager.PlayOneShot(GameEnums.Sounds.BUTTON);
+			AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 			if (_adsManager.CanRewardAd()) {
 				AnalyticsManager.LogRewardedImage(_imageId);
 				// The close callback is handed to the ad, and the banner closes right away.
@@ -188,7 +188,7 @@ namespace Briralix.Polygon2d {
 			if (_isDaily) {
 				// A daily picture is recorded as unlocked and stops being premium in runtime
 				// config.
-				UserPrefsManager.SetString(GameEnums.UserPrefsKeys.DAILY_IMAGE_ID, _imageId, true);
+				UserPrefsManager.SetString(GameEnums.UserPrefsKeys.lastUnlockedDailyKey, _imageId, true);
 				if (_runtimeGameConfig.Images.Images.ContainsKey(_imageId)) {
 					_runtimeGameConfig.Images.Images[_imageId].Premium = false;
 				}
@@ -197,7 +197,7 @@ namespace Briralix.Polygon2d {
 		}
 
 		private void OnSubscriptionClick() {
-			AudioManager.PlayOneShot(GameEnums.Sounds.BUTTON);
+			AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 			_scrollSnap.ChangePage(2);
 			_paidBanner.OpenBanner(result => {
 				// On success the unlock callback runs once and the banner closes. On failure the
@@ -211,7 +211,7 @@ namespace Briralix.Polygon2d {
 				} else {
 					_scrollSnap.ChangePage(_openedPage);
 				}
-			}, GameEnums.BannerPlacements.UNLOCK_IMAGE);
+			}, GameEnums.BannerPlacements.premium_image);
 		}
 
 		private void OnOpenBanner() {

@@ -41,8 +41,8 @@ namespace Briralix.Polygon2d
             _reviewCloseButton.onClick.AddListener(OnCloseRateClick);
             _contactCloseButton.onClick.AddListener(OnCloseRateClick);
             _contactButton.onClick.AddListener(OnCloseRateClick);
-            OnOpenBannerEvent += OnOpenBanner;
-            OnCloseBannerEvent += OnCloseBanner;
+            OnOpen += OnOpenBanner;
+            OnClose += OnCloseBanner;
         }
 
         private void OnOpenBanner()
@@ -121,6 +121,13 @@ namespace Briralix.Polygon2d
         {
             SetWindowStatus(_ratePanel, _rateCanvas, false);
             OnCloseClick();
+        }
+
+        private void SetWindowStatus(GameObject panel, CanvasGroup canvas, bool status)
+        {
+            panel.SetActive(status);
+            canvas.alpha = status ? 1 : 0;
+            canvas.blocksRaycasts = status;
         }
     }
 }

@@ -285,7 +285,7 @@ namespace Briralix.Polygon2d
 
         private void OnRestorePurchasesClick()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
             IAPManager.RestorePurchases();
             AnalyticsManager.LogSettingsPurchasesRestored(string.Empty, "settings");
@@ -293,10 +293,10 @@ namespace Briralix.Polygon2d
 
         private void OnShareClick()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
             NativeShare.Share(
-                _localizationManager.GetValue(LocalizationKey.LOBBY_SHARE_TEXT).ReplaceRemoteConfigValues(),
+                ILocalizationWrapper.ReplaceRemoteConfigValues(_localizationManager.GetValue(LocalizationKey.LOBBY_SHARE_TEXT)),
                 null,
                 null,
                 _localizationManager.GetValue(LocalizationKey.COMMON_MESSAGE_TITLE),
@@ -308,7 +308,7 @@ namespace Briralix.Polygon2d
 
         private void OnOurAppsButtonClick()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
             if (_runtimeGameConfig.OurGames.Links != null)
             {
@@ -319,9 +319,9 @@ namespace Briralix.Polygon2d
 
         private void OnPolicyClick()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
-            InternetManager.OpenURL(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.PrivacyPolicyUrl, ""));
+            InternetManager.OpenURL(_gameConfig.GetRemoteConfigValue(GameEnums.RemoteConfigs.link_privacy_policy, ""));
             AnalyticsManager.LogSettingsPrivacyTapped();
         }
 
@@ -331,13 +331,13 @@ namespace Briralix.Polygon2d
         /// </summary>
         private void OnTutorialClick()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
             RuntimeGameConfig.CategoryItemKey = GameEnums.ImageListMode.Tutorial.ToString();
             RuntimeGameConfig.ViewMode = GameEnums.ImageListMode.Tutorial;
             RuntimeGameConfig.ImageColoringMode = GameEnums.ImageColoringMode.Restart;
 
-			_sceneLoader.LoadViewer(_gameConfig.GetGameConfigValue(GameEnums.GameConfigs.TutorialPicture, ""), false, "settings");
+			_sceneLoader.LoadViewer(_gameConfig.GetGameConfigValue(GameEnums.GameConfigs.tutorial_image, ""), false, "settings");
             // Counts tutorial runs, so one replay from here adds 1 to a value that may already be
             // 1.
             _runtimeGameConfig.UserData.TutorialComplete++;
@@ -346,7 +346,7 @@ namespace Briralix.Polygon2d
 
 		private void OnContactUsClick()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
 			// Marks that the external support UI was opened. OnApplicationPause then brings the
 			// hidden banner back when the app resumes.
@@ -358,7 +358,7 @@ namespace Briralix.Polygon2d
 
 		private void OnHelpCenterClick()
         {
-            AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
 			_openZendesk = true;
 			_adsManager.HideBanner();
@@ -463,7 +463,7 @@ namespace Briralix.Polygon2d
 
             DebugModeManager.SetDebug(!DebugModeManager.isManualDebugBuild);
             DebugManager.LogFormat("DevelopmentMode: {0}", DebugModeManager.isManualDebugBuild);
-            _sceneLoader.LoadScene(GameEnums.Scenes.Game);
+            _sceneLoader.LoadScene(GameEnums.Scenes.Initialize);
         }
 
         /// <summary>
@@ -479,7 +479,7 @@ namespace Briralix.Polygon2d
 
             DebugManager.LogFormat("ClearCache: {0}", true);
 
-            _sceneLoader.LoadScene(GameEnums.Scenes.Game);
+            _sceneLoader.LoadScene(GameEnums.Scenes.Initialize);
             // A failed folder delete is logged and does not stop the PlayerPrefs wipe below.
             try
             {

@@ -61,7 +61,7 @@ namespace Briralix.Polygon2d
 			
 			_button.onClick.AddListener(
 				() => {
-					AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+					AudioManager.PlayOneShot(GameEnums.Sounds.Button);
                     OnButtonRightClick();
                 }
 			);
@@ -86,7 +86,7 @@ namespace Briralix.Polygon2d
 		
 		private void OnButtonRightClick()
 		{
-            AudioManager.PlayOneShot(GameEnums.Sounds.Click);
+            AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 
             // Flips between page 0 and page 1. The resulting page change event updates the state
             // and calls the callback.

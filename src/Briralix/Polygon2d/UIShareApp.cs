@@ -26,8 +26,8 @@ namespace Briralix.Polygon2d
 
 			_shareButton.onClick.AddListener(OnShareClick);
 
-			OnOpenEvent += OnOpenBanner; 
-			OnCloseEvent += OnCloseBanner;
+			OnOpen += OnOpenBanner; 
+			OnClose += OnCloseBanner;
 		}
 
 		private void OnOpenBanner()
@@ -44,7 +44,7 @@ namespace Briralix.Polygon2d
 
 		private void OnShareClick()
 		{
-			AudioManager.PlayOneShot(GameEnums.Sounds.sound_btn_click);
+			AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 			NativeShare.Share(ILocalizationWrapper.ReplaceRemoteConfigValues(_localizationManager.GetValue(LocalizationKey.share_app)), null, null, _localizationManager.GetValue(LocalizationKey.app_title), "text/html", true, "Select sharing app");
 			AnalyticsManager.LogSharingAppClick();
 		}

@@ -53,7 +53,7 @@ namespace Briralix.Polygon2d
 
         public void StopLoading()
         {
-            _loading.Stop();
+            _loading.Stop(true);
             _loading.gameObject.SetActive(false);
             _image.enabled = true;
         }

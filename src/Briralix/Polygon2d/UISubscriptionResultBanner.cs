@@ -30,8 +30,8 @@ namespace Briralix.Polygon2d {
 
 		protected override void Awake() {
 			base.Awake();
-			OnBannerOpenEvent += OnOpenBanner;
-			OnBannerCloseEvent += OnCloseBanner;
+			OnOpen += OnOpenBanner;
+			OnClose += OnCloseBanner;
 			_errorButton.onClick.AddListener(() => {
 				_backButtonManager.OnClick(_backObject);
 			});
@@ -50,8 +50,8 @@ namespace Briralix.Polygon2d {
 				DontDestroyOnLoad(gameObject);
 			}
 
-			_signals.Subscribe<OnBuySubscriptionErrorSignal>(OnBuySubscriptionError);
-			_signals.Subscribe<OnBuySubscriptionSuccessfulSignal>(OnBuySubscriptionSuccessful);
+			_signalBus.Subscribe<OnBuySubscriptionErrorSignal>(OnBuySubscriptionError);
+			_signalBus.Subscribe<OnBuySubscriptionSuccessfulSignal>(OnBuySubscriptionSuccessful);
 		}
 
 		protected void OnOpenBanner() {
@@ -106,11 +106,11 @@ namespace Briralix.Polygon2d {
 		
 
 		protected override void OnCloseClick() {
-			AudioManager.PlayOneShot(GameEnums.Sounds.BUTTON);
+			AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 			base.OnCloseClick();
 			// OnBuySubscriptionSignal fires only when the banner closes after a success.
 			if (_succcessfulPanel.activeSelf) {
-				_signals.Fire<OnBuySubscriptionSignal>();
+				_signalBus.Fire<OnBuySubscriptionSignal>();
 			}
 		}
 	}

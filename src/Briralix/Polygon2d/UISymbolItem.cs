@@ -125,7 +125,7 @@ namespace Briralix.Polygon2d
                 (_index == 0 && _tutorialManager.CheckAction(GameEnums.TutorialAction.SymbolSelect)) ||
                 (_index == 1 && _tutorialManager.CheckAction(GameEnums.TutorialAction.Symbol2Select)))
             {
-                AudioManager.PlayOneShot(GameEnums.Sounds.TapButton);
+                AudioManager.PlayOneShot(GameEnums.Sounds.SelectItem);
                 base.SelectSymbol();
             }
         }

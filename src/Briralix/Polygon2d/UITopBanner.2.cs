@@ -11,7 +11,7 @@ namespace Briralix.Polygon2d
     /// Base for top-menu banners; binds the click action once at initialization from the configured
     /// banner type.
     /// </summary>
-    public class UITopBanner : IBannerBase
+    public partial class UITopBanner : IBannerBase
     {
         [SerializeField]
         private Button _button;
@@ -71,6 +71,7 @@ namespace Briralix.Polygon2d
         {
             if (_instance == null)
                 _instance = this;
+            AwakeTopBanner();
         }
 
         /// <summary>
@@ -110,7 +111,7 @@ namespace Briralix.Polygon2d
             // added; analytics is skipped when EventId is empty.
             button.onClick.AddListener(() =>
             {
-                AudioManager.PlayOneShot(GameEnums.Sounds.CLICK);
+                AudioManager.PlayOneShot(GameEnums.Sounds.Button);
                 if (!string.IsNullOrEmpty(_bannerItem.EventId))
                 {
                     AnalyticsManager.LogTopBannerClickEvent(_bannerItem.Name, _bannerItem.EventId, _bannerItem.LinkTo);
@@ -153,7 +154,7 @@ namespace Briralix.Polygon2d
         {
             // The result callback is ignored.
             _paidBanner.OpenBanner(_bannerItem.LinkTo, _ => { },
-                GameEnums.BannerPlacements.EVENT_BUTTON);
+                GameEnums.BannerPlacements.top_banner);
         }
 
         protected virtual void UnlockImage()

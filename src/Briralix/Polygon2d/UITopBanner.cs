@@ -10,7 +10,7 @@ public class UITopBanner : Briralix.Polygon2d.UITopBanner
 
 namespace Briralix.Polygon2d
 {
-    public class UITopBanner : MonoBehaviour
+    public partial class UITopBanner
     {
         [SerializeField]
         private Color _colorDefault;
@@ -45,9 +45,6 @@ namespace Briralix.Polygon2d
         [Inject]
         private readonly SignalBus signalBus;
 
-        [Inject]
-        private readonly RuntimeGameConfig runtimeGameConfig;
-
         private Animator _animator;
 
         private float firstDelay;
@@ -56,7 +53,7 @@ namespace Briralix.Polygon2d
 
         Coroutine _moveCoroutine;
 
-        private void Awake()
+        private void AwakeTopBanner()
         {
             // The viewport's starting size is recorded so that Show can restore it every time.
             _resetSizeDelta = _bannerViewport.sizeDelta;

@@ -26,8 +26,8 @@ namespace Briralix.Polygon2d
             if (!gameObject.activeSelf)
                 return;
 
-            onOpen += OnOpenBanner;
-            onClose += OnCloseBanner;
+            OnOpen += OnOpenBanner;
+            OnClose += OnCloseBanner;
             foreach (var buyButton in _buyButtons)
             {
                 buyButton.SetAction(() =>
@@ -40,9 +40,9 @@ namespace Briralix.Polygon2d
             _paginator.onPageChange += delegate (int page, int previousPage)
             {
                 if (page == _openedPage && gameObject.activeInHierarchy)
-                    onOpen();
+                    OnOpen();
                 else if (previousPage == _openedPage)
-                    onClose();
+                    OnClose();
             };
             _activated = true;
         }

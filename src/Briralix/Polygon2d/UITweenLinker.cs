@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using UnityEngine;
 using UnityEngine.UI;
-using Signals;
 using Zenject;
 
 namespace Briralix.Polygon2d

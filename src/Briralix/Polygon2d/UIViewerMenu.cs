@@ -64,7 +64,7 @@ namespace Briralix.Polygon2d
 				}
 				_musicButton.onClick.AddListener(() =>
 				{
-					AudioManager.PlayOneShot(GameEnums.Sounds.OnButtonClick);
+					AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 					_musicMenu.Open();
 				});
 				_okButton.onClick.AddListener(() =>
@@ -73,12 +73,12 @@ namespace Briralix.Polygon2d
 					// the image is finished.
 					if (AssetImage.CheckGlobalProgress())
 					{
-						AudioManager.PlayOneShot(GameEnums.Sounds.OnWin);
+						AudioManager.PlayOneShot(GameEnums.Sounds.CompleteColoring);
 						_signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.FinishColoring));
 					}
 					else
 					{
-						AudioManager.PlayOneShot(GameEnums.Sounds.OnWin);
+						AudioManager.PlayOneShot(GameEnums.Sounds.CompleteColoring);
 						_signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.AlreadyStarted));
 					}
 				});
@@ -91,7 +91,7 @@ namespace Briralix.Polygon2d
 		}
 		private void OnBackButtonClick()
 		{
-			AudioManager.PlayOneShot(GameEnums.Sounds.OnButtonClick);
+			AudioManager.PlayOneShot(GameEnums.Sounds.Button);
 			if (_backButtonManager.HasAction(_backObject))
 			{
 				_backButtonManager.OnClick(_backObject);
@@ -122,9 +122,9 @@ namespace Briralix.Polygon2d
 				{
 					// Beginners and subscribers skip the interstitial on leaving; the scene change
 					// always runs, after the ad when one is played.
-					var adType = _gameConfig.GetRemoteConfigValue<AdsManager.InterstitialType>(GameEnums.RemoteConfigs.new_interstitial_type);
+					var adType = _gameConfig.GetRemoteConfigValue<AdsManager.InterstitialType>(GameEnums.RemoteConfigs.ads_game_left_type);
 					_adsManager.CheckAndPlayAds(true,
-						AdsManager.InterstitialPlacement.save_and_exit, adType, () => { _sceneLoader.BackToPreviousScene(); });
+						AdsManager.InterstitialPlacement.EndColoring, adType, () => { _sceneLoader.BackToPreviousScene(); });
 				}
 				else
 				{
@@ -197,7 +197,7 @@ namespace Briralix.Polygon2d
 			{
 				if (InternetManager.CheckInternetConnection())
 				{
-					_sceneLoader.LoadScene(GameEnums.Scenes.Menu);
+					_sceneLoader.LoadScene(GameEnums.Scenes.MainMenu);
 				}
 				else
 				{

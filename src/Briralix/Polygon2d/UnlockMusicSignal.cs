@@ -1,5 +1,4 @@
 using System;
-using Briralix.ColoringBook;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;

@@ -334,7 +334,7 @@ namespace Briralix.Polygon2d
             }
             else
             {
-                AudioManager.PlayOneShot(GameEnums.Sounds.Tap2);
+                AudioManager.PlayOneShot(GameEnums.Sounds.ColoringWrong);
                 _vibroManager.PlayVibroHeavy();
             }
         }
@@ -391,7 +391,7 @@ namespace Briralix.Polygon2d
                 return;
             }
 
-            AudioManager.PlayOneShot(GameEnums.Sounds.Tap1);
+            AudioManager.PlayOneShot(GameEnums.Sounds.ColoringRight);
 
             if (_vibroManager != null)
             {
@@ -402,7 +402,7 @@ namespace Briralix.Polygon2d
             switch (symbolItem.ItemType)
             {
                 case GameEnums.SymbolItems.Symbol:
-                    AudioManager.PlayOneShot(GameEnums.Sounds.Tap1);
+                    AudioManager.PlayOneShot(GameEnums.Sounds.ColoringRight);
                     // A zero position is treated as "no position given", and the current pointer
                     // position is used instead.
                     if (clickPosition == Vector2.zero)

@@ -1,0 +1,9 @@
+namespace Briralix.Polygon2d
+{
+	/// <summary>
+	/// Signal with no payload: stop the colouring replay.
+	/// </summary>
+	public class ColoringReplayStopSignal
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Briralix.Polygon2d
+{
+	/// <summary>
+	/// Signal with no payload: show a cheer line.
+	/// </summary>
+	public class OnCheerSignal
+	{
+	}
+}

@@ -1,0 +1,9 @@
+namespace Briralix.Polygon2d
+{
+	/// <summary>
+	/// Signal with no payload: play a result animation.
+	/// </summary>
+	public class PlayResultSignal
+	{
+	}
+}

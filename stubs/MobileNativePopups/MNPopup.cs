@@ -1,0 +1,128 @@
+// Stand-in for the Mobile Native Popups plugin (global MNPopup, MNRateUsPopup): a shown popup waits in Showing until a test answers it
+// (Press(buttonTitle) / Dismiss() for MNPopup; Rate() / Remind() / Decline() / Dismiss() for MNRateUsPopup), which calls the listeners the code added.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+public class MNPopup
+{
+	public static readonly List<MNPopup> Showing = new List<MNPopup>();
+
+	public readonly string Title;
+	public readonly string Message;
+	public readonly List<KeyValuePair<string, Action>> Actions = new List<KeyValuePair<string, Action>>();
+	private Action _dismissed;
+
+	public MNPopup(string title, string message)
+	{
+		Title = title;
+		Message = message;
+	}
+
+	public void AddAction(string title, Action callback)
+	{
+		Actions.Add(new KeyValuePair<string, Action>(title, callback));
+	}
+
+	public void AddDismissListener(Action callback)
+	{
+		_dismissed += callback;
+	}
+
+	public void Show()
+	{
+		Showing.Add(this);
+	}
+
+	public void Press(string buttonTitle)
+	{
+		Showing.Remove(this);
+		Actions.Find(a => a.Key == buttonTitle).Value?.Invoke();
+	}
+
+	public void Dismiss()
+	{
+		Showing.Remove(this);
+		_dismissed?.Invoke();
+	}
+}
+
+public class MNRateUsPopup
+{
+	public static readonly List<MNRateUsPopup> Showing = new List<MNRateUsPopup>();
+
+	public readonly string Title;
+	public readonly string Message;
+	public readonly string RemindButton;
+	public readonly string RateButton;
+	public readonly string DeclineButton;
+	public string AndroidAppUrl { get; private set; }
+	private Action _remind;
+	private Action _rate;
+	private Action _decline;
+	private Action _dismissed;
+
+	public MNRateUsPopup(string title, string message, string remindButton, string rateButton, string declineButton)
+	{
+		Title = title;
+		Message = message;
+		RemindButton = remindButton;
+		RateButton = rateButton;
+		DeclineButton = declineButton;
+	}
+
+	public void SetAndroidAppUrl(string url)
+	{
+		AndroidAppUrl = url;
+	}
+
+	public void AddRemindListener(Action callback)
+	{
+		_remind += callback;
+	}
+
+	public void AddRateUsListener(Action callback)
+	{
+		_rate += callback;
+	}
+
+	public void AddDeclineListener(Action callback)
+	{
+		_decline += callback;
+	}
+
+	public void AddDismissListener(Action callback)
+	{
+		_dismissed += callback;
+	}
+
+	public void Show()
+	{
+		Showing.Add(this);
+	}
+
+	public void Rate()
+	{
+		Showing.Remove(this);
+		Application.OpenURL(AndroidAppUrl);
+		_rate?.Invoke();
+	}
+
+	public void Remind()
+	{
+		Showing.Remove(this);
+		_remind?.Invoke();
+	}
+
+	public void Decline()
+	{
+		Showing.Remove(this);
+		_decline?.Invoke();
+	}
+
+	public void Dismiss()
+	{
+		Showing.Remove(this);
+		_dismissed?.Invoke();
+	}
+}
