@@ -145,7 +145,7 @@ public class InitializeManager : IInitializable
 
         //Remote configs
         RuntimeGameConfig.IsInitialized = false;
-        _runtimeGameConfig.Initialize();
+        _runtimeGameConfig.Initialize(true);
 
         yield return new WaitUntil(() => RuntimeGameConfig.IsInitialized);
 

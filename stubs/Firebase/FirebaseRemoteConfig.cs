@@ -92,7 +92,7 @@ namespace Firebase.RemoteConfig
 
 		public static ConfigValue GetValue(string key)
 		{
-			if (key != null && (_active.TryGetValue(key, out var value) || _defaults.TryGetValue(key, out value)))
+			if (_active.TryGetValue(key, out var value) || _defaults.TryGetValue(key, out value))
 			{
 				return new ConfigValue { StringValue = value };
 			}

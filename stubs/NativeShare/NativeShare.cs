@@ -16,7 +16,7 @@ public class NativeShare
 		var folder = NewFolder("native");
 		if (!string.IsNullOrEmpty(filePath))
 		{
-			File.Copy(filePath, Path.Combine(folder, Path.GetFileName(filePath)));
+			File.Copy(filePath, Path.Combine(folder, Path.GetFileName(filePath)), true);
 		}
 		File.WriteAllText(Path.Combine(folder, "share.txt"), $"subject: {subject}\nbody: {body}\nurl: {url}\nmime: {mimeType}\nchooser: {(chooser ? chooserText : "")}\n");
 	}
@@ -33,17 +33,17 @@ public class NativeShare
 
 	public static void ShareVideoFb(string filePath)
 	{
-		File.Copy(filePath, Path.Combine(NewFolder("facebook"), Path.GetFileName(filePath)));
+		File.Copy(filePath, Path.Combine(NewFolder("facebook"), Path.GetFileName(filePath)), true);
 	}
 
 	public static void ShareInstagramImage(string filePath)
 	{
-		File.Copy(filePath, Path.Combine(NewFolder("instagram"), Path.GetFileName(filePath)));
+		File.Copy(filePath, Path.Combine(NewFolder("instagram"), Path.GetFileName(filePath)), true);
 	}
 
 	public static void ShareInstagramVideo(string filePath)
 	{
-		File.Copy(filePath, Path.Combine(NewFolder("instagram"), Path.GetFileName(filePath)));
+		File.Copy(filePath, Path.Combine(NewFolder("instagram"), Path.GetFileName(filePath)), true);
 	}
 
 	private static string NewFolder(string target)

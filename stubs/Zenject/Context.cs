@@ -16,7 +16,7 @@
 //   in binding order (installer bindings first, then scene components), ITickable from then on.
 //   ITickable.Tick each frame from the context's Update; on the context's GameObject being destroyed, IDisposable.Dispose
 //   then ILateDisposable.LateDispose (reverse binding order) and the container's signal subscriptions are dropped.
-//   Objects made by FromNewComponentOnNewGameObject / FromComponentInNewPrefabResource are children of the context's GameObject.
+//   Objects made by FromNewComponentOnNewGameObject / FromComponentInNewPrefabResource are children of the project context, or scene roots.
 //   pc.Container / sc.Container expose Resolve<T>(), TryResolve<T>(), Inject(x).
 using System.Collections.Generic;
 using System.Linq;
@@ -47,7 +47,8 @@ namespace Zenject
 		{
 			var sceneComponents = sceneRoots.SelectMany(root => root.GetComponentsInChildren<MonoBehaviour>(true))
 				.Where(component => !(component is MonoInstaller) && !(component is Context)).ToList();
-			Container = new DiContainer(parentContainer, transform);
+			// As in Zenject, what a scene context creates stands at the scene root.
+			Container = new DiContainer(parentContainer, this is ProjectContext ? transform : null);
 			foreach (var installer in ScriptableObjectInstallers)
 			{
 				Container.Inject(installer);

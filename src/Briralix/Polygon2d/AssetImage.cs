@@ -372,7 +372,7 @@ namespace Briralix.Polygon2d
                                     _isSymbolUsed = true;
                                     // This forces a finished screenshot save and then opens the
                                     // premium share menu.
-                                    SaveAssetImageData(() => _signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.PremiumImage)), true);
+                                    SaveAssetImageData(() => _signalBus.Fire(new ShowSharingMenuSignal(GameEnums.SharingMenuStatus.PremiumImage)), true);
                                 }
                                 return;
                             default:
@@ -380,12 +380,12 @@ namespace Briralix.Polygon2d
                                 // already finished or was started elsewhere.
                                 if (CheckGlobalProgress() == false)
                                 {
-                                    _signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.AlreadyStarted));
+                                    _signalBus.Fire(new ShowSharingMenuSignal(GameEnums.SharingMenuStatus.AlreadyStarted));
                                     return;
                                 }
                                 else
                                 {
-                                    _signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.CompleteImage));
+                                    _signalBus.Fire(new ShowSharingMenuSignal(GameEnums.SharingMenuStatus.CompleteImage));
                                     return;
                                 }
                         }
@@ -946,7 +946,7 @@ namespace Briralix.Polygon2d
                             AudioManager.PlayOneShot(GameEnums.Sounds.Applause);
 
                             _signalBus.Fire(new PlayResultSignal());
-                            _signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.FinishColoring));
+                            _signalBus.Fire(new ShowSharingMenuSignal(GameEnums.SharingMenuStatus.FinishColoring));
                         }));
 
                         _runtimeGameConfig.SaveUserData(true);
@@ -967,7 +967,7 @@ namespace Briralix.Polygon2d
             // Any pending delayed save is cancelled and an immediate save runs in its place.
             RealtimeSaveData(0);
 
-            _signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.FinishColoring));
+            _signalBus.Fire(new ShowSharingMenuSignal(GameEnums.SharingMenuStatus.FinishColoring));
             _signalBus.Fire(new PlayResultSignal());
         }
 

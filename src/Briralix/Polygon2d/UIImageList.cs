@@ -210,7 +210,7 @@ namespace Briralix.Polygon2d
                         scrollRectEnsureVisible.CenterOnItem(target.GetComponent<RectTransform>());
                     }
                 }
-                _signalBus.Fire(new ShowWinMenuWithImageSignal(finished ? GameEnums.SharingMenuStatus.CompleteImage : GameEnums.SharingMenuStatus.AlreadyStarted, texture));
+                _signalBus.Fire(new ShowSharingMenuWithImageSignal(finished ? GameEnums.SharingMenuStatus.CompleteImage : GameEnums.SharingMenuStatus.AlreadyStarted, texture));
             }
         }
 

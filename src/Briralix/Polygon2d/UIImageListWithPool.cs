@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using JetBrains.Annotations;
 using UnityEngine;
+using UnityEngine.UI.Extensions;
 using Zenject;
 
 namespace Briralix.Polygon2d
@@ -254,7 +255,7 @@ namespace Briralix.Polygon2d
                     }
                 }
                 
-                _signalBus.Fire(new ShowWinMenuWithImageSignal(
+                _signalBus.Fire(new ShowSharingMenuWithImageSignal(
                     finished? GameEnums.SharingMenuStatus.CompleteImage : GameEnums.SharingMenuStatus.AlreadyStarted, texture));
             }
         }

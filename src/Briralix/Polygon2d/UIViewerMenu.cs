@@ -74,12 +74,12 @@ namespace Briralix.Polygon2d
 					if (AssetImage.CheckGlobalProgress())
 					{
 						AudioManager.PlayOneShot(GameEnums.Sounds.CompleteColoring);
-						_signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.FinishColoring));
+						_signalBus.Fire(new ShowSharingMenuSignal(GameEnums.SharingMenuStatus.FinishColoring));
 					}
 					else
 					{
 						AudioManager.PlayOneShot(GameEnums.Sounds.CompleteColoring);
-						_signalBus.Fire(new ShowWinMenuSignal(GameEnums.SharingMenuStatus.AlreadyStarted));
+						_signalBus.Fire(new ShowSharingMenuSignal(GameEnums.SharingMenuStatus.AlreadyStarted));
 					}
 				});
 			}

@@ -46,7 +46,11 @@ namespace UnityEngine
 		{
 			if (type == typeof(GameObject))
 			{
-				return new GameObject(Path.GetFileName(path), (SceneData)null);
+				// A blank prefab: a UI root, as the game's prefabs are.
+				GameObject prefab = new GameObject(Path.GetFileName(path), (SceneData)null);
+				prefab.AddComponent<RectTransform>();
+				prefab.AddComponent<Canvas>();
+				return prefab;
 			}
 			string file = new[] { ".json", ".txt", ".bytes" }.Select(e => Path.Combine(Folder ?? string.Empty, path + e)).FirstOrDefault(File.Exists);
 			if (Folder == null || file == null)

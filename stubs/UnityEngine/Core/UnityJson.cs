@@ -55,7 +55,14 @@ namespace UnityEngine
 			{
 				JToken token = JToken.Load(reader);
 				Object target;
-				if (token.Type != JTokenType.Object || !_references.TryGetValue((string)token["$ref"], out target))
+				if (token.Type == JTokenType.Object && token["$ref"] == null && !typeof(Component).IsAssignableFrom(objectType) && objectType != typeof(GameObject))
+				{
+					// An asset written inline (a Material, a Mesh): a new one with those values.
+					target = (Object)Activator.CreateInstance(objectType, true);
+					serializer.Populate(token.CreateReader(), target);
+					return target;
+				}
+				if (token.Type != JTokenType.Object || token["$ref"] == null || !_references.TryGetValue((string)token["$ref"], out target))
 				{
 					return null;
 				}

@@ -1,0 +1,127 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Briralix.Polygon2d;
+using GameServer;
+using UnityEngine;
+using UnityEngine.EventSystems;
+using UnityEngine.SceneManagement;
+using UnityEngine.UI;
+using Zenject;
+
+namespace Polygon2d.Host
+{
+	/// <summary>
+	/// Does the engine's part of starting the game: settings, the content server, the project
+	/// context with the project-wide installers, each scene from the table in Scenes, and frames.
+	/// </summary>
+	public class GameHost : IDisposable
+	{
+		private ContentServer _server;
+
+		public GameConfig GameConfig { get; private set; }
+
+		public void Start(string dataPath)
+		{
+			Application.persistentDataPath = Path.GetFullPath(dataPath);
+			Resources.Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+
+			GameConfig = Resources.Load<GameConfig>("GameConfig");
+			// The engine's layer settings: the game's layers, in their order.
+			foreach (var layer in GameConfig.Layers.Values)
+			{
+				LayerMask.NameToLayer(layer);
+			}
+
+			_server = new ContentServer(ContentServer.DefaultRoot, new Uri(GameConfig.DefaultServer).Port);
+
+			var gameConfigInstaller = ScriptableObject.CreateInstance<GameConfigInstaller>();
+			gameConfigInstaller.GameConfig = GameConfig;
+			var projectContext = new GameObject("ProjectContext").AddComponent<ProjectContext>();
+			projectContext.ScriptableObjectInstallers.Add(gameConfigInstaller);
+			projectContext.Install();
+
+			SceneManager.SceneBuilder = Scenes.Build;
+			SceneManager.LoadScene(GameConfig.Scenes[GameEnums.Scenes.Initialize]);
+			Frames(1);
+		}
+
+		/// <summary>Runs frames at a steady pace, so that downloads have time to answer.</summary>
+		public void Frames(int count)
+		{
+			for (int i = 0; i < count; i++)
+			{
+				EngineLoop.Frame();
+				Thread.Sleep(5);
+			}
+		}
+
+		/// <summary>Presses the active object of that name: its Button, else its click handlers.</summary>
+		public bool Click(string name)
+		{
+			var target = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(o => o.name == name && o.activeInHierarchy);
+			if (target == null)
+			{
+				return false;
+			}
+
+			var button = target.GetComponent<Button>();
+			if (button != null)
+			{
+				button.Press();
+			}
+			else
+			{
+				var eventData = new PointerEventData(EventSystem.current) { button = PointerEventData.InputButton.Left, position = target.transform.position };
+				foreach (var handler in target.GetComponents<IPointerClickHandler>())
+				{
+					handler.OnPointerClick(eventData);
+				}
+			}
+			Frames(1);
+			return true;
+		}
+
+		public void Tap(float x, float y)
+		{
+			Input.SimulateTap(new Vector2(x, y));
+			Frames(3);
+		}
+
+		/// <summary>The active scene's name, then its active objects, indented by depth.</summary>
+		public IEnumerable<string> Describe()
+		{
+			yield return "scene " + SceneManager.GetActiveScene().name;
+			var roots = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).OrderBy(t => t.name);
+			foreach (var line in roots.SelectMany(root => Describe(root, 1)))
+			{
+				yield return line;
+			}
+		}
+
+		private static IEnumerable<string> Describe(Transform transform, int depth)
+		{
+			if (!transform.gameObject.activeInHierarchy)
+			{
+				yield break;
+			}
+
+			yield return new string(' ', depth * 2) + transform.name;
+			for (int i = 0; i < transform.childCount; i++)
+			{
+				foreach (var line in Describe(transform.GetChild(i), depth + 1))
+				{
+					yield return line;
+				}
+			}
+		}
+
+		public void Dispose()
+		{
+			PlayerPrefs.Save();
+			_server?.Dispose();
+		}
+	}
+}

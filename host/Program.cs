@@ -1,0 +1,62 @@
+using System;
+using System.Globalization;
+
+namespace Polygon2d.Host
+{
+	/// <summary>
+	/// The start: `dotnet run --project host [-- data-folder]`. Reads commands that stand for the
+	/// player's touches: click &lt;object name&gt;, tap &lt;x&gt; &lt;y&gt;, frames &lt;n&gt;, scene, quit.
+	/// </summary>
+	public static class Program
+	{
+		public static int Main(string[] args)
+		{
+			using (var host = new GameHost())
+			{
+				host.Start(args.Length > 0 ? args[0] : "data");
+
+				string line;
+				while ((line = Console.ReadLine()) != null)
+				{
+					var words = line.Trim().Split(' ', 2, StringSplitOptions.RemoveEmptyEntries);
+					if (words.Length == 0)
+					{
+						continue;
+					}
+
+					switch (words[0])
+					{
+						case "click":
+							if (words.Length < 2 || !host.Click(words[1]))
+							{
+								Console.WriteLine("no active object named " + (words.Length < 2 ? "" : words[1]));
+							}
+							break;
+						case "tap":
+							var point = words.Length < 2 ? new string[0] : words[1].Split(' ');
+							if (point.Length == 2)
+							{
+								host.Tap(float.Parse(point[0], CultureInfo.InvariantCulture), float.Parse(point[1], CultureInfo.InvariantCulture));
+							}
+							break;
+						case "frames":
+							host.Frames(words.Length < 2 ? 1 : int.Parse(words[1]));
+							break;
+						case "scene":
+							foreach (var description in host.Describe())
+							{
+								Console.WriteLine(description);
+							}
+							break;
+						case "quit":
+							return 0;
+						default:
+							Console.WriteLine("commands: click <object name>, tap <x> <y>, frames <n>, scene, quit");
+							break;
+					}
+				}
+			}
+			return 0;
+		}
+	}
+}
