@@ -90,7 +90,7 @@ namespace Polygon2d.Host
 			Frames(3);
 		}
 
-		/// <summary>The active scene's name, then its active objects, indented by depth.</summary>
+		/// <summary>The active scene's name, then its active objects, indented by depth, with their texts.</summary>
 		public IEnumerable<string> Describe()
 		{
 			yield return "scene " + SceneManager.GetActiveScene().name;
@@ -108,7 +108,8 @@ namespace Polygon2d.Host
 				yield break;
 			}
 
-			yield return new string(' ', depth * 2) + transform.name;
+			var text = transform.GetComponent<Text>();
+			yield return new string(' ', depth * 2) + transform.name + (text != null && !string.IsNullOrEmpty(text.text) ? " \"" + text.text + "\"" : "");
 			for (int i = 0; i < transform.childCount; i++)
 			{
 				foreach (var line in Describe(transform.GetChild(i), depth + 1))
@@ -118,9 +119,14 @@ namespace Polygon2d.Host
 			}
 		}
 
+		/// <summary>Closes the game as the engine does: quit messages, then every object destroyed.</summary>
 		public void Dispose()
 		{
-			PlayerPrefs.Save();
+			Application.Quit();
+			foreach (var transform in UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null))
+			{
+				UnityEngine.Object.DestroyImmediate(transform.gameObject);
+			}
 			_server?.Dispose();
 		}
 	}
