@@ -58,10 +58,11 @@ namespace Polygon2d.Host
 			}
 		}
 
-		/// <summary>Presses the active object of that name: its Button, else its click handlers.</summary>
+		/// <summary>Presses the active object of that name ("name#n": the n-th of them): its Button, else its click handlers.</summary>
 		public bool Click(string name)
 		{
-			var target = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(o => o.name == name && o.activeInHierarchy);
+			var number = name.Split('#');
+			var target = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => Named(t, number[0])).Select(t => t.gameObject).Where(o => o.activeInHierarchy).Skip(number.Length > 1 ? int.Parse(number[1]) - 1 : 0).FirstOrDefault();
 			if (target == null)
 			{
 				return false;
@@ -82,6 +83,13 @@ namespace Polygon2d.Host
 			}
 			Frames(1);
 			return true;
+		}
+
+		/// <summary>A name, or a path of names ("parent/child") for an object whose name is not unique.</summary>
+		private static bool Named(Transform transform, string path)
+		{
+			var slash = path.LastIndexOf('/');
+			return slash < 0 ? transform.name == path : transform.name == path.Substring(slash + 1) && transform.parent != null && Named(transform.parent, path.Substring(0, slash));
 		}
 
 		public void Tap(float x, float y)

@@ -85,7 +85,7 @@ namespace Briralix.Polygon2d
                 var targetPixels = _targetPixels;
                 for (int watermarkY = _watermarkHeight - 1, targetY = _watermarkHeight - 1; watermarkY >= 0; watermarkY--, targetY--)
                 {
-                    for (int watermarkX = _watermarkWidth - 1, targetX = target.width; watermarkX >= 0; watermarkX--, targetX--)
+                    for (int watermarkX = _watermarkWidth - 1, targetX = target.width - 1; watermarkX >= 0; watermarkX--, targetX--)
                     {
                         var targetPoint = targetY * target.width + targetX;
                         var watermarkPoint = watermarkY * _watermarkWidth + watermarkX;

@@ -13,7 +13,7 @@ namespace UnityEngine
 {
 	internal static class Cloner
 	{
-		private const int PlaceholderDepth = 2;
+		private const int PlaceholderDepth = 3;
 		private static readonly Dictionary<(Type, bool), FieldInfo[]> s_fields = new Dictionary<(Type, bool), FieldInfo[]>();
 		private static readonly Type[] s_engineBases = { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject), typeof(Transform), typeof(RectTransform) };
 
@@ -275,7 +275,7 @@ namespace UnityEngine
 			return instance;
 		}
 
-		// An abstract engine type (e.g. MaskableGraphic) stands for its first concrete subclass by name (e.g. Image).
+		// An abstract type (e.g. MaskableGraphic) stands for its first concrete subclass by name in its own assembly (e.g. Image).
 		internal static Type Concrete(Type type)
 		{
 			if (type.ContainsGenericParameters || type.IsInterface)
@@ -286,7 +286,7 @@ namespace UnityEngine
 			{
 				return type;
 			}
-			return type.Assembly != typeof(Object).Assembly ? null : type.Assembly.GetTypes()
+			return type.Assembly.GetTypes()
 				.Where(t => type.IsAssignableFrom(t) && !t.IsAbstract && !t.ContainsGenericParameters && t.GetConstructor(Type.EmptyTypes) != null)
 				.OrderBy(t => t.Name).FirstOrDefault();
 		}

@@ -1,5 +1,6 @@
-// Stand-in for the Unity engine (UnityEngine): Resources. A GameObject path gives a blank placeholder prefab (a template
-// outside any scene, named after the path); other assets come from files under Resources.Folder (set by the host):
+// Stand-in for the Unity engine (UnityEngine): Resources. A GameObject path gives the prefab in <path>.prefab.json under
+// Resources.Folder (the AssetBundle stand-in's JSON form, its root object named after the path) if there is one, else a
+// blank placeholder prefab (a template outside any scene, named after the path); other assets come from files under Resources.Folder (set by the host):
 // a ScriptableObject from <path>.json (serialized fields), a type with a string constructor (e.g. TextAsset) from
 // <path>.json/.txt/.bytes; otherwise null.
 using System;
@@ -46,6 +47,13 @@ namespace UnityEngine
 		{
 			if (type == typeof(GameObject))
 			{
+				string prefabFile = Path.Combine(Folder ?? string.Empty, path + ".prefab.json");
+				if (Folder != null && File.Exists(prefabFile))
+				{
+					AssetBundle bundle = AssetBundle.LoadFromMemory(File.ReadAllBytes(prefabFile));
+					bundle.Unload(false);
+					return bundle.LoadAsset(Path.GetFileName(path));
+				}
 				// A blank prefab: a UI root, as the game's prefabs are.
 				GameObject prefab = new GameObject(Path.GetFileName(path), (SceneData)null);
 				prefab.AddComponent<RectTransform>();

@@ -1,5 +1,6 @@
 // Stand-in for the Unity engine (UnityEngine): reading serialized engine data from JSON (the form used by Resources
-// assets and AssetBundle prefabs): [SerializeField] fields count as members, {"$ref": id} names another object.
+// assets and AssetBundle prefabs): [SerializeField] fields count as members, {"$ref": id} names another object, a texture
+// written inline may name its image file under Resources.Folder ({"file": "Watermark.png"}).
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -60,6 +61,10 @@ namespace UnityEngine
 					// An asset written inline (a Material, a Mesh): a new one with those values.
 					target = (Object)Activator.CreateInstance(objectType, true);
 					serializer.Populate(token.CreateReader(), target);
+					if (target is Texture2D texture && token["file"] != null)
+					{
+						texture.LoadImage(System.IO.File.ReadAllBytes(System.IO.Path.Combine(Resources.Folder, (string)token["file"])));
+					}
 					return target;
 				}
 				if (token.Type != JTokenType.Object || token["$ref"] == null || !_references.TryGetValue((string)token["$ref"], out target))

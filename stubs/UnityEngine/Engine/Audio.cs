@@ -1,4 +1,5 @@
-// Stand-in for the Unity engine (UnityEngine): AudioClip, AudioSource (playing state kept against the clip length and Time; no sound), AudioListener and AudioType.
+// Stand-in for the Unity engine (UnityEngine): AudioClip, AudioSource (playing state kept against the clip length and Time; no sound;
+// Play, Stop and PlayOneShot are logged with the clip's name), AudioListener and AudioType.
 namespace UnityEngine
 {
 	public enum AudioType
@@ -54,6 +55,7 @@ namespace UnityEngine
 
 		public void Play()
 		{
+			Debug.Log("AudioSource.Play: " + (clip == null ? "none" : clip.name));
 			_playing = true;
 			_pausedAt = -1f;
 			_startTime = Time.unscaledTime;
@@ -61,6 +63,7 @@ namespace UnityEngine
 
 		public void Stop()
 		{
+			Debug.Log("AudioSource.Stop: " + (clip == null ? "none" : clip.name));
 			_playing = false;
 			_pausedAt = -1f;
 		}
@@ -82,6 +85,7 @@ namespace UnityEngine
 
 		public void PlayOneShot(AudioClip clip, float volumeScale = 1f)
 		{
+			Debug.Log("AudioSource.PlayOneShot: " + clip.name);
 			oneShotCount++;
 		}
 	}
