@@ -98,6 +98,13 @@ namespace Polygon2d.Host
 			Frames(3);
 		}
 
+		/// <summary>Fingers down at the first points, moved over 10 frames to the second ones, lifted (a drag, a pinch).</summary>
+		public void Touch(Vector2[] from, Vector2[] to)
+		{
+			Input.SimulateTouches(from, to, 10);
+			Frames(13);
+		}
+
 		/// <summary>The active scene's name, then its active objects, indented by depth, with their texts.</summary>
 		public IEnumerable<string> Describe()
 		{

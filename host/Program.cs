@@ -1,11 +1,12 @@
 using System;
 using System.Globalization;
+using System.Linq;
 
 namespace Polygon2d.Host
 {
 	/// <summary>
 	/// The start: `dotnet run --project host [-- data-folder]`. Reads commands that stand for the
-	/// player's touches: click &lt;object name&gt;, tap &lt;x&gt; &lt;y&gt;, frames &lt;n&gt;, scene, quit.
+	/// player's touches: click &lt;object name&gt;, tap &lt;x&gt; &lt;y&gt;, drag, pinch, key &lt;key&gt;, frames &lt;n&gt;, scene, quit.
 	/// </summary>
 	public static class Program
 	{
@@ -39,6 +40,18 @@ namespace Polygon2d.Host
 								host.Tap(float.Parse(point[0], CultureInfo.InvariantCulture), float.Parse(point[1], CultureInfo.InvariantCulture));
 							}
 							break;
+						case "drag":
+						case "pinch":
+							// drag x0 y0 x1 y1; pinch with two fingers: ax0 ay0 bx0 by0 ax1 ay1 bx1 by1 (from, then to).
+							var v = words[1].Split(' ').Select(n => float.Parse(n, CultureInfo.InvariantCulture)).ToArray();
+							var points = Enumerable.Range(0, v.Length / 2).Select(i => new UnityEngine.Vector2(v[2 * i], v[2 * i + 1])).ToArray();
+							host.Touch(points.Take(points.Length / 2).ToArray(), points.Skip(points.Length / 2).ToArray());
+							break;
+						case "key":
+							// key <KeyCode>, e.g. key Escape: the device's back button.
+							UnityEngine.Input.SimulateKeyDown((UnityEngine.KeyCode)Enum.Parse(typeof(UnityEngine.KeyCode), words[1]));
+							host.Frames(3);
+							break;
 						case "frames":
 							host.Frames(words.Length < 2 ? 1 : int.Parse(words[1]));
 							break;
@@ -51,7 +64,7 @@ namespace Polygon2d.Host
 						case "quit":
 							return 0;
 						default:
-							Console.WriteLine("commands: click <object name>, tap <x> <y>, frames <n>, scene, quit");
+							Console.WriteLine("commands: click <object name>, tap <x> <y>, drag <x0 y0 x1 y1>, pinch <ax0 ay0 bx0 by0 ax1 ay1 bx1 by1>, key <key>, frames <n>, scene, quit");
 							break;
 					}
 				}

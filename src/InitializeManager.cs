@@ -145,11 +145,9 @@ public class InitializeManager : IInitializable
 
         //Remote configs
         RuntimeGameConfig.IsInitialized = false;
-UnityEngine.Debug.Log("J1DEBUG before load tutorial=" + _runtimeGameConfig.UserData.TutorialComplete);
         _runtimeGameConfig.Initialize(true);
 
         yield return new WaitUntil(() => RuntimeGameConfig.IsInitialized);
-UnityEngine.Debug.Log("J1DEBUG after load tutorial=" + _runtimeGameConfig.UserData.TutorialComplete + " " + Application.persistentDataPath);
 
         if (_gdprWindow != null && !UserPrefsManager.GetBoolean(UserPrefsKeys.gdpr))
         {
@@ -196,7 +194,6 @@ UnityEngine.Debug.Log("J1DEBUG after load tutorial=" + _runtimeGameConfig.UserDa
 
         //Prepare for load scenes
         yield return new WaitUntil(() => _gdprInitialize);
-UnityEngine.Debug.Log("J1DEBUG tutorial=" + _runtimeGameConfig.UserData.TutorialComplete + " progress=" + (_runtimeGameConfig.ProgressImagesGlobal.Images == null ? -1 : _runtimeGameConfig.ProgressImagesGlobal.Images.Count));
         // A user with a finished tutorial or any saved progress image counts as returning and goes
         // to the list.
         if (_runtimeGameConfig.UserData.TutorialComplete > 0 ||

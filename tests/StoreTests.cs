@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using Briralix.Polygon2d;
 using Polygon2d.Host;
+using UnityEngine;
 using UnityEngine.Purchasing;
 using Xunit;
 
@@ -35,52 +36,88 @@ namespace Polygon2d.Tests
 	public class PaidStoreTests
 	{
 		[Fact]
-		public void ARefusedPurchaseShowsTheErrorAndAPurchaseMadeToSucceedTurnsOnTheSubscription()
+		public void OfflineRefusedUnknownAndSucceededPurchasesThenRestore()
 		{
-			var data = Path.Combine(Path.GetTempPath(), "polygon2d-test-" + Guid.NewGuid().ToString("N"));
-			using (GameRun.Lock())
+			using (var game = new GameRun())
 			{
-				var host = new GameHost();
-				try
+				// A first start that loads the content (paid items included) and stops at the consent window.
+				game.Run("frames 60");
+				using (GameRun.Lock())
 				{
-					StoreStandIn.FailureReason = PurchaseFailureReason.PaymentDeclined;
-					host.Start(data);
-					host.Frames(60);
-					host.Click("acceptWelcomeButton");
-					host.Frames(150);
+					var host = new GameHost();
+					try
+					{
+						// No connection at this start: the store is not reached, the banner's buy buttons wait for it.
+						StoreStandIn.FailureReason = PurchaseFailureReason.PaymentDeclined;
+						Application.internetReachability = NetworkReachability.NotReachable;
+						host.Start(game.DataPath);
+						host.Frames(60);
+						host.Click("acceptWelcomeButton");
+						host.Frames(150);
+						host.Click("openAllButton");
+						host.Frames(30);
+						Assert.False(Button("paidMonthButton").interactable);
+						host.Click("CloseButton");
+						Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+						host.Frames(160);
+						Assert.True(Button("paidMonthButton").interactable);
 
-					Assert.True(host.Click("openAllButton"));
-					host.Frames(30);
-					Assert.True(host.Click("paidMonthButton"));
-					host.Frames(60);
-					var refused = string.Join("\n", host.Describe());
-					Assert.Contains("errorPanel", refused);
-					Assert.DoesNotContain("succcessfulPanel", refused);
-					Assert.False(IAPManager.Instance.HasSubscription());
-					Assert.Contains("nameText \"Locked\"", refused);
-					host.Click("errorButton");
-					host.Frames(30);
+						// Refused by the store: the error result, nothing unlocked.
+						Buy(host, "paidMonthButton");
+						var refused = string.Join("\n", host.Describe());
+						Assert.Contains("errorPanel", refused);
+						Assert.DoesNotContain("succcessfulPanel", refused);
+						Assert.Contains("nameText \"Locked\"", refused);
+						Assert.False(IAPManager.Instance.HasSubscription());
+						host.Click("errorButton");
 
-					StoreStandIn.SucceedNextPurchase("subscription_month");
-					Assert.True(host.Click("openAllButton"));
-					host.Frames(30);
-					Assert.True(host.Click("paidMonthButton"));
-					host.Frames(60);
-					var bought = string.Join("\n", host.Describe());
-					Assert.Contains("succcessfulPanel", bought);
-					Assert.DoesNotContain("errorPanel", bought);
-					Assert.True(IAPManager.Instance.HasSubscription());
-					host.Click("successfulButton");
-					host.Frames(30);
-					Assert.DoesNotContain("nameText \"Locked\"", string.Join("\n", host.Describe()));
-				}
-				finally
-				{
-					host.Dispose();
-					StoreStandIn.FailureReason = PurchaseFailureReason.UserCancelled;
-					Directory.Delete(data, true);
+						// A product id the store does not know (the paid items changed since the store started): nothing is bought.
+						var year = RuntimeGameConfig.Instance.PaidItems.Items["subscription_year"].StoreId;
+						year.Android = "subscription_unknown";
+						StoreStandIn.SucceedNextPurchase("subscription_unknown");
+						Buy(host, "paidYearButton");
+						Assert.DoesNotContain("succcessfulPanel", string.Join("\n", host.Describe()));
+						year.Android = "subscription_year";
+						host.Click("CloseButton");
+
+						// Made to succeed by this test: the success result, then the subscription unlocks the music.
+						StoreStandIn.SucceedNextPurchase("subscription_month");
+						Buy(host, "paidMonthButton");
+						var bought = string.Join("\n", host.Describe());
+						Assert.Contains("succcessfulPanel", bought);
+						Assert.DoesNotContain("errorPanel", bought);
+						Assert.True(IAPManager.Instance.HasSubscription());
+						host.Click("successfulButton");
+						host.Frames(30);
+						Assert.DoesNotContain("nameText \"Locked\"", string.Join("\n", host.Describe()));
+
+						// Restore: with the local record gone, the store's receipt gives the subscription back.
+						RuntimeGameConfig.Instance.Subscriptions.Clear();
+						IAPManager.RestorePurchases();
+						Assert.True(IAPManager.Instance.HasSubscription());
+						Assert.True(RuntimeGameConfig.Instance.Subscriptions["restore"].Time > TimeSpan.FromDays(27).TotalSeconds);
+					}
+					finally
+					{
+						host.Dispose();
+						StoreStandIn.FailureReason = PurchaseFailureReason.UserCancelled;
+						Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+					}
 				}
 			}
+		}
+
+		private static UnityEngine.UI.Button Button(string name)
+		{
+			return UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().First(b => b.name == name);
+		}
+
+		private static void Buy(GameHost host, string button)
+		{
+			host.Click("openAllButton");
+			host.Frames(30);
+			Assert.True(host.Click(button));
+			host.Frames(60);
 		}
 	}
 }

@@ -1,5 +1,6 @@
-// Stand-in for Google Play Games (GooglePlayGames, GooglePlayGames.BasicApi): the platform signs in as a local player; saved games are kept as
-// JSON files (description, played time, data in base64) under Application.persistentDataPath/savedgames.
+// Stand-in for Google Play Games (GooglePlayGames, GooglePlayGames.BasicApi): the platform signs in as a local player, unless the player
+// refuses (environment variable PLAY_GAMES_SIGN_IN=refused on the device); saved games are kept as JSON files (description, played time,
+// data in base64) under Application.persistentDataPath/savedgames.
 using GooglePlayGames.BasicApi;
 using GooglePlayGames.BasicApi.SavedGame;
 using UnityEngine;
@@ -18,7 +19,18 @@ namespace GooglePlayGames
 
 		public static PlayGamesPlatform Instance => _instance ??= new PlayGamesPlatform(PlayGamesClientConfiguration.DefaultConfiguration);
 
-		public ILocalUser localUser { get; } = new LocalUser();
+		public ILocalUser localUser { get; } = new PlayerUser();
+
+		private class PlayerUser : ILocalUser
+		{
+			public bool authenticated { get; private set; }
+
+			public void Authenticate(System.Action<bool> callback)
+			{
+				authenticated = System.Environment.GetEnvironmentVariable("PLAY_GAMES_SIGN_IN") != "refused";
+				callback?.Invoke(authenticated);
+			}
+		}
 
 		public ISavedGameClient SavedGame => _configuration.IsSavedGamesEnabled ? _savedGame : null;
 

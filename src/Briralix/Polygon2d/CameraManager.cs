@@ -149,10 +149,13 @@ namespace Briralix.Polygon2d
 
         /// <summary>
         /// Advances linearly at speed per second from the current pinch zoom, clamping at the
-        /// target; starting at the target ends at once.
+        /// target; starting at the target ends on the next frame.
         /// </summary>
         private IEnumerator PreviewZoomCoroutine(bool zoomin, float finishValue, float speed, float coef)
         {
+            // One frame first: a zoom already at its target would end inside StartCoroutine, and OnZooming would then
+            // keep the finished handle, so PreviewZoomingCoroutine waited for ever.
+            yield return null;
             if (speed < 0)
                 speed = _previewZoomingSpeed;
             speed *= coef;

@@ -640,7 +640,6 @@ namespace Briralix.Polygon2d
             if (UserData.Subscriptions != null)
             {
                 SaveObject(@"UserData.save", UserData, async);
-System.Console.WriteLine("J1DEBUG save userdata " + UserData.TutorialComplete + " async=" + async + " " + System.Environment.StackTrace.Split('\n')[3]);
                 UserPrefsManager.SetString(GameEnums.UserPrefsKeys.last_assets_folder, Application.persistentDataPath, true);
             }
         }
@@ -942,7 +941,6 @@ System.Console.WriteLine("J1DEBUG save userdata " + UserData.TutorialComplete + 
                     (UserDataModel result) =>
                     {
                         _userData = result;
-UnityEngine.Debug.Log("J1DEBUG userdata cb " + (result == null ? "null" : result.TutorialComplete.ToString()));
                         
                         if (result == null && !string.IsNullOrEmpty(UserPrefsManager.GetString(GameEnums.UserPrefsKeys.last_assets_folder)))
                         {
@@ -1197,7 +1195,6 @@ UnityEngine.Debug.Log("J1DEBUG userdata cb " + (result == null ? "null" : result
                     }
                     catch (Exception e)
                     {
-System.Console.WriteLine("J1DEBUG " + e);
                         DebugManager.LogExceptionFormat(e, "{0}\r\n{1}", localPath, e.Message);
                     }
                 });

@@ -12,6 +12,7 @@ namespace Briralix.Polygon2d
     {
         [Inject] private readonly GameConfig _gameConfig;
         [Inject] private readonly UITutorialMenu _tutorialMenu;
+        [Inject] private readonly SignalBus _signalBus;
 
         private int _step;
 
@@ -30,6 +31,11 @@ namespace Briralix.Polygon2d
             }
 
             _step++;
+            // The tutorial hands over one of the booster it shows (the boosters start empty in the tutorial).
+            if (action == GameEnums.TutorialAction.MagicWardSelect || action == GameEnums.TutorialAction.AllInSelect)
+            {
+                _signalBus.Fire(new AddMagicItemSignal(action == GameEnums.TutorialAction.MagicWardSelect ? GameEnums.SymbolItems.MagicWand : GameEnums.SymbolItems.AllIn, 1));
+            }
             _tutorialMenu.NextAction(_step);
             AnalyticsManager.LogTutorialStep(Time.timeSinceLevelLoad, _step, action.ToString());
             if (_step == _gameConfig.TutorialActions.Count)

@@ -102,6 +102,7 @@ namespace Briralix.Polygon2d
             _scrollSnap.gameObject.SetActive(false);
 
             _signalBus.Subscribe<OpenMainTabPageSignal>(OpenPage);
+            _signalBus.Subscribe<OpenMyWorksFromNotificationSignal>(OpenMyWorks);
         }
 
         private void AddPage(UIMainTabPage page, UIMainTabButton button, Action tappedAction, Action openedAction = null)

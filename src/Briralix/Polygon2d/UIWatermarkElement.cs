@@ -82,7 +82,7 @@ namespace Briralix.Polygon2d
                 // they stay until Clear.
                 _targetPixels = target.GetPixels32();
 
-                var targetPixels = _targetPixels;
+                var targetPixels = target.GetPixels32();
                 for (int watermarkY = _watermarkHeight - 1, targetY = _watermarkHeight - 1; watermarkY >= 0; watermarkY--, targetY--)
                 {
                     for (int watermarkX = _watermarkWidth - 1, targetX = target.width - 1; watermarkX >= 0; watermarkX--, targetX--)

@@ -13,7 +13,7 @@ namespace UnityEngine
 {
 	internal static class Cloner
 	{
-		private const int PlaceholderDepth = 3;
+		private const int PlaceholderDepth = 6;
 		private static readonly Dictionary<(Type, bool), FieldInfo[]> s_fields = new Dictionary<(Type, bool), FieldInfo[]>();
 		private static readonly Type[] s_engineBases = { typeof(Object), typeof(Component), typeof(Behaviour), typeof(MonoBehaviour), typeof(ScriptableObject), typeof(Transform), typeof(RectTransform) };
 
@@ -256,9 +256,10 @@ namespace UnityEngine
 			{
 				return Concrete(type) == null ? null : Placeholder(owner, name, Concrete(type), depth);
 			}
+			// A texture is left empty, as scenes leave the RawImages that the code loads pictures into.
 			if (typeof(Object).IsAssignableFrom(type))
 			{
-				if (type.IsAbstract || typeof(ScriptableObject).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes) == null)
+				if (type.IsAbstract || typeof(ScriptableObject).IsAssignableFrom(type) || typeof(Texture).IsAssignableFrom(type) || type.GetConstructor(Type.EmptyTypes) == null)
 				{
 					return null;
 				}

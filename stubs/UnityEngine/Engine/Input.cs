@@ -1,7 +1,10 @@
 // Stand-in for the Unity engine (UnityEngine): Input, Touch, TouchPhase and KeyCode. The host feeds it: Input.SimulateTap(screenPos) touches the
 // screen on the next frame (touch Began and mouse button down) and lifts on the frame after (touch Ended, mouse button up);
-// Input.SimulateKeyDown(key) presses a key for one frame. State advances in EngineLoop.BeforeUpdate.
+// Input.SimulateTouches(from, to, steps) puts one finger per point down, moves them to `to` over `steps` frames (touch Moved) and
+// lifts them (a drag, or with two fingers a pinch); the mouse follows the first finger. Input.SimulateKeyDown(key) presses a key
+// for one frame. State advances in EngineLoop.BeforeUpdate.
 using System.Collections.Generic;
+using System.Linq;
 
 namespace UnityEngine
 {
@@ -28,7 +31,7 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		private static readonly Queue<Vector2> _pendingTaps = new Queue<Vector2>();
+		private static readonly Queue<Touch[]> _pendingFrames = new Queue<Touch[]>();
 		private static readonly Queue<KeyCode> _pendingKeys = new Queue<KeyCode>();
 		private static readonly List<Touch> _touches = new List<Touch>();
 		private static bool _mouseHeld;
@@ -57,7 +60,18 @@ namespace UnityEngine
 
 		public static void SimulateTap(Vector2 screenPos)
 		{
-			_pendingTaps.Enqueue(screenPos);
+			SimulateTouches(new[] { screenPos }, new[] { screenPos }, 0);
+		}
+
+		public static void SimulateTouches(Vector2[] from, Vector2[] to, int steps)
+		{
+			_pendingFrames.Enqueue(from.Select(p => new Touch { position = p, phase = TouchPhase.Began }).ToArray());
+			for (int step = 1; step <= steps; step++)
+			{
+				_pendingFrames.Enqueue(from.Select((p, i) => new Touch { position = Vector2.Lerp(p, to[i], (float)step / steps), phase = TouchPhase.Moved }).ToArray());
+			}
+			_pendingFrames.Enqueue(to.Select(p => new Touch { position = p, phase = TouchPhase.Ended }).ToArray());
+			_pendingFrames.Enqueue(new Touch[0]);
 		}
 
 		public static void SimulateKeyDown(KeyCode key)
@@ -67,32 +81,18 @@ namespace UnityEngine
 
 		private static void Advance()
 		{
-			_mouseDown = false;
-			_mouseUp = false;
 			_keyDown = _pendingKeys.Count > 0 ? _pendingKeys.Dequeue() : KeyCode.None;
+			_touches.Clear();
+			if (_pendingFrames.Count > 0)
+			{
+				_touches.AddRange(_pendingFrames.Dequeue());
+			}
+			_mouseDown = _touches.Count > 0 && _touches[0].phase == TouchPhase.Began;
+			_mouseUp = _touches.Count > 0 && _touches[0].phase == TouchPhase.Ended;
+			_mouseHeld = _touches.Count > 0 && !_mouseUp;
 			if (_touches.Count > 0)
 			{
-				if (_touches[0].phase == TouchPhase.Ended)
-				{
-					_touches.Clear();
-				}
-				else
-				{
-					Touch touch = _touches[0];
-					touch.phase = TouchPhase.Ended;
-					_touches[0] = touch;
-					_mouseHeld = false;
-					_mouseUp = true;
-					return;
-				}
-			}
-			if (_pendingTaps.Count > 0)
-			{
-				Vector2 position = _pendingTaps.Dequeue();
-				_touches.Add(new Touch { position = position, phase = TouchPhase.Began });
-				mousePosition = position;
-				_mouseHeld = true;
-				_mouseDown = true;
+				mousePosition = _touches[0].position;
 			}
 		}
 
