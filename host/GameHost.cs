@@ -92,6 +92,16 @@ namespace Polygon2d.Host
 			return slash < 0 ? transform.name == path : transform.name == path.Substring(slash + 1) && transform.parent != null && Named(transform.parent, path.Substring(0, slash));
 		}
 
+		/// <summary>The app goes to the background (true) or comes back: OnApplicationPause on the active behaviours, as the engine sends it.</summary>
+		public void Pause(bool paused)
+		{
+			foreach (var behaviour in UnityEngine.Object.FindObjectsOfType<MonoBehaviour>())
+			{
+				behaviour.GetType().GetMethod("OnApplicationPause", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.NonPublic)?.Invoke(behaviour, new object[] { paused });
+			}
+			Frames(1);
+		}
+
 		public void Tap(float x, float y)
 		{
 			Input.SimulateTap(new Vector2(x, y));

@@ -6,7 +6,7 @@ namespace Polygon2d.Host
 {
 	/// <summary>
 	/// The start: `dotnet run --project host [-- data-folder]`. Reads commands that stand for the
-	/// player's touches: click &lt;object name&gt;, tap &lt;x&gt; &lt;y&gt;, drag, pinch, key &lt;key&gt;, frames &lt;n&gt;, scene, quit.
+	/// player's touches: click &lt;object name&gt;, tap &lt;x&gt; &lt;y&gt;, drag, pinch, key &lt;key&gt;, pause, resume, frames &lt;n&gt;, scene, quit.
 	/// </summary>
 	public static class Program
 	{
@@ -47,10 +47,19 @@ namespace Polygon2d.Host
 							var points = Enumerable.Range(0, v.Length / 2).Select(i => new UnityEngine.Vector2(v[2 * i], v[2 * i + 1])).ToArray();
 							host.Touch(points.Take(points.Length / 2).ToArray(), points.Skip(points.Length / 2).ToArray());
 							break;
+						case "network":
+							// network off|on: the device loses or finds its connection.
+							UnityEngine.Application.internetReachability = words.Length > 1 && words[1] == "off" ? UnityEngine.NetworkReachability.NotReachable : UnityEngine.NetworkReachability.ReachableViaLocalAreaNetwork;
+							break;
 						case "key":
 							// key <KeyCode>, e.g. key Escape: the device's back button.
 							UnityEngine.Input.SimulateKeyDown((UnityEngine.KeyCode)Enum.Parse(typeof(UnityEngine.KeyCode), words[1]));
 							host.Frames(3);
+							break;
+						case "pause":
+						case "resume":
+							// The app goes to the background and comes back.
+							host.Pause(words[0] == "pause");
 							break;
 						case "frames":
 							host.Frames(words.Length < 2 ? 1 : int.Parse(words[1]));
@@ -64,7 +73,7 @@ namespace Polygon2d.Host
 						case "quit":
 							return 0;
 						default:
-							Console.WriteLine("commands: click <object name>, tap <x> <y>, drag <x0 y0 x1 y1>, pinch <ax0 ay0 bx0 by0 ax1 ay1 bx1 by1>, key <key>, frames <n>, scene, quit");
+							Console.WriteLine("commands: click <object name>, tap <x> <y>, drag <x0 y0 x1 y1>, pinch <ax0 ay0 bx0 by0 ax1 ay1 bx1 by1>, key <key>, pause, resume, frames <n>, scene, quit");
 							break;
 					}
 				}

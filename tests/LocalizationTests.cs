@@ -43,6 +43,27 @@ namespace Polygon2d.Tests
 		}
 
 		[Fact]
+		public void TheGameSpeaksTheDevicesLanguageAndTheDefaultOneWhereATextIsMissing()
+		{
+			using (var game = new GameRun())
+			{
+				Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8");
+				try
+				{
+					var run = game.Run("frames 60", "click acceptWelcomeButton", "frames 150", "click backButton", "frames 150");
+					Assert.Contains("CreateNotification: id=1, ", run);
+					Assert.DoesNotContain("title=daily_boosters, message=Your", run);
+					Assert.Contains("title=daily_boosters, message=Deine Booster des Tages warten.", run);
+					Assert.Contains("title=Your pictures are waiting", run);
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("LC_ALL", null);
+				}
+			}
+		}
+
+		[Fact]
 		public void ATextComesInTheCurrentLanguageElseTheDefaultLanguageElseTheDefaultDataElseItsKey()
 		{
 			using (var languages = new Languages())

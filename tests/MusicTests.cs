@@ -1,8 +1,13 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Text.RegularExpressions;
+using System.Threading;
 using Briralix.Polygon2d;
+using GameServer;
 using UnityEngine;
 using Xunit;
 using Zenject;
@@ -35,17 +40,84 @@ namespace Polygon2d.Tests
 			}
 		}
 
-		// Buttons play the configured clips through the AudioManager: the music button and the menu's close button
-		// the click, the viewer's done button the completion sound.
+		// A track file comes from the game server, is kept under persistentDataPath and handed on as a clip; a file the
+		// server does not have hands on no clip (the music item then shows its error popup).
 		[Fact]
-		public void ButtonsPlayTheConfiguredClips()
+		public void ATrackIsDownloadedOnceAndAMissingOneGivesNoClip()
+		{
+			var data = Path.Combine(Path.GetTempPath(), "polygon2d-test-" + Guid.NewGuid().ToString("N"));
+			Directory.CreateDirectory(Path.Combine(data, "server", "db"));
+			File.Copy(Path.Combine(ContentServer.DefaultRoot, "db", "music_tune.wav"), Path.Combine(data, "server", "db", "tune.wav"));
+			var listener = new TcpListener(IPAddress.Loopback, 0);
+			listener.Start();
+			var port = ((IPEndPoint)listener.LocalEndpoint).Port;
+			listener.Stop();
+			var oldServer = RuntimeGameConfig.Server;
+			var objects = new GameObject("managers");
+			try
+			{
+				using (var server = new ContentServer(Path.Combine(data, "server"), port))
+				{
+					Application.persistentDataPath = Path.Combine(data, "player");
+					Resources.Folder = Path.Combine(AppContext.BaseDirectory, "Resources");
+					RuntimeGameConfig.Server = server.Url;
+					var runtimeGameConfig = new RuntimeGameConfig();
+					runtimeGameConfig.Servers.Servers = new List<string> { server.Url };
+					var container = new DiContainer();
+					container.BindInstance(Resources.Load<GameConfig>("GameConfig"));
+					container.BindInstance(runtimeGameConfig);
+					container.BindInstance(objects.AddComponent<Briralix.CoroutineManager>());
+					container.BindInstance(objects.AddComponent<Briralix.GlobalCoroutineManager>());
+					container.BindInterfacesAndSelfTo<DatabaseManager>().AsSingle();
+					container.BindInterfacesAndSelfTo<StorageManager>().AsSingle();
+					var storage = container.Resolve<StorageManager>();
+
+					Assert.EndsWith("/musics/tune.wav", Load(storage, "tune.wav").name);
+					Assert.True(File.Exists(Path.Combine(data, "player", "musics", "tune.wav")));
+					Assert.Null(Load(storage, "missing.wav"));
+				}
+			}
+			finally
+			{
+				RuntimeGameConfig.Server = oldServer;
+				UnityEngine.Object.DestroyImmediate(objects);
+				Directory.Delete(data, true);
+			}
+		}
+
+		private static AudioClip Load(StorageManager storage, string file)
+		{
+			AudioClip clip = null;
+			var done = false;
+			storage.GetAudioFile(GameEnums.FileDownloadPriority.Audio, "musics/", file, false, result =>
+			{
+				clip = result;
+				done = true;
+			});
+			for (int i = 0; i < 1000 && !done; i++)
+			{
+				EngineLoop.Frame();
+				Thread.Sleep(5);
+			}
+			Assert.True(done);
+			return clip;
+		}
+
+		// Buttons play the configured clips through the AudioManager (the music button the click, the viewer's done
+		// button the completion sound) until the settings turn the sounds off.
+		[Fact]
+		public void ButtonsPlayTheConfiguredClipsUntilTheSoundsAreTurnedOff()
 		{
 			using (var game = new GameRun())
 			{
-				var output = game.Run("frames 60", "click acceptWelcomeButton", "frames 150", "click musicButton", "frames 30", "click closeButton",
-					"frames 30", "click okButton", "frames 30");
-				Assert.Equal(2, output.Split('\n').Count(l => l.Trim() == "AudioSource.PlayOneShot: button"));
-				Assert.Contains("AudioSource.PlayOneShot: complete_coloring", output);
+				var output = game.Run("frames 60", "click acceptWelcomeButton", "frames 150", "click musicButton", "frames 30", "click okButton", "frames 60",
+					"click closeTutorialButton", "frames 150", "click soundsToggler/button", "frames 20", "click UIShareApp/openButton", "frames 20",
+					"click UIShareApp/shareButton", "frames 5");
+				var toggle = output.IndexOf("Log event: settings_toggle", StringComparison.Ordinal);
+				Assert.InRange(output.IndexOf("AudioSource.PlayOneShot: button", StringComparison.Ordinal), 0, output.IndexOf("AudioSource.PlayOneShot: complete_coloring", StringComparison.Ordinal));
+				Assert.InRange(output.IndexOf("AudioSource.PlayOneShot: complete_coloring", StringComparison.Ordinal), 0, toggle);
+				Assert.DoesNotContain("AudioSource.PlayOneShot", output.Substring(toggle));
+				Assert.Contains("Log event: share_button_link", output.Substring(toggle));
 			}
 		}
 

@@ -75,14 +75,17 @@ namespace Polygon2d.Tests
 		}
 
 		[Fact]
-		public void TheListClearsThenSchedulesTheDailyRewardAndRemoteNotifications()
+		public void TheListSchedulesTheDailyRewardAndRemoteNotificationsAndLeavingAPictureUnfinishedItsReminder()
 		{
 			using (var game = new GameRun())
 			{
-				var run = game.Run(ToTheList);
+				game.Run("frames 60", "click acceptWelcomeButton", "frames 150");
+				// Picture 1006 from its tile, one region of colour 1 filled, back to the list, the app to the background.
+				var run = game.Run("frames 200", "click 1006_UIImagePoolItem/button", "frames 250", "tap 620 1040", "frames 330", "click UIViewerMenu/backButton",
+					"frames 200", "pause");
 				var ids = Regex.Matches(run, @"CreateNotification: id=(\d+),").Select(m => int.Parse(m.Groups[1].Value));
-				// Days 1-14, every second day 16-30, then the remote pushes from 1000 (pushes.json: one, due after the first start).
-				Assert.Equal(Enumerable.Range(1, 14).Concat(Enumerable.Range(8, 8).Select(day => 2 * day)).Append(1000), ids);
+				// Days 1-14, every second day 16-30, the remote pushes from 1000 (pushes.json: one, due after the first start), the reminder.
+				Assert.Equal(Enumerable.Range(1, 14).Concat(Enumerable.Range(8, 8).Select(day => 2 * day)).Append(1000).Append(1100), ids);
 				Assert.True(run.IndexOf("Clear local notifications") < run.IndexOf("CreateNotification: id=1,"));
 			}
 		}
@@ -151,7 +154,7 @@ namespace Polygon2d.Tests
 				File.WriteAllText(Path.Combine(cloud, "1001.save.json"), JsonConvert.SerializeObject(new { Filename = "1001.save", TotalTimePlayed = TimeSpan.FromTicks(progress.Timestamp), Data = data.ToArray() }));
 
 				var second = game.Run("frames 150");
-				Assert.Contains("ReadProgress: 1001.save", second);
+				Assert.Contains("OnReadProgress: 1001.save", second);
 				Assert.True(File.Exists(Path.Combine(game.DataPath, "saves", "1001.save")));
 
 				// The cloud lost it: the local progress is saved back.

@@ -32,14 +32,15 @@ namespace Polygon2d.Tests
 	{
 		// The result screen of the tutorial picture (the viewer's done button): the shared and the saved image are the
 		// screenshot with the configured watermark (a magenta strip) in its bottom-right corner, as the user has no
-		// subscription; "close tutorial" then leaves for the gallery.
+		// subscription; "close tutorial" then leaves for the gallery, where the share-the-app popup shares the app's text.
 		[Fact]
 		public void TheResultScreenSharesAndSavesTheWatermarkedScreenshotThenGoesToTheGallery()
 		{
 			using (var game = new GameRun())
 			{
 				var output = game.Run("frames 60", "click acceptWelcomeButton", "frames 150", "click okButton", "frames 60",
-					"click nativeShareButton/button", "frames 30", "click saveImageButton/button", "frames 80", "click closeTutorialButton", "frames 150", "scene");
+					"click nativeShareButton/button", "frames 30", "click saveImageButton/button", "frames 80", "click closeTutorialButton", "frames 150", "scene",
+					"click UIShareApp/openButton", "frames 40", "click UIShareApp/shareButton", "frames 10");
 
 				var shared = Path.Combine(game.DataPath, "shared", "0001_native");
 				Assert.Contains("mime: image/png", File.ReadAllText(Path.Combine(shared, "share.txt")));
@@ -49,6 +50,7 @@ namespace Polygon2d.Tests
 				Assert.False(IsMagenta(saved, 10, saved.Height - 8));
 				Assert.False(IsMagenta(saved, saved.Width - 10, saved.Height - 30));
 				Assert.Contains("scene MainMenu", output);
+				Assert.Contains("body: Colour pictures with me: https://example.com/app\n", File.ReadAllText(Path.Combine(game.DataPath, "shared", "0002_native", "share.txt")));
 			}
 		}
 

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using AppodealAds.Unity.Api;
 using Briralix.Polygon2d;
 using Polygon2d.Host;
 using UnityEngine;
@@ -11,17 +12,21 @@ namespace Polygon2d.Tests
 {
 	public class StoreTests
 	{
-		// The paid banner of the tutorial picture, opened from the music menu's "unlock all": the store's prices
-		// (the billing stand-in's, not the configured $4.99), and a purchase the store cancels unlocks nothing.
+		// The paid banner of the tutorial picture, opened from the music menu's "unlock all": the store's prices (the billing
+		// stand-in's, not the configured $4.99 and $1.99), also in the text's price placeholder, and a purchase the store
+		// cancels unlocks nothing.
 		[Fact]
 		public void ThePaidBannerShowsTheStorePricesAndACancelledPurchaseUnlocksNothing()
 		{
 			using (var game = new GameRun())
 			{
-				var output = game.Run("frames 60", "click acceptWelcomeButton", "frames 150", "click openAllButton", "frames 30", "scene",
-					"click paidMonthButton", "frames 60", "scene");
+				var output = game.Run("frames 60", "click acceptWelcomeButton", "frames 150", "click openAllButton", "frames 30", "click openAllButton",
+					"frames 30", "scene", "click paidMonthButton", "frames 60", "scene");
 				var banner = output.Substring(output.IndexOf("Log event: Subscr_opened", StringComparison.Ordinal));
+				// One paid banner at a time: the second request, made while it is open, is dropped.
+				Assert.Equal(2, banner.Substring(0, banner.IndexOf("Subscr_tapped", StringComparison.Ordinal)).Split("Subscr_opened").Length);
 				Assert.Contains("PriceText \"$2.99\"", banner);
+				Assert.Contains("trialText \"7 days free, then $0.99 a week\"", banner);
 				Assert.Contains("PurchaseFailureReason: UserCancelled", banner);
 				Assert.DoesNotContain("ConfirmSubscription", banner);
 				Assert.Contains("nameText \"Locked\"", banner.Substring(banner.LastIndexOf("scene Viewer", StringComparison.Ordinal)));
@@ -40,8 +45,8 @@ namespace Polygon2d.Tests
 		{
 			using (var game = new GameRun())
 			{
-				// A first start that loads the content (paid items included) and stops at the consent window.
-				game.Run("frames 60");
+				// A first start: the content (paid items included) and the tutorial picture are saved.
+				game.Run("frames 60", "click acceptWelcomeButton", "frames 150");
 				using (GameRun.Lock())
 				{
 					var host = new GameHost();
@@ -51,16 +56,28 @@ namespace Polygon2d.Tests
 						StoreStandIn.FailureReason = PurchaseFailureReason.PaymentDeclined;
 						Application.internetReachability = NetworkReachability.NotReachable;
 						host.Start(game.DataPath);
-						host.Frames(60);
-						host.Click("acceptWelcomeButton");
+						host.Frames(150);
+						Assert.True(host.Click("1005_UIImagePoolItem/button"));
 						host.Frames(150);
 						host.Click("openAllButton");
 						host.Frames(30);
 						Assert.False(Button("paidMonthButton").interactable);
-						host.Click("CloseButton");
+						host.Click("paidBanner/CloseButton");
+						// Nor is a rewarded video offered for a booster.
+						Assert.False(host.Click("UIMagicHintItem/addButton"));
 						Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 						host.Frames(160);
 						Assert.True(Button("paidMonthButton").interactable);
+
+						// A rewarded video closed before its end gives no booster.
+						var hints = UnityEngine.Object.FindObjectOfType<UIMagicHintItem>().transform.Find("count/countText").GetComponent<UnityEngine.UI.Text>();
+						var count = hints.text;
+						Appodeal.WatchRewardedToEnd = false;
+						host.Click("UIMagicHintItem/addButton");
+						host.Frames(30);
+						Assert.True(host.Click("UIBusterAddMenu/rewardAdsButton"));
+						host.Frames(90);
+						Assert.Equal(count, hints.text);
 
 						// Refused by the store: the error result, nothing unlocked.
 						Buy(host, "paidMonthButton");
@@ -78,7 +95,7 @@ namespace Polygon2d.Tests
 						Buy(host, "paidYearButton");
 						Assert.DoesNotContain("succcessfulPanel", string.Join("\n", host.Describe()));
 						year.Android = "subscription_year";
-						host.Click("CloseButton");
+						host.Click("paidBanner/CloseButton");
 
 						// Made to succeed by this test: the success result, then the subscription unlocks the music.
 						StoreStandIn.SucceedNextPurchase("subscription_month");
@@ -96,12 +113,25 @@ namespace Polygon2d.Tests
 						IAPManager.RestorePurchases();
 						Assert.True(IAPManager.Instance.HasSubscription());
 						Assert.True(RuntimeGameConfig.Instance.Subscriptions["restore"].Time > TimeSpan.FromDays(27).TotalSeconds);
+
+						// The subscriber's list: the premium picture opens without its banner and without an ad; boosters unlimited.
+						var ads = Appodeal.ShownAds.Count;
+						host.Click("backButton");
+						host.Frames(150);
+						host.Click("flowers/button");
+						host.Frames(60);
+						Assert.True(host.Click("1004_UIImagePoolItem/button"));
+						host.Frames(150);
+						Assert.Equal("1004", RuntimeGameConfig.ImageItemKey);
+						Assert.Equal(ads, Appodeal.ShownAds.Count);
+						Assert.False(UnityEngine.Object.FindObjectOfType<UIMagicHintItem>().transform.Find("count").gameObject.activeSelf);
 					}
 					finally
 					{
 						host.Dispose();
 						StoreStandIn.FailureReason = PurchaseFailureReason.UserCancelled;
 						Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+						Appodeal.WatchRewardedToEnd = true;
 					}
 				}
 			}

@@ -167,6 +167,11 @@ namespace Briralix
             if (float.IsNaN(_currentTimeValue))
                 _currentTimeValue = 0;
 
+            // A tween already at its end would finish inside StartCoroutine, before StartTween keeps the handle, and stay
+            // Active for ever: one frame first.
+            if (forward ? _currentTimeValue >= finishTime : _currentTimeValue <= finishTime)
+                yield return null;
+
 			var expectant = new WaitForSeconds(_delay);
 			// When _reverseIgnoreDelay is set, backward runs skip the start delay.
 			if (forward || !_reverseIgnoreDelay)

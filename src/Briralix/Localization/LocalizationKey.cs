@@ -79,6 +79,9 @@ namespace Briralix.Localization
         // Local pushes
         months,
         dont_leave_key,
-        my_works_missing
+        my_works_missing,
+
+        // Paid banners (the banner prefab's texts)
+        paid_banner_trial
     }
 }
