@@ -58,11 +58,10 @@ namespace Polygon2d.Host
 			}
 		}
 
-		/// <summary>Presses the active object of that name ("name#n": the n-th of them): its Button, else its click handlers.</summary>
+		/// <summary>Presses the active object of that name: its Button, else its click handlers.</summary>
 		public bool Click(string name)
 		{
-			var number = name.Split('#');
-			var target = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => Named(t, number[0])).Select(t => t.gameObject).Where(o => o.activeInHierarchy).Skip(number.Length > 1 ? int.Parse(number[1]) - 1 : 0).FirstOrDefault();
+			var target = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => Named(t, name)).Select(t => t.gameObject).FirstOrDefault(o => o.activeInHierarchy);
 			if (target == null)
 			{
 				return false;

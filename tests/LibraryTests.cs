@@ -1,8 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Globalization;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using Briralix;
 using Briralix.Polygon2d;
@@ -41,6 +43,36 @@ namespace Polygon2d.Tests
 			}
 		}
 
+		[Fact]
+		public void WhenTheFirstServerAnswersWithAnErrorTheContentComesFromTheNext()
+		{
+			using (var game = new GameRun())
+			{
+				// The saved server list, as the game keeps it, gets a first server that answers "404 Not Found".
+				game.Run(ToList);
+				var path = Path.Combine(game.DataPath, "data", "Servers.save");
+#pragma warning disable SYSLIB0011
+				ServersModel servers;
+				using (var stream = File.OpenRead(path))
+				{
+					servers = (ServersModel)new BinaryFormatter().Deserialize(stream);
+				}
+				servers.Servers.Insert(0, "http://127.0.0.1:8765/missing");
+				using (var stream = File.Create(path))
+				{
+					new BinaryFormatter().Serialize(stream, servers);
+				}
+#pragma warning restore SYSLIB0011
+
+				var output = game.Run("frames 150", "scene");
+
+				Assert.Contains("Error: GetRequestCoroutine -> NetworkError -> url = http://127.0.0.1:8765/missing/db/versions.json", output);
+				Assert.Contains("GetRequestCoroutine: http://127.0.0.1:8765/db/versions.json", output);
+				Assert.Contains("1006_UIImagePoolItem", output);
+			}
+		}
+
+		// The content's category "birds" names no picture that exists, so it gets no page.
 		[Fact]
 		public void TheLibraryHasAPageOfTilesForEachCategoryThatHasPicturesAndTheTabButtonsPage()
 		{

@@ -43,7 +43,7 @@ namespace Polygon2d.Tests
 		// A track file comes from the game server, is kept under persistentDataPath and handed on as a clip; a file the
 		// server does not have hands on no clip (the music item then shows its error popup).
 		[Fact]
-		public void ATrackIsDownloadedOnceAndAMissingOneGivesNoClip()
+		public void ATrackIsDownloadedFromTheServerAndAMissingOneGivesNoClip()
 		{
 			var data = Path.Combine(Path.GetTempPath(), "polygon2d-test-" + Guid.NewGuid().ToString("N"));
 			Directory.CreateDirectory(Path.Combine(data, "server", "db"));

@@ -1,3 +1,4 @@
+using Briralix.Polygon2d;
 using Xunit;
 
 namespace Polygon2d.Tests
@@ -18,6 +19,22 @@ namespace Polygon2d.Tests
 				Assert.DoesNotContain("UIGdprWindow(Clone)", second);
 				Assert.Contains("scene MainMenu", second);
 			}
+		}
+
+		// The start copies the remote settings into GameConfig by name: unknown names are left out, a value that does not
+		// read as the setting's type gives the caller's default.
+		[Fact]
+		public void RemoteSettingsAreCopiedByNameAndReadAsTheirType()
+		{
+			var config = UnityEngine.ScriptableObject.CreateInstance<GameConfig>();
+			config.RemoteConfigs = new GameDictionaries.RemoteConfigDictionary();
+			config.SetRemoteConfigValue("complete_images_for_unlock_music", "4");
+			config.SetRemoteConfigValue("images_before_show_hat_window", "many");
+			config.SetRemoteConfigValue("no_such_setting", "1");
+
+			Assert.Equal(4, config.CompleteImagesForUnlockMusic);
+			Assert.Equal(3, config.GetRemoteConfigValue(GameEnums.RemoteConfigs.images_before_show_hat_window, 3));
+			Assert.Equal(2, config.RemoteConfigs.Count);
 		}
 	}
 }

@@ -57,6 +57,13 @@ namespace Polygon2d.Tests
 						Application.internetReachability = NetworkReachability.NotReachable;
 						host.Start(game.DataPath);
 						host.Frames(150);
+						// The premium picture's banner needs the connection: its error popup instead.
+						host.Click("flowers/button");
+						host.Frames(60);
+						Assert.True(host.Click("1004_UIImagePoolItem/button"));
+						Assert.Single(MNPopup.Showing).Dismiss();
+						host.Click("shapes/button");
+						host.Frames(60);
 						Assert.True(host.Click("1005_UIImagePoolItem/button"));
 						host.Frames(150);
 						host.Click("openAllButton");

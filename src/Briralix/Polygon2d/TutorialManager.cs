@@ -31,7 +31,7 @@ namespace Briralix.Polygon2d
             }
 
             _step++;
-            // The tutorial hands over one of the booster it shows (the boosters start empty in the tutorial).
+            // The tutorial hands over one wand and one fill-all at the steps that show them (boosters start empty in the tutorial).
             if (action == GameEnums.TutorialAction.MagicWardSelect || action == GameEnums.TutorialAction.AllInSelect)
             {
                 _signalBus.Fire(new AddMagicItemSignal(action == GameEnums.TutorialAction.MagicWardSelect ? GameEnums.SymbolItems.MagicWand : GameEnums.SymbolItems.AllIn, 1));
