@@ -9,12 +9,6 @@ namespace UnityEngine
 
 		public float speed { get; set; } = 1f;
 
-		private T Get<T>(string name)
-		{
-			object value;
-			return _parameters.TryGetValue(name, out value) && value is T ? (T)value : default(T);
-		}
-
 		public void SetTrigger(string name)
 		{
 			_parameters[name] = true;
@@ -25,19 +19,9 @@ namespace UnityEngine
 			_parameters[name] = value;
 		}
 
-		public bool GetBool(string name)
-		{
-			return Get<bool>(name);
-		}
-
 		public void SetInteger(string name, int value)
 		{
 			_parameters[name] = value;
-		}
-
-		public int GetInteger(string name)
-		{
-			return Get<int>(name);
 		}
 	}
 

@@ -76,19 +76,9 @@ namespace UnityEngine
 			_properties[name] = value;
 		}
 
-		public float GetFloat(string name)
-		{
-			return Get<float>(name);
-		}
-
 		public void SetVector(string name, Vector4 value)
 		{
 			_properties[name] = value;
-		}
-
-		public Vector4 GetVector(string name)
-		{
-			return Get<Vector4>(name);
 		}
 	}
 
