@@ -5,7 +5,7 @@ using System.Linq;
 namespace Polygon2d.Host
 {
 	/// <summary>
-	/// The start: `dotnet run --project host [-- data-folder]`. Reads commands that stand for the
+	/// The start: `dotnet run --project host [-- data-folder [export]]` (export: the export tool). Reads commands that stand for the
 	/// player's touches: click &lt;object name&gt;, tap &lt;x&gt; &lt;y&gt;, drag, pinch, key &lt;key&gt;, pause, resume, frames &lt;n&gt;, scene, quit.
 	/// </summary>
 	public static class Program
@@ -14,6 +14,7 @@ namespace Polygon2d.Host
 		{
 			using (var host = new GameHost())
 			{
+				Scenes.Export = args.Contains("export");
 				host.Start(args.Length > 0 ? args[0] : "data");
 
 				string line;

@@ -8,7 +8,7 @@ using Xunit;
 namespace Polygon2d.Tests
 {
 	/// <summary>
-	/// Colouring a picture (issue 9), through the start. The viewer's camera starts at the origin, 187.5 pixels a unit
+	/// Colouring a picture and the export tool (issue 9), through the start. The viewer's camera starts at the origin, 187.5 pixels a unit
 	/// (y up). picture_1 (the tutorial picture 1001, and 1005): colour 1 regions 1 (202, 1129) and 5 (540, 791); colour 2
 	/// regions 2 (540, 1129) and 6 (877, 791); colour 3 region 3 (877, 1129); colour 4 region 4 (202, 791). picture_2
 	/// (1006): colour 1 region 1 (620, 1040); colour 2 regions 2 (540, 1297) and 3 (540, 622); colour 3 regions 4
@@ -190,6 +190,21 @@ namespace Polygon2d.Tests
 				Assert.DoesNotContain("picture_1(Clone)", failed);
 				Assert.Contains("picture_1.bundle", again);
 				Assert.Contains("picture_1(Clone)", again);
+			}
+		}
+
+		[Fact]
+		public void TheExportToolWritesEachPicturesColourSummaryAndOpensTheNextPicture()
+		{
+			using (var game = new GameRun("export"))
+			{
+				// The tutorial picture is exported, then each picture of the list in turn.
+				game.Run(Start.Append("frames 800").ToArray());
+				var export = Path.Combine(game.DataPath, "export");
+
+				Assert.Equal(Enumerable.Range(1001, 8).Select(id => id + ".info.json"), Directory.GetFiles(export, "*.json").Select(Path.GetFileName).OrderBy(f => f));
+				Assert.Equal("{\"id\":\"1006\",\"colors\":3,\"elements\":5,\"properties\":{\"FFD64FFF\":1,\"F58FBFFF\":2,\"5CC26BFF\":2}}",
+					File.ReadAllText(Path.Combine(export, "1006.info.json")));
 			}
 		}
 

@@ -15,6 +15,14 @@ namespace Polygon2d.Tests
 	{
 		public string DataPath { get; } = Path.Combine(Path.GetTempPath(), "polygon2d-test-" + Guid.NewGuid().ToString("N"));
 
+		// What the start takes after the data folder (export: the export tool).
+		private readonly string[] _startArguments;
+
+		public GameRun(params string[] startArguments)
+		{
+			_startArguments = startArguments;
+		}
+
 		public string Run(params string[] commands)
 		{
 			// One game at a time on this machine: the content server's port is a setting of the game.
@@ -50,6 +58,10 @@ namespace Polygon2d.Tests
 			};
 			start.ArgumentList.Add(typeof(Host.GameHost).Assembly.Location);
 			start.ArgumentList.Add(DataPath);
+			foreach (var argument in _startArguments)
+			{
+				start.ArgumentList.Add(argument);
+			}
 			using (var process = Process.Start(start))
 			{
 				var error = process.StandardError.ReadToEndAsync();

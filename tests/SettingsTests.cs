@@ -110,6 +110,27 @@ namespace Polygon2d.Tests
 		}
 
 		[Fact]
+		public void TheSettingsBadgeShowsTheSupportDesksUnreadRepliesOnlyWhenThereAreSome()
+		{
+			using (var game = new GameRun())
+			{
+				var none = game.Run(Then("click settingsButton/button", "frames 30", "scene"));
+				Environment.SetEnvironmentVariable("ZENDESK_UNREAD_REPLIES", "2");
+				try
+				{
+					var two = game.Run("frames 150", "click settingsButton/button", "frames 30", "scene");
+					Assert.Contains("zendeskMessagesCountText \"2\"", two);
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("ZENDESK_UNREAD_REPLIES", null);
+				}
+				Assert.Contains("shareButton", none);
+				Assert.DoesNotContain("zendeskMessagesCountText", none);
+			}
+		}
+
+		[Fact]
 		public void OnlyASupportNotificationOpensTheSupportRequestList()
 		{
 			InitializeManager.OneSignalSetup();

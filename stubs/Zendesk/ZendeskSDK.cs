@@ -1,4 +1,6 @@
 // Stand-in for the Zendesk support SDK (ZendeskSDK): keeps the configuration and identity it is given; the support screens it is asked to show are kept in ZDKConfig.ScreensShown.
+// The desk's replies not read yet are ZENDESK_UNREAD_REPLIES on the device, until the request list is shown.
+using System;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -32,9 +34,25 @@ namespace ZendeskSDK
 			ZDKConfig.ScreensShown.Add("RequestCreation");
 		}
 
+		private static int? _unreadReplies;
+
 		public static void ShowRequestList()
 		{
 			ZDKConfig.ScreensShown.Add("RequestList");
+			_unreadReplies = 0;
+		}
+
+		// The answer comes back on the next frame.
+		public static void GetUnreadReplies(Action<int> callback)
+		{
+			Action answer = null;
+			answer = () =>
+			{
+				EngineLoop.BeforeUpdate -= answer;
+				int.TryParse(Environment.GetEnvironmentVariable("ZENDESK_UNREAD_REPLIES"), out var replies);
+				callback(_unreadReplies ?? replies);
+			};
+			EngineLoop.BeforeUpdate += answer;
 		}
 	}
 
