@@ -62,6 +62,18 @@ namespace Polygon2d.Tests
 						host.Frames(60);
 						Assert.True(host.Click("1004_UIImagePoolItem/button"));
 						Assert.Single(MNPopup.Showing).Dismiss();
+						// With remote no_reward_screen on and no rewarded video to play (ads off), the special banner (the selected one) instead.
+						var config = Zenject.ProjectContext.Instance.Container.Resolve<GameConfig>();
+						config.SetRemoteConfigValue("no_reward_screen", "1");
+						config.SetRemoteConfigValue("disable_ads", "1");
+						Assert.True(host.Click("1004_UIImagePoolItem/button"));
+						host.Frames(30);
+						var opened = Firebase.Analytics.FirebaseAnalytics.LoggedEvents.Last(e => e.Name == "Subscr_opened").Parameters;
+						Assert.Equal(new[] { "selected_banner", "premium_image" }, opened.Take(2).Select(p => p.Value));
+						Assert.Empty(MNPopup.Showing);
+						host.Click("selectedBanner/CloseButton");
+						config.SetRemoteConfigValue("no_reward_screen", "0");
+						config.SetRemoteConfigValue("disable_ads", "0");
 						host.Click("shapes/button");
 						host.Frames(60);
 						Assert.True(host.Click("1005_UIImagePoolItem/button"));
