@@ -175,6 +175,42 @@ namespace Polygon2d.Tests
 		}
 
 		[Fact]
+		public void WithEveryDownloadSlotTakenTheWaitingFilesStartInPriorityOrder()
+		{
+			using (GameRun.Lock())
+			using (new GameServer.ContentServer(GameServer.ContentServer.DefaultRoot, 8765))
+			{
+				UnityEngine.Application.persistentDataPath = Path.Combine(Path.GetTempPath(), "polygon2d-test-" + Guid.NewGuid().ToString("N"));
+				var host = new UnityEngine.GameObject("coroutines");
+				var config = UnityEngine.ScriptableObject.CreateInstance<GameConfig>();
+				config.DownloadQueueCount = 1;
+				config.Timeouts = new GameDictionaries.TimeoutsDictionary();
+				config.StreamingFiles = new List<string>();
+				var storage = new StorageManager();
+				Set(storage, "_gameConfig", config);
+				Set(storage, "_runtimeGameConfig", new RuntimeGameConfig());
+				Set(storage, "_coroutineManager", host.AddComponent<CoroutineManager>());
+				RuntimeGameConfig.Server = "http://127.0.0.1:8765";
+
+				// The first file takes the only slot; of the two that wait, the asset goes before the picture.
+				var order = new List<string>();
+				foreach (var (priority, file) in new[] { (GameEnums.FileDownloadPriority.Cache, "preview_red.bytes"), (GameEnums.FileDownloadPriority.Image, "preview_green.bytes"), (GameEnums.FileDownloadPriority.Asset, "preview_blue.bytes") })
+				{
+					storage.GetFile(priority, "queue", file, false, bytes => order.Add(bytes.Length > 0 ? file : "none"));
+				}
+				for (var frame = 0; frame < 2000 && order.Count < 3; frame++)
+				{
+					UnityEngine.EngineLoop.Frame();
+					System.Threading.Thread.Sleep(5);
+				}
+
+				Assert.Equal(new[] { "preview_red.bytes", "preview_blue.bytes", "preview_green.bytes" }, order);
+				UnityEngine.Object.DestroyImmediate(host);
+				Directory.Delete(UnityEngine.Application.persistentDataPath, true);
+			}
+		}
+
+		[Fact]
 		public void TheBackButtonActsOnTheTopHandlerAndAHandlerBelowFirstClosesTheOnesAbove()
 		{
 			var host = new UnityEngine.GameObject("coroutines");
