@@ -233,6 +233,38 @@ namespace Polygon2d.Tests
 			UnityEngine.Object.DestroyImmediate(host);
 		}
 
+		[Fact]
+		public void ABackButtonThatNeedsTwoPressesActsOnlyWhenBothComeWithinItsTimeout()
+		{
+			var coroutines = new UnityEngine.GameObject("coroutines").AddComponent<CoroutineManager>();
+			var button = new UnityEngine.GameObject("quitButton", typeof(UnityEngine.UI.Button));
+			button.SetActive(false);
+			var quit = button.AddComponent<UIPressBackToQuit>();
+			Set(quit, "_button", button.GetComponent<UnityEngine.UI.Button>());
+			Set(quit, "_countClickToAction", 2);
+			Set(quit, "_coroutineManager", coroutines);
+			button.SetActive(true);
+			var quits = 0;
+			Action counted = () => quits++;
+			UnityEngine.Application.quitting += counted;
+			try
+			{
+				button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+				UnityEngine.EngineLoop.RunFrames(40);
+				Assert.Equal(0, quits);
+				button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+				button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+				UnityEngine.EngineLoop.RunFrames(40);
+				Assert.Equal(1, quits);
+			}
+			finally
+			{
+				UnityEngine.Application.quitting -= counted;
+				UnityEngine.Object.DestroyImmediate(button);
+				UnityEngine.Object.DestroyImmediate(coroutines.gameObject);
+			}
+		}
+
 		private static void Set(object target, string field, object value)
 		{
 			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
