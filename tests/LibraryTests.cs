@@ -244,16 +244,17 @@ namespace Polygon2d.Tests
 			Set(quit, "_countClickToAction", 2);
 			Set(quit, "_coroutineManager", coroutines);
 			button.SetActive(true);
+			var press = button.GetComponent<UnityEngine.UI.Button>().onClick;
 			var quits = 0;
 			Action counted = () => quits++;
 			UnityEngine.Application.quitting += counted;
 			try
 			{
-				button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+				press.Invoke();
 				UnityEngine.EngineLoop.RunFrames(40);
 				Assert.Equal(0, quits);
-				button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
-				button.GetComponent<UnityEngine.UI.Button>().onClick.Invoke();
+				press.Invoke();
+				press.Invoke();
 				UnityEngine.EngineLoop.RunFrames(40);
 				Assert.Equal(1, quits);
 			}

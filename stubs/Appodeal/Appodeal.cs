@@ -35,7 +35,7 @@ namespace AppodealAds.Unity.Api
 
 		public static void initialize(string appKey, int adTypes, bool hasConsent)
 		{
-			Later(() => Load(adTypes & (INTERSTITIAL | BANNER | REWARDED_VIDEO)));
+			EngineLoop.Later(() => Load(adTypes & (INTERSTITIAL | BANNER | REWARDED_VIDEO)));
 		}
 
 		public static void setTesting(bool test) { }
@@ -87,24 +87,24 @@ namespace AppodealAds.Unity.Api
 			if (kind == INTERSTITIAL)
 			{
 				_interstitialListener?.onInterstitialShown();
-				Later(() =>
+				EngineLoop.Later(() =>
 				{
 					_interstitialListener?.onInterstitialClosed();
-					Later(() => Load(INTERSTITIAL));
+					EngineLoop.Later(() => Load(INTERSTITIAL));
 				});
 			}
 			else
 			{
 				_rewardedListener?.onRewardedVideoShown();
 				var finished = WatchRewardedToEnd;
-				Later(() =>
+				EngineLoop.Later(() =>
 				{
 					if (finished)
 					{
 						_rewardedListener?.onRewardedVideoFinished(RewardAmount, placement);
 					}
 					_rewardedListener?.onRewardedVideoClosed(finished);
-					Later(() => Load(REWARDED_VIDEO));
+					EngineLoop.Later(() => Load(REWARDED_VIDEO));
 				});
 			}
 			return true;
@@ -139,17 +139,6 @@ namespace AppodealAds.Unity.Api
 			{
 				_rewardedListener?.onRewardedVideoLoaded(false);
 			}
-		}
-
-		private static void Later(Action action)
-		{
-			Action handler = null;
-			handler = () =>
-			{
-				EngineLoop.BeforeUpdate -= handler;
-				action();
-			};
-			EngineLoop.BeforeUpdate += handler;
 		}
 	}
 }

@@ -202,7 +202,7 @@ namespace UnityEngine.Purchasing
 		public static void Initialize(IStoreListener listener, ConfigurationBuilder builder)
 		{
 			var controller = new StoreStandIn(listener, builder.Products);
-			StoreStandIn.Later(() => listener.OnInitialized(controller, controller));
+			EngineLoop.Later(() => listener.OnInitialized(controller, controller));
 		}
 	}
 
@@ -237,7 +237,7 @@ namespace UnityEngine.Purchasing
 		{
 			if (!_succeedNext.Remove(product.definition.id) && !_succeedNext.Remove(product.definition.storeSpecificId))
 			{
-				Later(() => _listener.OnPurchaseFailed(product, FailureReason));
+				EngineLoop.Later(() => _listener.OnPurchaseFailed(product, FailureReason));
 				return;
 			}
 			var token = Guid.NewGuid().ToString("N");
@@ -254,24 +254,13 @@ namespace UnityEngine.Purchasing
 			var signature = Convert.ToBase64String(HMACSHA256.HashData(GoogleKey, Encoding.UTF8.GetBytes(json)));
 			product.transactionID = token;
 			product.receipt = JsonConvert.SerializeObject(new { Store = StandardPurchasingModule.StoreName, TransactionID = token, Payload = JsonConvert.SerializeObject(new { json, signature }) });
-			Later(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
+			EngineLoop.Later(() => _listener.ProcessPurchase(new PurchaseEventArgs(product)));
 		}
 
 		private static ProductMetadata Computed(string id)
 		{
 			var price = id.Sum(c => c) % 10 + 0.99m;
 			return new ProductMetadata { localizedPrice = price, isoCurrencyCode = "USD", localizedPriceString = "$" + price.ToString(System.Globalization.CultureInfo.InvariantCulture), localizedTitle = string.Empty, localizedDescription = string.Empty };
-		}
-
-		internal static void Later(Action action)
-		{
-			Action handler = null;
-			handler = () =>
-			{
-				EngineLoop.BeforeUpdate -= handler;
-				action();
-			};
-			EngineLoop.BeforeUpdate += handler;
 		}
 	}
 }

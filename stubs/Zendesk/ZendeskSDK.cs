@@ -45,14 +45,11 @@ namespace ZendeskSDK
 		// The answer comes back on the next frame.
 		public static void GetUnreadReplies(Action<int> callback)
 		{
-			Action answer = null;
-			answer = () =>
+			EngineLoop.Later(() =>
 			{
-				EngineLoop.BeforeUpdate -= answer;
 				int.TryParse(Environment.GetEnvironmentVariable("ZENDESK_UNREAD_REPLIES"), out var replies);
 				callback(_unreadReplies ?? replies);
-			};
-			EngineLoop.BeforeUpdate += answer;
+			});
 		}
 	}
 

@@ -16,6 +16,18 @@ namespace UnityEngine
 
 		public static event Action BeforeUpdate;
 
+		// Runs the action once, as the next frame starts (the stand-ins' answers that come back later).
+		internal static void Later(Action action)
+		{
+			Action handler = null;
+			handler = () =>
+			{
+				BeforeUpdate -= handler;
+				action();
+			};
+			BeforeUpdate += handler;
+		}
+
 		public static void Frame(float deltaTime = 1f / 30f)
 		{
 			s_inFrame = true;
