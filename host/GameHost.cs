@@ -58,13 +58,13 @@ namespace Polygon2d.Host
 			}
 		}
 
-		/// <summary>Presses the active object of that name: its Button, else its click handlers.</summary>
+		/// <summary>Presses the active object of that name: its Button, else its click handlers; else the button of that title on the newest native popup.</summary>
 		public bool Click(string name)
 		{
 			var target = UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => Named(t, name)).Select(t => t.gameObject).FirstOrDefault(o => o.activeInHierarchy);
 			if (target == null)
 			{
-				return false;
+				return AnswerPopup(name);
 			}
 
 			var button = target.GetComponent<Button>();
@@ -79,6 +79,27 @@ namespace Polygon2d.Host
 				{
 					handler.OnPointerClick(eventData);
 				}
+			}
+			Frames(1);
+			return true;
+		}
+
+		// The native popups wait in the stand-in's Showing lists; the rate prompt's three buttons are Remind, Rate and Decline.
+		private bool AnswerPopup(string title)
+		{
+			var popup = MNPopup.Showing.LastOrDefault();
+			var rate = MNRateUsPopup.Showing.LastOrDefault();
+			if (popup != null && popup.Actions.Any(a => a.Key == title))
+			{
+				popup.Press(title);
+			}
+			else if (rate != null && new[] { rate.RemindButton, rate.RateButton, rate.DeclineButton }.Contains(title))
+			{
+				(title == rate.RemindButton ? rate.Remind : title == rate.RateButton ? (Action)rate.Rate : rate.Decline)();
+			}
+			else
+			{
+				return false;
 			}
 			Frames(1);
 			return true;
@@ -114,7 +135,7 @@ namespace Polygon2d.Host
 			Frames(13);
 		}
 
-		/// <summary>The active scene's name, then its active objects, indented by depth, with their texts.</summary>
+		/// <summary>The active scene's name, then its active objects, indented by depth, with their texts; then the native popups showing.</summary>
 		public IEnumerable<string> Describe()
 		{
 			yield return "scene " + SceneManager.GetActiveScene().name;
@@ -122,6 +143,14 @@ namespace Polygon2d.Host
 			foreach (var line in roots.SelectMany(root => Describe(root, 1)))
 			{
 				yield return line;
+			}
+			foreach (var popup in MNPopup.Showing)
+			{
+				yield return "  popup \"" + popup.Title + "\" \"" + popup.Message + "\" [" + string.Join(", ", popup.Actions.Select(a => a.Key)) + "]";
+			}
+			foreach (var rate in MNRateUsPopup.Showing)
+			{
+				yield return "  popup \"" + rate.Title + "\" \"" + rate.Message + "\" [" + rate.RemindButton + ", " + rate.RateButton + ", " + rate.DeclineButton + "]";
 			}
 		}
 

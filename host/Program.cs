@@ -6,7 +6,7 @@ namespace Polygon2d.Host
 {
 	/// <summary>
 	/// The start: `dotnet run --project host [-- data-folder [export]]` (export: the export tool). Reads commands that stand for the
-	/// player's touches: click &lt;object name&gt;, tap &lt;x&gt; &lt;y&gt;, drag, pinch, key &lt;key&gt;, pause, resume, frames &lt;n&gt;, scene, quit.
+	/// player's touches: click &lt;object name or native popup button&gt;, tap &lt;x&gt; &lt;y&gt;, drag, pinch, key &lt;key&gt;, pause, resume, frames &lt;n&gt;, scene, quit.
 	/// </summary>
 	public static class Program
 	{
@@ -31,7 +31,7 @@ namespace Polygon2d.Host
 						case "click":
 							if (words.Length < 2 || !host.Click(words[1]))
 							{
-								Console.WriteLine("no active object named " + (words.Length < 2 ? "" : words[1]));
+								Console.WriteLine("no active object or popup button named " + (words.Length < 2 ? "" : words[1]));
 							}
 							break;
 						case "tap":
@@ -74,7 +74,7 @@ namespace Polygon2d.Host
 						case "quit":
 							return 0;
 						default:
-							Console.WriteLine("commands: click <object name>, tap <x> <y>, drag <x0 y0 x1 y1>, pinch <ax0 ay0 bx0 by0 ax1 ay1 bx1 by1>, key <key>, pause, resume, frames <n>, scene, quit");
+							Console.WriteLine("commands: click <object name or popup button>, tap <x> <y>, drag <x0 y0 x1 y1>, pinch <ax0 ay0 bx0 by0 ax1 ay1 bx1 by1>, key <key>, pause, resume, frames <n>, scene, quit");
 							break;
 					}
 				}

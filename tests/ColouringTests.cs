@@ -39,6 +39,7 @@ namespace Polygon2d.Tests
 				Assert.Contains("scene Viewer", picture);
 				Assert.Equal(5, Regex.Matches(picture, @"^    Region\d$", RegexOptions.Multiline).Count);
 				Assert.Equal(new[] { "1", "2", "3" }, Numbers(picture));
+				Assert.DoesNotContain("UI_ScrollRectOcclusion", picture);
 			}
 		}
 
@@ -190,6 +191,21 @@ namespace Polygon2d.Tests
 				Assert.DoesNotContain("picture_1(Clone)", failed);
 				Assert.Contains("picture_1.bundle", again);
 				Assert.Contains("picture_1(Clone)", again);
+			}
+		}
+
+		[Fact]
+		public void OfflineAPictureThatIsNotOnTheDeviceShowsTheErrorPopupWhoseOkLeavesTheViewer()
+		{
+			using (var game = new GameRun())
+			{
+				// Without the tutorial picture's file (picture_1, also 1005's) and without internet, 1005 does not load.
+				game.Run(Start);
+				File.Delete(Path.Combine(game.DataPath, "bundles", "images", "android", "picture_1.bundle"));
+				var output = game.Run("frames 200", "network off", "click 1005_UIImagePoolItem/button", "frames 200", "scene", "click OK", "frames 100", "scene");
+
+				Assert.Contains("popup \"Error\" \"The picture could not be loaded.\" [OK]", output.Substring(output.IndexOf("scene Viewer")));
+				Assert.StartsWith("scene MainMenu", output.Substring(output.LastIndexOf("scene ")));
 			}
 		}
 

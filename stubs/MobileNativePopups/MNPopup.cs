@@ -1,7 +1,8 @@
-// Stand-in for the Mobile Native Popups plugin (global MNPopup, MNRateUsPopup): a shown popup waits in Showing until a test answers it
-// (Press(buttonTitle) / Dismiss() for MNPopup; Rate() / Remind() / Decline() / Dismiss() for MNRateUsPopup), which calls the listeners the code added.
+// Stand-in for the Mobile Native Popups plugin (global MNPopup, MNRateUsPopup): a shown popup is logged and waits in Showing until the player
+// answers it (Press(buttonTitle) / Dismiss() for MNPopup; Rate() / Remind() / Decline() / Dismiss() for MNRateUsPopup), which calls the listeners the code added.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using UnityEngine;
 
 public class MNPopup
@@ -32,6 +33,7 @@ public class MNPopup
 	public void Show()
 	{
 		Showing.Add(this);
+		Debug.Log("MNPopup: " + Title + " / " + Message + " [" + string.Join(", ", Actions.Select(a => a.Key)) + "]");
 	}
 
 	public void Press(string buttonTitle)
@@ -99,6 +101,7 @@ public class MNRateUsPopup
 	public void Show()
 	{
 		Showing.Add(this);
+		Debug.Log("MNRateUsPopup: " + Title + " / " + Message + " [" + RemindButton + ", " + RateButton + ", " + DeclineButton + "]");
 	}
 
 	public void Rate()
