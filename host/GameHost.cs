@@ -84,25 +84,15 @@ namespace Polygon2d.Host
 			return true;
 		}
 
-		// The native popups wait in the stand-in's Showing lists; the rate prompt's three buttons are Remind, Rate and Decline.
+		// The newest native popup of the stand-in that has a button of that title (the rate prompt's: Remind, Rate, Decline).
 		private bool AnswerPopup(string title)
 		{
-			var popup = MNPopup.Showing.LastOrDefault();
-			var rate = MNRateUsPopup.Showing.LastOrDefault();
-			if (popup != null && popup.Actions.Any(a => a.Key == title))
+			var answered = (MNPopup.Showing.LastOrDefault()?.Press(title) ?? false) || (MNRateUsPopup.Showing.LastOrDefault()?.Press(title) ?? false);
+			if (answered)
 			{
-				popup.Press(title);
+				Frames(1);
 			}
-			else if (rate != null && new[] { rate.RemindButton, rate.RateButton, rate.DeclineButton }.Contains(title))
-			{
-				(title == rate.RemindButton ? rate.Remind : title == rate.RateButton ? (Action)rate.Rate : rate.Decline)();
-			}
-			else
-			{
-				return false;
-			}
-			Frames(1);
-			return true;
+			return answered;
 		}
 
 		/// <summary>A name, or a path of names ("parent/child") for an object whose name is not unique.</summary>
@@ -144,13 +134,9 @@ namespace Polygon2d.Host
 			{
 				yield return line;
 			}
-			foreach (var popup in MNPopup.Showing)
+			foreach (var popup in MNPopup.Showing.Cast<object>().Concat(MNRateUsPopup.Showing))
 			{
-				yield return "  popup \"" + popup.Title + "\" \"" + popup.Message + "\" [" + string.Join(", ", popup.Actions.Select(a => a.Key)) + "]";
-			}
-			foreach (var rate in MNRateUsPopup.Showing)
-			{
-				yield return "  popup \"" + rate.Title + "\" \"" + rate.Message + "\" [" + rate.RemindButton + ", " + rate.RateButton + ", " + rate.DeclineButton + "]";
+				yield return "  popup " + popup;
 			}
 		}
 

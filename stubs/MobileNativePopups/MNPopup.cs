@@ -1,5 +1,5 @@
 // Stand-in for the Mobile Native Popups plugin (global MNPopup, MNRateUsPopup): a shown popup is logged and waits in Showing until the player
-// answers it (Press(buttonTitle) / Dismiss() for MNPopup; Rate() / Remind() / Decline() / Dismiss() for MNRateUsPopup), which calls the listeners the code added.
+// answers it (Press(buttonTitle) / Dismiss(); also Rate() / Remind() / Decline() for MNRateUsPopup), which calls the listeners the code added.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -33,19 +33,31 @@ public class MNPopup
 	public void Show()
 	{
 		Showing.Add(this);
-		Debug.Log("MNPopup: " + Title + " / " + Message + " [" + string.Join(", ", Actions.Select(a => a.Key)) + "]");
+		Debug.Log("MNPopup: " + this);
 	}
 
-	public void Press(string buttonTitle)
+	/// Presses the button of that title, if the popup has one.
+	public bool Press(string buttonTitle)
 	{
+		int index = Actions.FindIndex(a => a.Key == buttonTitle);
+		if (index < 0)
+		{
+			return false;
+		}
 		Showing.Remove(this);
-		Actions.Find(a => a.Key == buttonTitle).Value?.Invoke();
+		Actions[index].Value?.Invoke();
+		return true;
 	}
 
 	public void Dismiss()
 	{
 		Showing.Remove(this);
 		_dismissed?.Invoke();
+	}
+
+	public override string ToString()
+	{
+		return "\"" + Title + "\" \"" + Message + "\" [" + string.Join(", ", Actions.Select(a => a.Key)) + "]";
 	}
 }
 
@@ -101,7 +113,15 @@ public class MNRateUsPopup
 	public void Show()
 	{
 		Showing.Add(this);
-		Debug.Log("MNRateUsPopup: " + Title + " / " + Message + " [" + RemindButton + ", " + RateButton + ", " + DeclineButton + "]");
+		Debug.Log("MNRateUsPopup: " + this);
+	}
+
+	/// Presses the button of that title (Remind, Rate or Decline), if it is one of the three.
+	public bool Press(string buttonTitle)
+	{
+		Action answer = buttonTitle == RemindButton ? Remind : buttonTitle == RateButton ? Rate : buttonTitle == DeclineButton ? Decline : (Action)null;
+		answer?.Invoke();
+		return answer != null;
 	}
 
 	public void Rate()
@@ -127,5 +147,10 @@ public class MNRateUsPopup
 	{
 		Showing.Remove(this);
 		_dismissed?.Invoke();
+	}
+
+	public override string ToString()
+	{
+		return "\"" + Title + "\" \"" + Message + "\" [" + RemindButton + ", " + RateButton + ", " + DeclineButton + "]";
 	}
 }
