@@ -278,18 +278,19 @@ public class AdsManager : MonoBehaviour, IInitializable, IDisposable, ILateDispo
     }
 
     /// <summary>
-    /// Needs a bound ScreenManager, since optional injection may leave it null. Orientation is
-    /// unlocked first, and the cover and 5-second timeout start before the show call.
+    /// Orientation is unlocked first, where a ScreenManager is bound, and the cover and 5-second
+    /// timeout start before the show call.
     /// </summary>
     private void ShowRewardedVideo(int id)
     {
-        _screenManager.SupportAllOrientation(() => {
+        Action show = () => {
 
             _waitingRewardVideo = StartCoroutine(WaitingRewardVideoCoroutine());
             StartWaitingCallbackInvoke();
 
             Appodeal.show(Appodeal.REWARDED_VIDEO, GetPlacement(id));
-        });  
+        };
+        if (_screenManager == null) show(); else _screenManager.SupportAllOrientation(show);
     }
 
     /// <summary>
@@ -438,7 +439,7 @@ public class AdsManager : MonoBehaviour, IInitializable, IDisposable, ILateDispo
 
     /// <summary>
     /// Timeout for when onRewardedVideoShown does not arrive within 5 seconds. It restores the
-    /// screen and sound, but hands neither the reward nor the cancel callback to the waiter.
+    /// screen and sound, and hands the cancel callback to the waiter.
     /// </summary>
     private IEnumerator WaitingRewardVideoCoroutine()
     {
@@ -447,7 +448,13 @@ public class AdsManager : MonoBehaviour, IInitializable, IDisposable, ILateDispo
         yield return new WaitForSeconds(5f);
 
         Appodeal.hide(Appodeal.REWARDED_VIDEO);
-        OnRewardedVideoHide();
+        OnRewardedVideoHide(() =>
+        {
+            _globalCallback = _rewardCancelCallback;
+            _rewardCallback = null;
+            _rewardCancelCallback = null;
+            _executeCallback = true;
+        });
 
         DebugManager.Log("Rewarded video not loaded");
     }
@@ -464,6 +471,12 @@ public class AdsManager : MonoBehaviour, IInitializable, IDisposable, ILateDispo
 
         HideCanvas();
         _waitingInterstitialVideo = null;
+
+        if (_interCallback != null)
+        {
+            _interCallback();
+            _interCallback = null;
+        }
     }
 
     public void onRewardedVideoShown()
@@ -521,14 +534,15 @@ public class AdsManager : MonoBehaviour, IInitializable, IDisposable, ILateDispo
     /// </summary>
     private void OnRewardedVideoHide(Action callback = null)
     {
-        _screenManager.ResetAutorotate(() => {
+        Action hide = () => {
 
             HideCanvas();
 
             AudioManager.UnPause();
             callback.SafeInvoke();
 
-        });
+        };
+        if (_screenManager == null) hide(); else _screenManager.ResetAutorotate(hide);
     }
 
     public void onRewardedVideoFinished(double amount, string name)
