@@ -90,7 +90,11 @@ public class BackButtonManager : ITickable {
             _currentCountClicks++;
             
             if (_currentCoroutine == null) {
-                _currentCoroutine = _coroutineManager.StartCoroutine(CheckClickCoroutine());
+                bool waits = _currentCountClicks < _currentAction.Count;
+                Coroutine started = _coroutineManager.StartCoroutine(CheckClickCoroutine());
+                if (waits) {
+                    _currentCoroutine = started;
+                }
             } else {
                 // The first press starts the one-second window; later presses that reach the count
                 // fire the action at once.
