@@ -276,6 +276,8 @@ namespace Briralix {
             // the day.
             if (_runtimeGameConfig.RewardedLimit.Timestamp != DateTime.Today) {
                 _runtimeGameConfig.RewardedLimit.Timestamp = DateTime.Today;
+                _runtimeGameConfig.RewardedLimit.SetValue(RemoteConfigs.image_unlock_reward_limit_per_day, 0);
+                _runtimeGameConfig.RewardedLimit.SetValue(RemoteConfigs.booster_unlock_reward_limit_per_day, 0);
                 switch (id) {
                     case Appodeal.REWARDED_VIDEO:
                         _runtimeGameConfig.RewardedLimit.SetValue(RemoteConfigs.image_unlock_reward_limit_per_day, 1);
@@ -304,6 +306,12 @@ namespace Briralix {
             ShowRewardedVideo(id);
         }
         private void ShowRewardedVideo(int id) {
+            if (_screenManager == null) {
+                _waitingRewardVideo = _globalCoroutineManager.StartCoroutine(WaitingRewardVideoCoroutine(_gameConfig.GetAdsWhiteScreenTime, false));
+                StartWaitingCallbackInvoke();
+                Appodeal.show(Appodeal.REWARDED_VIDEO, GetPlacement(id));
+                return;
+            }
             // Rotation is unlocked for the video and restored in OnRewardedVideoHide.
             _screenManager.SupportAllOrientation(() => {
                 // Fallback: if no onRewardedVideoShown arrives within the white-screen time, the
@@ -422,7 +430,7 @@ namespace Briralix {
         /// closeReward true would also force-close the video before restoring the screen; current
         /// callers pass false.
         /// </summary>
-        private IEnumerator WaitingRewardVideoCoroutine(float timeout, bool closeReward) {
+        private IEnumerator WaitingRewardVideoCoroutine(float timeout, bool closeReward, bool cancelReward = true) {
             ShowCanvas();
             if (timeout > 0) {
                 yield return new WaitForSeconds(timeout);
@@ -430,7 +438,13 @@ namespace Briralix {
             if (closeReward) {
                 Appodeal.hide(Appodeal.REWARDED_VIDEO);
             }
-            OnRewardedVideoHide();
+            // A video that never showed cancels; one that did is decided when it closes.
+            OnRewardedVideoHide(cancelReward ? () => {
+                _globalCallback = _rewardCancelCallback;
+                _rewardCallback = null;
+                _rewardCancelCallback = null;
+                _executeCallback = true;
+            } : null);
             DebugManager.Log("Rewarded video not loaded");
         }
         private IEnumerator WaitingInterstitialVideo() {
@@ -438,6 +452,10 @@ namespace Briralix {
             yield return new WaitForSeconds(_gameConfig.GetAdsWhiteScreenTime);
             HideCanvas();
             _waitingInterstitialVideo = null;
+            if (_interCallback != null) {
+                _interCallback();
+                _interCallback = null;
+            }
         }
         public void onRewardedVideoShown() {
             if (_waitingRewardVideo != null) {
@@ -446,7 +464,7 @@ namespace Briralix {
             }
             // Restarted after the video appears, so the overlay and paused audio are also restored
             // if no close callback comes within the timeout.
-            _waitingRewardVideo = _globalCoroutineManager.StartCoroutine(WaitingRewardVideoCoroutine(_gameConfig.GetAdsWhiteScreenTime, false));
+            _waitingRewardVideo = _globalCoroutineManager.StartCoroutine(WaitingRewardVideoCoroutine(_gameConfig.GetAdsWhiteScreenTime, false, false));
             AudioManager.Pause();
             _signalBus.Fire<OnRewardedVideoShowSignal>();
             AnalyticsManager.LogRewardedAdShow(_rewardType);
@@ -495,6 +513,12 @@ namespace Briralix {
         /// passes one.
         /// </summary>
         private void OnRewardedVideoHide(Action callback = null) {
+            if (_screenManager == null) {
+                HideCanvas();
+                AudioManager.UnPause();
+                AdvancedMethods.SafeInvoke(callback);
+                return;
+            }
             _screenManager.ResetAutorotate(() => {
                 HideCanvas();
                 AudioManager.UnPause();
