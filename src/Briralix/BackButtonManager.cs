@@ -99,7 +99,12 @@ namespace Briralix
 			
 			if (_currentCoroutine == null)
 			{
-				_currentCoroutine = _coroutineManager.StartCoroutine(CheckClickCoroutine());
+				var coroutine = _coroutineManager.StartCoroutine(CheckClickCoroutine());
+				// A coroutine that already finished synchronously has cleared the current action.
+				if (_currentAction != null)
+				{
+					_currentCoroutine = coroutine;
+				}
 			}
 			else if (_currentCountClicks >= _currentAction.Count)
 			{
