@@ -622,6 +622,7 @@ namespace Briralix.CloudHelper
             {
                 System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binaryFormatter =
                     new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
+                binaryFormatter.Binder = new ModelBinder(typeof(T).Assembly);
                 using (MemoryStream memoryStream = new MemoryStream(data))
                 {
                     model = (T)binaryFormatter.Deserialize(memoryStream);
@@ -635,6 +636,38 @@ namespace Briralix.CloudHelper
             }
 
             return model;
+        }
+
+        private sealed class ModelBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            private readonly System.Reflection.Assembly _modelAssembly;
+
+            public ModelBinder(System.Reflection.Assembly modelAssembly)
+            {
+                _modelAssembly = modelAssembly;
+            }
+
+            public override System.Type BindToType(string assemblyName, string typeName)
+            {
+                var type = System.Type.GetType(typeName + ", " + assemblyName, false);
+                if (type == null || !IsAllowed(type))
+                    throw new System.Runtime.Serialization.SerializationException("Unexpected type: " + typeName);
+                return type;
+            }
+
+            private bool IsAllowed(System.Type type)
+            {
+                if (type.IsArray)
+                    return IsAllowed(type.GetElementType());
+                if (type.IsPrimitive || type.IsEnum || type == typeof(string) || type == typeof(decimal) ||
+                    type == typeof(System.DateTime) || type == typeof(System.TimeSpan))
+                    return true;
+                if (type.IsGenericType)
+                    return (type.Assembly == _modelAssembly ||
+                            (type.Assembly == typeof(object).Assembly && type.Namespace == "System.Collections.Generic"))
+                           && type.GetGenericArguments().All(IsAllowed);
+                return type.Assembly == _modelAssembly;
+            }
         }
     }
 }
