@@ -17,6 +17,8 @@ namespace Briralix.Localization
 
         private UIDynamicLocalizationManager _dynamicLocalizationManager;
 
+        private TextAnchor? _baseAlignment;
+
         private UIDynamicLocalizationManager dynamicLocalizationManager
         {
             get
@@ -47,7 +49,11 @@ namespace Briralix.Localization
             Text.text = ProcessText(Text.text, _type);
 
             if (_alignment)
-                Text.alignment = _localizationManager.GetTextAnchor(Text.alignment);
+            {
+                if (_baseAlignment == null)
+                    _baseAlignment = Text.alignment;
+                Text.alignment = _localizationManager.GetTextAnchor(_baseAlignment.Value);
+            }
         }
     }
 }
