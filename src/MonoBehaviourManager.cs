@@ -4,8 +4,7 @@ using UnityEngine.Events;
 using Zenject;
 
 /// <summary>
-/// Instance makes a new object when none is registered, but that object is not stored. Each call
-/// before Initialize then creates another one.
+/// Instance makes and initializes a new object when none is registered, so later calls reuse it.
 /// </summary>
 public class MonoBehaviourManager : MonoBehaviour, IInitializable
 {
@@ -17,10 +16,10 @@ public class MonoBehaviourManager : MonoBehaviour, IInitializable
     {
         get
         {
-            return _instance != null
-                ? _instance
-                : new GameObject(typeof(MonoBehaviourManager).ToString(),
-                    typeof(MonoBehaviourManager)).GetComponent<MonoBehaviourManager>();
+            if (_instance == null)
+                new GameObject(typeof(MonoBehaviourManager).ToString(),
+                    typeof(MonoBehaviourManager)).GetComponent<MonoBehaviourManager>().Initialize();
+            return _instance;
         }
     }
 

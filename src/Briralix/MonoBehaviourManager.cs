@@ -21,10 +21,10 @@ namespace Briralix
             {
                 if (_instance != null) return _instance;
                 
-                // The fallback object is created but never assigned here, so each access made
-                // before Initialize creates another one.
+                // The fallback object is created and initialized here, so later accesses reuse it.
                 var instanceGameObject = new GameObject(typeof(MonoBehaviourManager).ToString(), typeof(MonoBehaviourManager));
-                return instanceGameObject.GetComponent<MonoBehaviourManager>();
+                instanceGameObject.GetComponent<MonoBehaviourManager>().Initialize();
+                return _instance;
             }
         }
 
