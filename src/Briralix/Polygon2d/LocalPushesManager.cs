@@ -88,10 +88,11 @@ namespace Briralix.Polygon2d
             var hour = _gameConfig.GetDailyRewardTimeNotification();
             if (notificationTexts?.Notifications != null && notificationTexts.Notifications.Any())
             {
-                // Every title becomes the same fixed string, whatever the JSON held.
+                // Every title becomes the same localized string, whatever the JSON held.
+                var dailyTitle = _localizationManager.GetValue("daily_boosters");
                 foreach (var text in notificationTexts.Notifications)
                 {
-                    text.Title = "daily_boosters";
+                    text.Title = dailyTitle;
                 }
                 //days 1-14
                 for (var date = 1; date <= 14; date++)
