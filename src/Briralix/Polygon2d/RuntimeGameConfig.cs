@@ -521,7 +521,7 @@ namespace Briralix.Polygon2d
         /// </summary>
         public bool UnlockImage(string imageId, string source, bool sync = false)
         {
-            if (!IsUnlockedImage(imageId))
+            if (!IsUnlockedImage(imageId) && !UnlockedImages.ContainsKey(imageId))
             {
                 UnlockedImages.Add(imageId, new Tuple<string, DateTime>(source, DateTime.UtcNow));
                 DebugManager.LogFormat("UnlockedImages: {0}", imageId);
