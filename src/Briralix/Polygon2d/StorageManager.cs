@@ -234,6 +234,7 @@ namespace Briralix.Polygon2d
                 timeout = 20;
             }
 
+            callback = callback ?? (_ => { });
             _coroutineManager.StartCoroutine(GetAudioFileCoroutine(priority, path, fileName, compressed, timeout, callback));
         }
 
@@ -437,7 +438,7 @@ namespace Briralix.Polygon2d
                             });
 
                             yield return new WaitUntil(() => task.IsCompleted || task.IsFaulted);
-                            if (!task.IsCompleted)
+                            if (task.IsFaulted)
                             {
                                 bytes = null;
                             }
