@@ -59,6 +59,8 @@ namespace Briralix.Polygon2d
 
         public void Close()
         {
+            // A dialog closed by a button or from outside takes its back action with it.
+            _backButtonManager.RemoveAction(_backObject);
             if (_rewardDialog.Opened)
             {
                 _rewardDialog.Close();
@@ -77,6 +79,7 @@ namespace Briralix.Polygon2d
             // If no ad is ready the dialog stays open and shows the error page instead.
             if (_adsManager.CanRewardAd())
             {
+                _backButtonManager.RemoveAction(_backObject);
                 // The reward callback is passed to the ad manager rather than run here.
                 _adsManager.PlayRewardAd(callback);
                 _blur.Deactivate();
@@ -91,6 +94,7 @@ namespace Briralix.Polygon2d
 
         protected virtual void DeclineReward(Action callback)
         {
+            _backButtonManager.RemoveAction(_backObject);
             _blur.Deactivate();
             SaveToggler();
             _rewardDialog.Close();
@@ -100,6 +104,7 @@ namespace Briralix.Polygon2d
         protected virtual void ConfirmAllIn(Action callback)
         {
             // Confirming sends no zoom-out signal, unlike decline.
+            _backButtonManager.RemoveAction(_backObject);
             _blur.DeactivateOnlyRaw(false);
             _confirmDialog.Close();
             callback.SafeInvoke();
@@ -107,6 +112,7 @@ namespace Briralix.Polygon2d
         
         protected virtual void DeclineAllIn(Action callback)
         {
+            _backButtonManager.RemoveAction(_backObject);
             _blur.DeactivateOnlyRaw(false);
             _signalBus.Fire<OnSharingZoomoutSignal>();
             _confirmDialog.Close();
@@ -144,9 +150,9 @@ namespace Briralix.Polygon2d
             public bool Active { get { return _scrollSnap != null; } }
             /// <summary>
             /// Counts as open while off the close page, or, when it hides on close, while its group
-            /// still blocks input or its object is active.
+            /// still blocks input or, without a group, while its object is active.
             /// </summary>
-            public bool Opened { get { return _scrollSnap != null && (_scrollSnap.CurrentPage != _closePage || (_disableIfClose && (_canvasGroup != null && _canvasGroup.blocksRaycasts || _scrollSnap.gameObject.activeSelf))); } }
+            public bool Opened { get { return _scrollSnap != null && (_scrollSnap.CurrentPage != _closePage || (_disableIfClose && (_canvasGroup != null ? _canvasGroup.blocksRaycasts : _scrollSnap.gameObject.activeSelf))); } }
             
             public virtual void Initialize(CoroutineManager coroutineManager)
             {
