@@ -290,8 +290,8 @@ namespace Briralix.Polygon2d
             rt.anchorMax = new Vector2(0.5f, 1);
             rt.anchorMin = new Vector2(0.5f, 1);
 
-            // Even cells go left and odd cells go right. Each cell steps down a full row, so the
-            // two halves of a pair sit one row apart vertically.
+            // Even cells go left and odd cells go right. The row steps down only after an odd
+            // cell, so the two halves of a pair share a row.
             float direction = currentMonthItemId % 2 == 0 ? 1 : -1;
             if (item is UIImageItem)
             {
@@ -304,7 +304,8 @@ namespace Briralix.Polygon2d
                     new Vector2((itemWidth / 2f + hSpacing) * direction, 0);
             }
 
-            currentYPosition -= itemHeight + vSpacing;
+            if (currentMonthItemId % 2 == 1)
+                currentYPosition -= itemHeight + vSpacing;
             UpdateHeight();
             
             currentMonthItemId++;
