@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using Xunit;
 
 namespace Polygon2d.Tests
@@ -6,7 +7,8 @@ namespace Polygon2d.Tests
 	public class RewardTests
 	{
 		// The list's first start only sets the gift clock; two days later (the saved time moved back) the list gives boosters
-		// and shows them as "+N"; a subscriber gets none.
+		// and shows them as "+N", and the first press of its button turns to the second text (counted); a subscriber gets
+		// none.
 		[Fact]
 		public void TheDailyGiftComesADayAfterTheLastOneButNotOnTheFirstRunNorToASubscriber()
 		{
@@ -18,9 +20,10 @@ namespace Polygon2d.Tests
 				Assert.DoesNotContain("daily_bonus_get", first);
 
 				AdsTests.EditUserData(game, data => data.LastDailyRewardTime = DateTime.Today.AddDays(-2).ToUniversalTime());
-				var gift = game.Run("frames 150", "scene");
+				var gift = game.Run("frames 150", "scene", "click getButton", "frames 30");
 				Assert.Contains("Log event: daily_bonus_get", gift);
 				Assert.Matches("countText \"\\+[12]\"", gift);
+				Assert.Contains("daily_reward_count", File.ReadAllText(Path.Combine(game.DataPath, "PlayerPrefs.json")));
 
 				AdsTests.EditUserData(game, data =>
 				{

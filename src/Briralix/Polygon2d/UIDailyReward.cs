@@ -247,9 +247,9 @@ namespace Briralix.Polygon2d
 
 			if(_textScrollSnap != null) _textScrollSnap.ChangePage(0);
 			if(_buttonTextScrollSnap != null) _buttonTextScrollSnap.ChangePage(0);
-			_nextStep = true;
+			_nextStep = false;
 		}
 
-		private bool _nextStep = true;
+		private bool _nextStep = false;
 	}
 }
