@@ -61,7 +61,9 @@ namespace Briralix.Polygon2d
         private void OnEnable()
         {
             _animator.enabled = true;
-            if (_autoPlayOnEnable || _plaing)
+            if (_plaing)
+                _animator.SetBool(_key, true);
+            else if (_autoPlayOnEnable)
                 Play();
         }
 
