@@ -161,7 +161,8 @@ namespace Briralix.Polygon2d
                 CurrentCount += amount;
                 if (!TutorialManager.Activate)
                 {
-                    ConfirmReward();
+                    OpenDialog(true);
+                    DeclineReward();
                     AnalyticsManager.LogBoosterItemAdd(RuntimeGameConfig.ImageItemKey, _magicItem.ToString(), UISymbolItem.LastColor);
                 }
             }
