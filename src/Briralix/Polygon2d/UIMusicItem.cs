@@ -273,6 +273,11 @@ namespace Briralix.Polygon2d
 						}
 						else
 						{
+							if (_currentStatus == Status.Plaing)
+							{
+								SetStatus(Status.Unlocked);
+							}
+
 							_nativePopupManager.ShowPopup
 							(
 								LocalizationKey.Error_Media_Text,
