@@ -16,9 +16,9 @@ namespace Polygon2d.Tests
 {
 	public class MusicTests
 	{
-		// The second finished picture unlocks one of the server's two tracks (its popup names it); in the next picture's
-		// viewer the music menu lists it unlocked, the other locked, and its play button plays the track file downloaded
-		// from the server, its pause button stops it.
+		// The second finished picture unlocks one of the server's two tracks (its popup names it); once the popup is closed
+		// the music menu opens there; in the next picture's viewer the music menu lists it unlocked, the other locked, and
+		// its play button plays the track file downloaded from the server, its pause button stops it.
 		[Fact]
 		public void ASecondFinishedPictureUnlocksATrackThatPlaysFromTheServer()
 		{
@@ -26,13 +26,16 @@ namespace Polygon2d.Tests
 			{
 				var output = game.Run(SecondPicture.ToTheUnlockedTune.Concat(new[]
 				{
-					"scene", "click unlockedOkButton", "frames 60", "click nextButton", "frames 60", "click UIPremiumImageBanner(Clone)/rewardAdsButton",
-					"frames 300", "click musicButton", "frames 40", "scene", "click playButton", "frames 120", "click pauseButton", "frames 10"
+					"scene", "click unlockedOkButton", "frames 60", "click musicButton", "frames 40", "key Escape", "frames 40", "click nextButton", "frames 60",
+					"click UIPremiumImageBanner(Clone)/rewardAdsButton", "frames 300", "click musicButton", "frames 40", "scene", "click playButton", "frames 120",
+					"click pauseButton", "frames 10"
 				}).ToArray());
 
 				var track = Regex.Match(output, "unlockedNameText \"(\\w+ tune)\"").Groups[1].Value;
 				Assert.NotEmpty(track);
-				var menu = output.Substring(output.IndexOf("Log event: music_open", StringComparison.Ordinal));
+				var next = output.IndexOf("Log event: coloring_start", output.IndexOf("unlockedNameText", StringComparison.Ordinal), StringComparison.Ordinal);
+				Assert.InRange(output.IndexOf("Log event: music_open", StringComparison.Ordinal), 0, next);
+				var menu = output.Substring(output.IndexOf("Log event: music_open", next, StringComparison.Ordinal));
 				Assert.Equal(new[] { "Locked", track }, Regex.Matches(menu, "^            nameText \"(.*)\"", RegexOptions.Multiline).Select(m => m.Groups[1].Value).OrderBy(n => n != "Locked"));
 				var file = "file://" + Path.Combine(game.DataPath, "musics", "music_tune.wav");
 				Assert.Contains("GetRequestCoroutine: http://127.0.0.1:8765/db/music_tune.wav\n", menu);

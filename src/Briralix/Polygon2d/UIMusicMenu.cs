@@ -295,6 +295,7 @@ namespace Briralix.Polygon2d
             // _unlockCallback is invoked without a null check, so this must run only after a popup
             // opened by UnlockMusicSignal.
             _scrollSnapUnlocked.ChangePage(1);
+            _hasClose = false;
             _unlockCallback();
             _unlockCallback = null;
             _blur.Deactivate();
