@@ -80,7 +80,7 @@ namespace Briralix.Polygon2d
             }
 
             _monoBehaviourManager.OnSceneLoadedSignal.AddListener(OnSceneLoaded);
-            _currentSplashScreen.Transform.gameObject.SetActive(true);
+            _currentSplashScreen?.Transform.gameObject.SetActive(true);
         }
 
         private void Awake()
@@ -164,7 +164,7 @@ namespace Briralix.Polygon2d
                 // for the next call.
                 Destroy(_viewerSplashScreen._rawImage.gameObject);
 
-                if (image.texture != null)
+                if (image.texture != null && _fileManager != null)
                 {
                     _fileManager.RemoveImageTexture(image.texture.name);
                 }
