@@ -153,7 +153,7 @@ namespace Briralix.Polygon2d
                     }
                     else
                     {
-                        _curDistance = Mathf.Clamp01((_startPosition.y - _scrollRect.verticalNormalizedPosition) / _maxPosition.y);
+                        _curDistance = Mathf.Clamp01((_startPosition.y - _scrollRect.verticalNormalizedPosition) / _startPosition.y);
                     }
                 }
                 else if (_scrollRect.horizontal)
