@@ -12,9 +12,14 @@ namespace Briralix.Polygon2d
     {
         public override void SetItem(string listType, KeyValuePair<string, ImageModel> imageItem)
         {
+            // A reused item given another image drops the old texture, so the new one loads below.
+            if (_image != null && _image.texture != null && _imageItem.Key != imageItem.Key)
+            {
+                UnloadTexture();
+            }
             base.SetItem(listType, imageItem);
             gameObject.SetActive(true);
-            // Loads the texture only when none is set, so a reused item keeps its image.
+            // Loads the texture only when none is set.
             if(_image == null || _image.texture == null)
             {
                 StartLoadingTexture();
