@@ -214,6 +214,9 @@ namespace Briralix.Polygon2d
             _items.Clear();
             _disabledRects.Clear();
             _enabledItems.Clear();
+
+            SetStatusGridComponents(true);
+            _hasDisabledGridComponents = true;
         }
 
         protected virtual void DisableAllItems()
