@@ -185,7 +185,7 @@ namespace Briralix.Polygon2d {
 
 						rect = child.rectTransform.rect;
 						var activateBottomPosition = rect.height * m_activateBottomFactor - child.rectTransform.anchoredPosition.y;
-						if (activateBottomPosition >= height && _pagesCount > 1) {
+						if (activateBottomPosition + child.rectTransform.anchoredPosition.y >= height && _pagesCount > 1) {
 							activateBottomPosition -= height;
 						}
 
@@ -527,6 +527,8 @@ namespace Briralix.Polygon2d {
 				if (_currentPage != index || Vector2.Distance(velocity, Vector2.zero) > 0.001f) {
 					SetPage(index, 0, true);
 				}
+			} else if (_currentPage < 0 && _pagesCount > 0) {
+				SetPage(0, 0, true);
 			}
 		}
 
