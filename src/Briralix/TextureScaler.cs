@@ -53,24 +53,23 @@ namespace Briralix
                     {
                         case ImageFilterMode.Nearest:
                         {
-                            // Rounding can land on the column equal to the source width, which
-                            // then reads the first pixel of the next row or goes past the end.
-                            retX.x = Mathf.Round(retX.x);
-                            retX.y = Mathf.Round(retX.y);
+                            // Rounding is kept within the last column and row of the source.
+                            retX.x = Mathf.Min(Mathf.Round(retX.x), nativeTexture.x - 1);
+                            retX.y = Mathf.Min(Mathf.Round(retX.y), nativeTexture.y - 1);
                             var j = (int)((retX.y * nativeTexture.x) + retX.x);
                             newColors[i] = texColors[j];
                             break;
                         }
                         case ImageFilterMode.Biliner:
                         {
-                            // Fractions weight the four neighbours; Ceil on the last row or column
-                            // can index past the data.
+                            // Fractions weight the four neighbours; Ceil is kept within the last
+                            // row and column.
                             var fracX     = retX.x - Mathf.Floor(retX.x);
                             var fracY     = retX.y - Mathf.Floor(retX.y);
                             var c1        = (int)(Mathf.Floor(retX.y) * nativeTexture.x + Mathf.Floor(retX.x));
-                            var c2        = (int)(Mathf.Floor(retX.y) * nativeTexture.x + Mathf.Ceil(retX.x));
-                            var c3        = (int)(Mathf.Ceil(retX.y)  * nativeTexture.x + Mathf.Floor(retX.x));
-                            var c4        = (int)(Mathf.Ceil(retX.y)  * nativeTexture.x + Mathf.Ceil(retX.x));
+                            var c2        = (int)(Mathf.Floor(retX.y) * nativeTexture.x + Mathf.Min(Mathf.Ceil(retX.x), nativeTexture.x - 1));
+                            var c3        = (int)(Mathf.Min(Mathf.Ceil(retX.y), nativeTexture.y - 1) * nativeTexture.x + Mathf.Floor(retX.x));
+                            var c4        = (int)(Mathf.Min(Mathf.Ceil(retX.y), nativeTexture.y - 1) * nativeTexture.x + Mathf.Min(Mathf.Ceil(retX.x), nativeTexture.x - 1));
                             var color     = Color.Lerp(Color.Lerp(texColors[c1], texColors[c2], fracX), Color.Lerp(texColors[c3], texColors[c4], fracX), fracY);
                             newColors[i] = color;
                             break;
