@@ -257,6 +257,10 @@ namespace Polygon2d.Tests
 				press.Invoke();
 				UnityEngine.EngineLoop.RunFrames(40);
 				Assert.Equal(1, quits);
+				// After acting, the count starts again: one press alone does nothing.
+				press.Invoke();
+				UnityEngine.EngineLoop.RunFrames(40);
+				Assert.Equal(1, quits);
 			}
 			finally
 			{

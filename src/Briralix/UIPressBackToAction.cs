@@ -65,8 +65,8 @@ namespace Briralix
                 OnClick();
             }
 
-            // Cleared so the next press can start a new window; the count is not reset after an
-            // action.
+            // Cleared so the next press can start a new window; the count is reset as well.
+            _currentCountClicks = 0;
             _currentCoroutine = null;
         }
 
