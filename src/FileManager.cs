@@ -253,10 +253,10 @@ public class FileManager {
         // Waiting a frame spreads decodes over frames so several images do not stall one frame.
         yield return null;
         if (loadingImage.Bytes != null && loadingImage.Bytes.Length > 0) {
-            // If another path already cached the key, only this batch's count of one is added, not
-            // loadingImage.Count.
+            // If another path already cached the key, this batch's loadingImage.Count is added to
+            // its count.
             if (_loadedTextures.ContainsKey(loadingImage.Key)) {
-                _loadedTextures[loadingImage.Key].Count++;
+                _loadedTextures[loadingImage.Key].Count += loadingImage.Count;
             } else {
                 // Size must hold width then height matching the raw data; a decode failure is
                 // logged and an empty texture of that size is still cached.
