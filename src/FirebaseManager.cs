@@ -46,7 +46,7 @@ public class FirebaseManager : IInitializable
         }
         else
         {
-            _signalBus.Fire(new FirebaseInitializeSignal(true));
+            _signalBus.Fire(new FirebaseInitializeSignal(_dependencyStatus == Firebase.DependencyStatus.Available));
         }
     }
 
