@@ -202,7 +202,7 @@ public class GameConfig : ScriptableObject
     /// decimal locale reads "0.5" differently.
     /// </summary>
     public float CameraTranslateSpeed =>
-        float.Parse(GetGameConfigValue(GameEnums.GameConfigs.camera_translate_speed));
+        float.Parse(GetGameConfigValue(GameEnums.GameConfigs.camera_translate_speed), System.Globalization.CultureInfo.InvariantCulture);
 
     public string GetRemoteConfigKey(GameEnums.RemoteConfigs key)
     {
@@ -249,7 +249,7 @@ public class GameConfig : ScriptableObject
         ? TutorialMagicAllInActivateCoef
         : DebugModeManager.isDebugBuild
             ? 0
-            : float.Parse(GetRemoteConfigValue(GameEnums.RemoteConfigs.hat_booster_activate_percents));
+            : float.Parse(GetRemoteConfigValue(GameEnums.RemoteConfigs.hat_booster_activate_percents), System.Globalization.CultureInfo.InvariantCulture);
 
     public int GetImageBeforeShowHatWindow =>
         int.Parse(GetRemoteConfigValue(GameEnums.RemoteConfigs.images_before_show_hat_window));

@@ -99,9 +99,19 @@ namespace Polygon2d.Tests
 			using (var game = new GameRun())
 			{
 				// The wand on region 2 fills both regions of colour 2 (2 of 5: fill-all stays shut); region 4 brings the
-				// picture past half, where fill-all, having no count, opens the add menu.
-				var picture = RunOnTheNextStart(game, "click UIMagicWandItem/button", "frames 10", "tap 540 1297", "frames 60", "click UIMagicAllInItem/button",
-					"frames 30", "scene", "tap 202 960", "frames 60", "click UIMagicHintItem/button", "frames 60", "click UIMagicAllInItem/button", "frames 30", "scene");
+				// picture past half, where fill-all, having no count, opens the add menu. The device writes decimals with a
+				// comma; the remote threshold "0.5" still reads as half.
+				Environment.SetEnvironmentVariable("LC_ALL", "de_DE.UTF-8");
+				string picture;
+				try
+				{
+					picture = RunOnTheNextStart(game, "click UIMagicWandItem/button", "frames 10", "tap 540 1297", "frames 60", "click UIMagicAllInItem/button",
+						"frames 30", "scene", "tap 202 960", "frames 60", "click UIMagicHintItem/button", "frames 60", "click UIMagicAllInItem/button", "frames 30", "scene");
+				}
+				finally
+				{
+					Environment.SetEnvironmentVariable("LC_ALL", null);
+				}
 
 				var scenes = Regex.Split(picture, "^scene Viewer$", RegexOptions.Multiline);
 				Assert.Equal(new[] { "1", "3" }, Numbers(scenes[1]));

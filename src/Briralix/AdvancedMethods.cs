@@ -112,7 +112,7 @@ namespace Briralix
                 // other exceptions propagate.
                 if (convertor.IsValid(input)) 
                 {
-                    value = (T)convertor.ConvertFromString(input);
+                    value = (T)convertor.ConvertFromInvariantString(input);
                     success = true;
                 }
             } 

@@ -362,7 +362,7 @@ namespace Briralix.Polygon2d
         {
             get
             {
-                if (_numbersOpacityWhite < 0) float.TryParse(GetRemoteConfigValue(GameEnums.RemoteConfigs.numbers_opacity_white, ""), out _numbersOpacityWhite);
+                if (_numbersOpacityWhite < 0) float.TryParse(GetRemoteConfigValue(GameEnums.RemoteConfigs.numbers_opacity_white, ""), System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out _numbersOpacityWhite);
                 return _numbersOpacityWhite;
             }
         }
