@@ -103,11 +103,11 @@ public class PolygonCalculator
     /// <summary>
     /// Grows r in 0.01 steps from the given start until the circle touches an outline edge, so the
     /// result is only good to about 0.01. If no edge is touched, it stops once r reaches
-    /// bounds.extents.sqrMagnitude.
+    /// bounds.size.magnitude.
     /// </summary>
     public float GetRadius(Vector2 center, float r = 0)
     {
-        while (r < _mesh.bounds.extents.sqrMagnitude)
+        while (r < _mesh.bounds.size.magnitude)
         {
             r += 0.01f;
 
