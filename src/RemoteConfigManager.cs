@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
+using Firebase.Extensions;
 using Firebase.RemoteConfig;
 using UnityEngine;
 using Zenject;
@@ -69,8 +70,8 @@ public class RemoteConfigManager : IInitializable
         }
 
         var fetchTask = FirebaseRemoteConfig.FetchAsync(fetchTimeSpan);
-        // This continuation may run off the main thread, and GetRemoteConfig runs there too.
-        fetchTask.ContinueWith(FetchComplete);
+        // This continuation runs on the main thread, and GetRemoteConfig runs there too.
+        fetchTask.ContinueWithOnMainThread(FetchComplete);
     }
 
     private void FetchComplete(Task fetchTask)
