@@ -329,7 +329,7 @@ public partial class RuntimeGameConfig : ILateDisposable
 	{
 		lock (_objectForSavingList)
 		{
-			if (_savingItems.Contains(path)) return;
+			while (_savingItems.Contains(path)) System.Threading.Monitor.Wait(_objectForSavingList);
 
 			_savingItems.Add(path);
 		}
@@ -370,6 +370,7 @@ public partial class RuntimeGameConfig : ILateDisposable
 			lock (_objectForSavingList)
 			{
 				_savingItems.Remove(path);
+				System.Threading.Monitor.PulseAll(_objectForSavingList);
 			}
 		}
 	}

@@ -724,9 +724,9 @@ namespace Briralix.Polygon2d
         {
             lock (_objectForSavingList)
             {
-                if (_savingItems.Contains(path))
+                while (_savingItems.Contains(path))
                 {
-                    return;
+                    System.Threading.Monitor.Wait(_objectForSavingList);
                 }
 
                 _savingItems.Add(path);
@@ -797,6 +797,7 @@ namespace Briralix.Polygon2d
                 lock (_objectForSavingList)
                 {
                     _savingItems.Remove(path);
+                    System.Threading.Monitor.PulseAll(_objectForSavingList);
                 }
             }
         }
@@ -829,9 +830,9 @@ namespace Briralix.Polygon2d
         {
             lock (_objectForSavingList)
             {
-                if (_savingItems.Contains(path))
+                while (_savingItems.Contains(path))
                 {
-                    return;
+                    System.Threading.Monitor.Wait(_objectForSavingList);
                 }
 
                 _savingItems.Add(path);
@@ -870,6 +871,7 @@ namespace Briralix.Polygon2d
                 lock (_objectForSavingList)
                 {
                     _savingItems.Remove(path);
+                    System.Threading.Monitor.PulseAll(_objectForSavingList);
                 }
             }
         }
