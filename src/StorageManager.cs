@@ -224,6 +224,7 @@ public class StorageManager
                         catch (Exception e)
                         {
                             DebugManager.LogException(e);
+                            throw;
                         }
                     });
 
@@ -232,6 +233,7 @@ public class StorageManager
                     if (task.IsFaulted)
                     {
                         DebugManager.LogException(task.Exception);
+                        bytes = null;
                         checkNewServer = true;
                     }
                     else
