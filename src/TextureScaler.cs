@@ -49,10 +49,10 @@ public class TextureScaler
 
                             calcedPixel.x = (multX / xWidth) * sourceSize.x;
                             calcedPixel.y = (multY / xHeight) * sourceSize.y;
-                            // Rounding up can land one past the last source column or row, so an
-                            // index can exceed the source array near the right or top edge.
-                            calcedPixel.x = Mathf.Round(calcedPixel.x);
-                            calcedPixel.y = Mathf.Round(calcedPixel.y);
+                            // Rounding up can land one past the last source column or row, so the
+                            // result is clamped to the last one.
+                            calcedPixel.x = Mathf.Min(Mathf.Round(calcedPixel.x), sourceSize.x - 1);
+                            calcedPixel.y = Mathf.Min(Mathf.Round(calcedPixel.y), sourceSize.y - 1);
 
                             // Row-major index into the source; with a 100 wide source, pixel (3,
                             // 2) is 2 * 100 + 3 = 203.
@@ -79,9 +79,9 @@ public class TextureScaler
                             int num5 = (int)((Mathf.Floor(calcedPixel.y) * sourceSize.x) + Mathf.Floor(calcedPixel.x));
                             // Ceil equals floor on whole coordinates, so both neighbours are then
                             // the same pixel and the weight is zero.
-                            int num6 = (int)((Mathf.Floor(calcedPixel.y) * sourceSize.x) + Mathf.Ceil(calcedPixel.x));
-                            int num7 = (int)((Mathf.Ceil(calcedPixel.y) * sourceSize.x) + Mathf.Floor(calcedPixel.x));
-                            int num8 = (int)((Mathf.Ceil(calcedPixel.y) * sourceSize.x) + Mathf.Ceil(calcedPixel.x));
+                            int num6 = (int)((Mathf.Floor(calcedPixel.y) * sourceSize.x) + Mathf.Min(Mathf.Ceil(calcedPixel.x), sourceSize.x - 1));
+                            int num7 = (int)((Mathf.Min(Mathf.Ceil(calcedPixel.y), sourceSize.y - 1) * sourceSize.x) + Mathf.Floor(calcedPixel.x));
+                            int num8 = (int)((Mathf.Min(Mathf.Ceil(calcedPixel.y), sourceSize.y - 1) * sourceSize.x) + Mathf.Min(Mathf.Ceil(calcedPixel.x), sourceSize.x - 1));
 
                             targetPixels[i] = Color.Lerp(Color.Lerp(newColors[num5], newColors[num6], xPixelPos), Color.Lerp(newColors[num7], newColors[num8], xPixelPos), yPixelPos);
                         }
@@ -267,9 +267,9 @@ public class TextureScaler
     public static Texture2D downsampleLanczos3(Texture2D texture, int width, int height)
     {
         Texture2D outputTexture = new Texture2D(width, height, texture.format, false);
-        // Width and height are passed in the rows and columns slots, so the helper's row names
-        // hold widths.
-        outputTexture.SetPixels(downsampleLanczos3(texture.GetPixels(), texture.width, texture.height, width, height));
+        // Height and width are passed in the rows and columns slots, matching row-major pixel
+        // data.
+        outputTexture.SetPixels(downsampleLanczos3(texture.GetPixels(), texture.height, texture.width, height, width));
         outputTexture.Apply();
         return outputTexture;
     }
@@ -284,14 +284,13 @@ public class TextureScaler
         float rowRatio = ((float)oldRowCnt) / ((float)newRowCnt);
         float colRatio = ((float)oldColCnt) / ((float)newColCnt);
 
-        // Loops start at 4 and stop 4 short of the end, so a border of target pixels stays at
-        // default Color (all zero).
-        for (newRow = 4; newRow < (newRowCnt - 3) - 1; newRow++)
+        // Every target pixel is written; taps outside the source repeat the nearest edge pixel.
+        for (newRow = 0; newRow < newRowCnt; newRow++)
         {
             float rowOrig = ((float)newRow) * rowRatio;
             oldRow = (int)Mathf.Floor(rowOrig);
 
-            for (newCol = 4; newCol < (newColCnt - 3) - 1; newCol++)
+            for (newCol = 0; newCol < newColCnt; newCol++)
             {
                 float colOrig = ((float)newCol) * colRatio;
                 oldCol = (int)Mathf.Floor(colOrig);
@@ -303,7 +302,7 @@ public class TextureScaler
                     t = lanczos_filter(rowOrig - opp_i, 3);
                     for (opp_j = oldCol - 3 + 1; opp_j < oldCol + 3; opp_j++)
                     {
-                        newImage[(newRow * newColCnt) + newCol] += image[(opp_i * oldColCnt) + opp_j] * t *
+                        newImage[(newRow * newColCnt) + newCol] += image[(Mathf.Clamp(opp_i, 0, oldRowCnt - 1) * oldColCnt) + Mathf.Clamp(opp_j, 0, oldColCnt - 1)] * t *
                                                                    lanczos_filter(colOrig - opp_j, 3);
                     }
                 }
