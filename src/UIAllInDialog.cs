@@ -79,6 +79,8 @@ public class UIAllInDialog : MonoBehaviour
 
     public void Close()
     {
+        // A dialog closed by a button or from outside takes its back action with it.
+        _backButtonManager.RemoveAction(_backObject);
         if (_rewardDialog.Opened)
         {
             _rewardDialog.Close();
@@ -97,6 +99,7 @@ public class UIAllInDialog : MonoBehaviour
         // If no ad is available, the dialog stays open and shows the error page.
         if (_adsManager.CanRewardAd())
         {
+            _backButtonManager.RemoveAction(_backObject);
             _adsManager.PlayRewardAd(callback);
             _blur.Deactivate();
             SaveToggler();
@@ -113,6 +116,7 @@ public class UIAllInDialog : MonoBehaviour
     /// </summary>
     protected virtual void DeclineReward(Action callback)
     {
+        _backButtonManager.RemoveAction(_backObject);
         _blur.Deactivate();
         SaveToggler();
         _rewardDialog.Close();
@@ -121,6 +125,7 @@ public class UIAllInDialog : MonoBehaviour
 
     protected virtual void ConfirmAllIn(Action callback)
     {
+        _backButtonManager.RemoveAction(_backObject);
         _blur.DeactivateOnlyRaw(false);
         _confirmDialog.Close();
         callback.SafeInvoke();
@@ -128,6 +133,7 @@ public class UIAllInDialog : MonoBehaviour
 
     protected virtual void DeclineAllIn(Action callback)
     {
+        _backButtonManager.RemoveAction(_backObject);
         _blur.DeactivateOnlyRaw(false);
         // Only declining zooms back out; on confirm the zoom-in fired in Open is left as is.
         _signalBus.Fire<OnSharingZoomoutSignal>();
@@ -183,7 +189,7 @@ public class UIAllInDialog : MonoBehaviour
         /// Counts as open while off the close page, or on it but still visible when disabling on
         /// close is set.
         /// </summary>
-        public bool Opened => _scrollSnap != null && (_scrollSnap.CurrentPage != _closePage || (_disableIfClose && ((_canvasGroup != null && _canvasGroup.blocksRaycasts) || _scrollSnap.gameObject.activeSelf)));
+        public bool Opened => _scrollSnap != null && (_scrollSnap.CurrentPage != _closePage || (_disableIfClose && (_canvasGroup != null ? _canvasGroup.blocksRaycasts : _scrollSnap.gameObject.activeSelf)));
 
         public virtual void Initialize(CoroutineManager coroutineManager)
         {
