@@ -73,7 +73,7 @@ public class UIBlackoutImage : MonoBehaviour
     }
 
     /// <summary>
-    /// Force, or a zero count, clears the raw-only count, but only while the overlay is enabled.
+    /// Force, or a zero count, clears the raw-only count; the image is only disabled while the overlay is off.
     /// </summary>
     public void DeactivateOnlyRaw(bool force = false)
     {
@@ -84,10 +84,13 @@ public class UIBlackoutImage : MonoBehaviour
                 _rawImage.enabled = false;
             }
         }
-        else if (_enabled)
+        else
         {
             _countActivatesOnlyRaw = 0;
-            _rawImage.enabled = false;
+            if (!_enabled)
+            {
+                _rawImage.enabled = false;
+            }
         }
     }
 
@@ -124,7 +127,7 @@ public class UIBlackoutImage : MonoBehaviour
             {
                 _enabled = activate;
 
-                _rawImage.enabled = activate;
+                _rawImage.enabled = activate || _countActivatesOnlyRaw > 0;
                 _rawImage.raycastTarget = activate;
             }));
         }
