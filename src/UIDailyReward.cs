@@ -229,6 +229,7 @@ public class UIDailyReward : UIScrollSnapBanner
             }
         }
 
+        _nextStep = false;
         OpenBanner();
     }
     private void OnOpenBanner()
