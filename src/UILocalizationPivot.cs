@@ -26,10 +26,12 @@ public class UILocalizationPivot : UILocalizationAbstract
     {
         if (_rectAnchor)
         {
-            // Both anchors must be flipped. For example, a min of 0.1 and a max of 0.3 become 0.9
-            // and 0.7.
-            _rect.anchorMin = _localizationManager.GetRectAnchor(_rect.anchorMin);
-            _rect.anchorMax = _localizationManager.GetRectAnchor(_rect.anchorMax);
+            // Both anchors must be flipped and swapped. For example, a min of 0.1 and a max of 0.3
+            // become 0.7 and 0.9.
+            Vector2 flippedMin = _localizationManager.GetRectAnchor(_rect.anchorMin);
+            Vector2 flippedMax = _localizationManager.GetRectAnchor(_rect.anchorMax);
+            _rect.anchorMin = Vector2.Min(flippedMin, flippedMax);
+            _rect.anchorMax = Vector2.Max(flippedMin, flippedMax);
         }
 
         if (_position)

@@ -20,10 +20,12 @@ namespace Briralix.Localization
         {
             if (_rectAnchor)
             {
-                // Anchor min and max go through the same mapping, so a stretched rect keeps its
-                // span.
-                _rect.anchorMin = _localizationManager.GetRectAnchor(_rect.anchorMin);
-                _rect.anchorMax = _localizationManager.GetRectAnchor(_rect.anchorMax);
+                // Anchor min and max are flipped and swapped, so a stretched rect keeps its span:
+                // a min of 0.1 and a max of 0.3 become 0.7 and 0.9.
+                Vector2 flippedMin = _localizationManager.GetRectAnchor(_rect.anchorMin);
+                Vector2 flippedMax = _localizationManager.GetRectAnchor(_rect.anchorMax);
+                _rect.anchorMin = Vector2.Min(flippedMin, flippedMax);
+                _rect.anchorMax = Vector2.Max(flippedMin, flippedMax);
             }
 
             if (_position)
