@@ -169,7 +169,8 @@ public class UIMagicAllInItem : UIMagicItem
             if (!TutorialManager.Activate)
             {
                 // Outside the tutorial an added item immediately opens the confirm dialog.
-                ConfirmReward();
+                OpenDialog(true);
+                DeclineReward();
 
                 AnalyticsManager.LogBoosterItemAdd(RuntimeGameConfig.ImageItemKey, _magicItem.ToString());
             }
