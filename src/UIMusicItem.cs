@@ -207,6 +207,9 @@ public class UIMusicItem : MonoBehaviour {
                     else {
                         _nativePopupManager.ShowPopup(GameEnums.LocalizationKey.ATTENTION, GameEnums.LocalizationKey.MUSICS_ITEM_ERROR_MESSAGE, 
                                                     GameEnums.LocalizationKey.OK_BUTTON, (Action) null, (Action) null);
+                        if (_currentStatus == Status.Plaing) {
+                            CheckStatus();
+                        }
                     }
                 });
             }
