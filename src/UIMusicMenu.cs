@@ -256,6 +256,7 @@ public class UIMusicMenu : MonoBehaviour, IInitializable
     private void OnOkClickUnlocked()
     {
         _scrollSnapUnlocked.ChangePage(1);
+        _hasClose = false;
         _unlockCallback.Invoke();
         _unlockCallback = null;
         _blur.Deactivate();
