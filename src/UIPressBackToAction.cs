@@ -67,11 +67,11 @@ public abstract class UIPressBackToAction : MonoBehaviour
         }
         else
         {
-            // The count is not reset on this path, so later presses start out already over the
-            // threshold.
+            // The count is reset below, so later presses start counting from zero.
             OnClick();
         }
 
+        _currentCountClicks = 0;
         _currentCoroutine = null;
     }
 
