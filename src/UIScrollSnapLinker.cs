@@ -215,7 +215,7 @@ public class UIScrollSnapLinker : MonoBehaviour, IBeginDragHandler, IEndDragHand
         _currentValue = _isTop ? position.y - 0.5f : 0.5f + position.y;
         _currentValueWithSpeed = _currentValue * _sensitivity;
 
-        if (_antiScrollSnap.CurrentPage == _blockManualPageSelect)
+        if (_antiScrollSnap != null && _antiScrollSnap.CurrentPage == _blockManualPageSelect)
         {
             return;
         }
