@@ -58,7 +58,7 @@ public class UISplashScreen : MonoBehaviour, IInitializable
 		}
 
 		this._monoBehaviourManager.OnSceneLoadedSignal.AddListener(this.OnSceneLoaded);
-		this._currentSplashScreen.Transform.gameObject.SetActive(true);
+		this._currentSplashScreen?.Transform.gameObject.SetActive(true);
 	}
 
 	private void Awake()
