@@ -122,7 +122,7 @@ public class UITweenLinker : MonoBehaviour
             }
             else
             {
-                _curDistance = Mathf.Clamp01((_startPosition.y - _scrollRect.verticalNormalizedPosition) / _maxPosition.y);
+                _curDistance = Mathf.Clamp01((_startPosition.y - _scrollRect.verticalNormalizedPosition) / _startPosition.y);
             }
         }
         else if (_scrollRect.horizontal)
