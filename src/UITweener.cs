@@ -98,6 +98,7 @@ public abstract class UITweener<T, U> : IUITweener where T : Component
     public override void Play(bool forward = true, CoroutineManager coroutineManager = null, Action callback = null)
     {
         InitializeValues(false);
+        Stop();
         _coroutineManager = coroutineManager;
         _finishCallback = callback;
         // Resumes from wherever the value currently is, not from 0 or 1.
