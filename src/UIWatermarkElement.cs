@@ -73,8 +73,8 @@ public class UIWatermarkElement : MonoBehaviour
                 _watermarkHeight = watermark.height;
                 if (scale > 0)
                 {
-                    _watermarkWidth /= 2 * scale;
-                    _watermarkHeight /= 2 * scale;
+                    _watermarkWidth = Mathf.Max(1, _watermarkWidth >> scale);
+                    _watermarkHeight = Mathf.Max(1, _watermarkHeight >> scale);
                 }
             }
             // Each call replaces the saved copy with the target's pixels as they are now.

@@ -72,10 +72,9 @@ namespace Briralix.Polygon2d
                     _watermarkHeight = watermark.height;
                     if(size> 0)
                     {
-                        // Divides the size by 2*level rather than 2^level, so level 2 gives a
-                        // quarter, matching the mip size only for levels 0 and 1.
-                        _watermarkWidth /= 2 * size;
-                        _watermarkHeight /= 2 * size;
+                        // Each mip level halves the size, down to one pixel.
+                        _watermarkWidth = Mathf.Max(1, _watermarkWidth >> size);
+                        _watermarkHeight = Mathf.Max(1, _watermarkHeight >> size);
                     }
                 }
                 // The pixels copied here, before stamping, are what DeleteWatermark restores, and
