@@ -182,6 +182,7 @@ public class VerticalScrollRectPaginator : ScrollRect, IScrollSnap {
                     }
                     float bottomPosition = page.rectTransform.rect.height - page.rectTransform.anchoredPosition.y;
                     if (bottomPosition >= h && _pagesCount > 1) {
+                        bottomPosition -= h;
                     }
                     // Clamp01 keeps values that go past the scrollable range, such as the last
                     // page's bottom, pinned at 0.
@@ -545,6 +546,9 @@ public class VerticalScrollRectPaginator : ScrollRect, IScrollSnap {
             // current.
             if(_currentPage != page || Vector2.Distance(velocity, Vector2.zero) > 0.001f)
                 SetPage(page, 0f, true);
+        }
+        else if (_currentPage < 0 && _pagesCount > 0) {
+            SetPage(0, 0f, true);
         }
     }
 
