@@ -228,7 +228,7 @@ public class ViewerManager : IInitializable, IDisposable, ITickable
     {
         if (_clickCheckedCoroutine == null)
         {
-            _clickCheckedCoroutine = _coroutineManager.StartCoroutine(ClickCheckedCoroutine(symbolItem, item, clickPosition));
+            _coroutineManager.StartCoroutine(ClickCheckedCoroutine(symbolItem, item, clickPosition));
         }
         else if (Vector2.Distance(_lastClickPosition, clickPosition) < 2 * _pinchZoom.ZoomCoef)
         {
@@ -237,7 +237,7 @@ public class ViewerManager : IInitializable, IDisposable, ITickable
         }
         else
         {
-            _clickCheckedCoroutine = _coroutineManager.StartCoroutine(ClickCheckedCoroutine(symbolItem, item, clickPosition));
+            _coroutineManager.StartCoroutine(ClickCheckedCoroutine(symbolItem, item, clickPosition));
         }
     }
 
