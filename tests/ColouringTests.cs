@@ -8,7 +8,7 @@ using Xunit;
 namespace Polygon2d.Tests
 {
 	/// <summary>
-	/// Colouring a picture and the export tool (issue 9), through the start. The viewer's camera starts at the origin, 187.5 pixels a unit
+	/// Colouring a picture and the export tool, through the start. The viewer's camera starts at the origin, 187.5 pixels a unit
 	/// (y up). picture_1 (the tutorial picture 1001, and 1005): colour 1 regions 1 (202, 1129) and 5 (540, 791); colour 2
 	/// regions 2 (540, 1129) and 6 (877, 791); colour 3 region 3 (877, 1129); colour 4 region 4 (202, 791). picture_2
 	/// (1006): colour 1 region 1 (620, 1040); colour 2 regions 2 (540, 1297) and 3 (540, 622); colour 3 regions 4

@@ -13,7 +13,7 @@ using Xunit;
 namespace Polygon2d.Tests
 {
 	/// <summary>
-	/// Content from the game server, the library screens and back navigation (issue 8), through the start; then the rules
+	/// Content from the game server, the library screens and back navigation, through the start; then the rules
 	/// they rest on.
 	/// </summary>
 	public class LibraryTests
