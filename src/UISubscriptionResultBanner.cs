@@ -46,10 +46,10 @@ public class UISubscriptionResultBanner : UIScrollSnapBanner, IDisposable
     {
         base.Awake();
 
-        // nf and ng are hooked to the blur and background tween, so opening and closing always
+        // OnOpen and OnClose are hooked to the blur and background tween, so opening and closing always
         // toggle both together.
-        nf += OnOpenBanner;
-        ng += OnCloseBanner;
+        OnOpen += OnOpenBanner;
+        OnClose += OnCloseBanner;
 
         // Both result buttons close through the back-button manager, so a tap takes the same path
         // as the hardware back key.

@@ -85,20 +85,20 @@ public class UITopFreeTrialBanner : UIBannerManager
             _buyButton.SetAction(() => BuySubscription(iapManager.NonSubscriptions() ? GameEnums.PaymentKeys.Free7Days : GameEnums.PaymentKeys.Paid1Week));
         }
 
-        nf += OnOpenBanner;
-        ng += OnCloseBanner;
+        OnOpen += OnOpenBanner;
+        OnClose += OnCloseBanner;
 
-        // nf fires only while the banner is visible in the hierarchy. ng fires whenever the
+        // OnOpen fires only while the banner is visible in the hierarchy. OnClose fires whenever the
         // paginator leaves the opened page, so OnCloseBanner relies on _opened to ignore repeats.
         _paginator.onPageChange += (page, previousPage) =>
         {
             if (page == _openedPage && gameObject.activeInHierarchy)
             {
-                nf();
+                OnOpen();
             }
             else if (previousPage == _openedPage)
             {
-                ng();
+                OnClose();
             }
         };
         _activated = true;
