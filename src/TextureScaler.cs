@@ -31,8 +31,8 @@ public class TextureScaler
             Vector2 pixelSize = new Vector2(sourceSize.x / xWidth, sourceSize.y / xHeight);
 
             // Half of that footprint, used by Average to span a box centred on the sample point.
-            float haislowx = pixelSize.x * 0.5f;
-            float haislowy = pixelSize.y * 0.5f;
+            float halfPixelX = pixelSize.x * 0.5f;
+            float halfPixelY = pixelSize.y * 0.5f;
 
             Vector2 calcedPixel = new Vector2();
 
@@ -56,8 +56,8 @@ public class TextureScaler
 
                             // Row-major index into the source; with a 100 wide source, pixel (3,
                             // 2) is 2 * 100 + 3 = 203.
-                            int num7 = (int)((calcedPixel.y * sourceSize.x) + calcedPixel.x);
-                            targetPixels[i] = newColors[num7];
+                            int index = (int)((calcedPixel.y * sourceSize.x) + calcedPixel.x);
+                            targetPixels[i] = newColors[index];
                         }
                     }
                     break;
@@ -76,14 +76,14 @@ public class TextureScaler
                             float xPixelPos = calcedPixel.x - Mathf.Floor(calcedPixel.x);
                             float yPixelPos = calcedPixel.y - Mathf.Floor(calcedPixel.y);
 
-                            int num5 = (int)((Mathf.Floor(calcedPixel.y) * sourceSize.x) + Mathf.Floor(calcedPixel.x));
+                            int lowerLeft = (int)((Mathf.Floor(calcedPixel.y) * sourceSize.x) + Mathf.Floor(calcedPixel.x));
                             // Ceil equals floor on whole coordinates, so both neighbours are then
                             // the same pixel and the weight is zero.
-                            int num6 = (int)((Mathf.Floor(calcedPixel.y) * sourceSize.x) + Mathf.Min(Mathf.Ceil(calcedPixel.x), sourceSize.x - 1));
-                            int num7 = (int)((Mathf.Min(Mathf.Ceil(calcedPixel.y), sourceSize.y - 1) * sourceSize.x) + Mathf.Floor(calcedPixel.x));
-                            int num8 = (int)((Mathf.Min(Mathf.Ceil(calcedPixel.y), sourceSize.y - 1) * sourceSize.x) + Mathf.Min(Mathf.Ceil(calcedPixel.x), sourceSize.x - 1));
+                            int lowerRight = (int)((Mathf.Floor(calcedPixel.y) * sourceSize.x) + Mathf.Min(Mathf.Ceil(calcedPixel.x), sourceSize.x - 1));
+                            int upperLeft = (int)((Mathf.Min(Mathf.Ceil(calcedPixel.y), sourceSize.y - 1) * sourceSize.x) + Mathf.Floor(calcedPixel.x));
+                            int upperRight = (int)((Mathf.Min(Mathf.Ceil(calcedPixel.y), sourceSize.y - 1) * sourceSize.x) + Mathf.Min(Mathf.Ceil(calcedPixel.x), sourceSize.x - 1));
 
-                            targetPixels[i] = Color.Lerp(Color.Lerp(newColors[num5], newColors[num6], xPixelPos), Color.Lerp(newColors[num7], newColors[num8], xPixelPos), yPixelPos);
+                            targetPixels[i] = Color.Lerp(Color.Lerp(newColors[lowerLeft], newColors[lowerRight], xPixelPos), Color.Lerp(newColors[upperLeft], newColors[upperRight], xPixelPos), yPixelPos);
                         }
                     }
                     break;
@@ -99,11 +99,11 @@ public class TextureScaler
 
                             // The box is clamped to the source bounds, so edge pixels average
                             // fewer samples.
-                            int startPosX = (int)Mathf.Max(Mathf.Floor(calcedPixel.x - haislowx), 0);
-                            int endPosX = (int)Mathf.Min(Mathf.Ceil(calcedPixel.x + haislowx), sourceSize.x);
+                            int startPosX = (int)Mathf.Max(Mathf.Floor(calcedPixel.x - halfPixelX), 0);
+                            int endPosX = (int)Mathf.Min(Mathf.Ceil(calcedPixel.x + halfPixelX), sourceSize.x);
 
-                            int startPosY = (int)Mathf.Max(Mathf.Floor(calcedPixel.y - haislowy), 0);
-                            int endPosY = (int)Mathf.Min(Mathf.Ceil(calcedPixel.y + haislowy), sourceSize.y);
+                            int startPosY = (int)Mathf.Max(Mathf.Floor(calcedPixel.y - halfPixelY), 0);
+                            int endPosY = (int)Mathf.Min(Mathf.Ceil(calcedPixel.y + halfPixelY), sourceSize.y);
 
                             Color tmpColor = new Color();
                             float tmpFloat = 0f;
