@@ -31,32 +31,32 @@ namespace Briralix
                 // The raw data is read as 32-bit colours, so the source must be readable and use a
                 // four-byte-per-pixel format.
                 var       texColors     = pSource.GetRawTextureData<Color32>();
-                var       nativeTexture = new Vector2(pSource.width, pSource.height);
+                var       sourceSize    = new Vector2(pSource.width, pSource.height);
                 var       newImg        = new Texture2D(xWidth, xHeight, pSource.format, false);
                 var       numColors     = xWidth* xHeight;
                 var       newColors     = newImg.GetRawTextureData<Color32>();
                 // Number of source pixels for each target pixel: scaling 256x128 down to 64x32
                 // gives (4, 4).
-                var       vNativeSize   = new Vector2(nativeTexture.x / xWidth, nativeTexture.y / xHeight);
-                float     imageFrac     = vNativeSize.x * 0.5f;
-                float     areaYFrac     = vNativeSize.y * 0.5f;
-                Vector2   retX          = new Vector2();
+                var       sourceStep    = new Vector2(sourceSize.x / xWidth, sourceSize.y / xHeight);
+                float     halfStepX     = sourceStep.x * 0.5f;
+                float     halfStepY     = sourceStep.y * 0.5f;
+                Vector2   sourcePosition = new Vector2();
                 // Target pixel i is at column i % width and row i / width; its source position
                 // scales by the source/target ratio.
                 for (i = 0; i < numColors; i++)
                 {
                     var dx = i % (float)xWidth;
                     var dy = Mathf.Floor(i / (float)xWidth);
-                    retX.x = (dx / xWidth) * nativeTexture.x;
-                    retX.y = (dy / xHeight) * nativeTexture.y;
+                    sourcePosition.x = (dx / xWidth) * sourceSize.x;
+                    sourcePosition.y = (dy / xHeight) * sourceSize.y;
                     switch (pFilterMode)
                     {
                         case ImageFilterMode.Nearest:
                         {
                             // Rounding is kept within the last column and row of the source.
-                            retX.x = Mathf.Min(Mathf.Round(retX.x), nativeTexture.x - 1);
-                            retX.y = Mathf.Min(Mathf.Round(retX.y), nativeTexture.y - 1);
-                            var j = (int)((retX.y * nativeTexture.x) + retX.x);
+                            sourcePosition.x = Mathf.Min(Mathf.Round(sourcePosition.x), sourceSize.x - 1);
+                            sourcePosition.y = Mathf.Min(Mathf.Round(sourcePosition.y), sourceSize.y - 1);
+                            var j = (int)((sourcePosition.y * sourceSize.x) + sourcePosition.x);
                             newColors[i] = texColors[j];
                             break;
                         }
@@ -64,12 +64,12 @@ namespace Briralix
                         {
                             // Fractions weight the four neighbours; Ceil is kept within the last
                             // row and column.
-                            var fracX     = retX.x - Mathf.Floor(retX.x);
-                            var fracY     = retX.y - Mathf.Floor(retX.y);
-                            var c1        = (int)(Mathf.Floor(retX.y) * nativeTexture.x + Mathf.Floor(retX.x));
-                            var c2        = (int)(Mathf.Floor(retX.y) * nativeTexture.x + Mathf.Min(Mathf.Ceil(retX.x), nativeTexture.x - 1));
-                            var c3        = (int)(Mathf.Min(Mathf.Ceil(retX.y), nativeTexture.y - 1) * nativeTexture.x + Mathf.Floor(retX.x));
-                            var c4        = (int)(Mathf.Min(Mathf.Ceil(retX.y), nativeTexture.y - 1) * nativeTexture.x + Mathf.Min(Mathf.Ceil(retX.x), nativeTexture.x - 1));
+                            var fracX     = sourcePosition.x - Mathf.Floor(sourcePosition.x);
+                            var fracY     = sourcePosition.y - Mathf.Floor(sourcePosition.y);
+                            var c1        = (int)(Mathf.Floor(sourcePosition.y) * sourceSize.x + Mathf.Floor(sourcePosition.x));
+                            var c2        = (int)(Mathf.Floor(sourcePosition.y) * sourceSize.x + Mathf.Min(Mathf.Ceil(sourcePosition.x), sourceSize.x - 1));
+                            var c3        = (int)(Mathf.Min(Mathf.Ceil(sourcePosition.y), sourceSize.y - 1) * sourceSize.x + Mathf.Floor(sourcePosition.x));
+                            var c4        = (int)(Mathf.Min(Mathf.Ceil(sourcePosition.y), sourceSize.y - 1) * sourceSize.x + Mathf.Min(Mathf.Ceil(sourcePosition.x), sourceSize.x - 1));
                             var color     = Color.Lerp(Color.Lerp(texColors[c1], texColors[c2], fracX), Color.Lerp(texColors[c3], texColors[c4], fracX), fracY);
                             newColors[i] = color;
                             break;
@@ -78,19 +78,18 @@ namespace Briralix
                         {
                             int       j;
                             // Window of about one source pixel step, centred and clamped to the
-                            // image. The names are swapped: ymin and xmax bound x, xmin and ymax
-                            // bound y.
-                            var       ymin = (int) Mathf.Max(Mathf.Floor(retX.x - imageFrac), 0);
-                            var       xmax = (int) Mathf.Min(Mathf.Ceil(retX.x  + imageFrac), nativeTexture.x);
-                            var       xmin = (int) Mathf.Max(Mathf.Floor(retX.y - areaYFrac), 0);
-                            var       ymax = (int) Mathf.Min(Mathf.Ceil(retX.y  + areaYFrac), nativeTexture.y);
+                            // image.
+                            var       xMin = (int) Mathf.Max(Mathf.Floor(sourcePosition.x - halfStepX), 0);
+                            var       xMax = (int) Mathf.Min(Mathf.Ceil(sourcePosition.x  + halfStepX), sourceSize.x);
+                            var       yMin = (int) Mathf.Max(Mathf.Floor(sourcePosition.y - halfStepY), 0);
+                            var       yMax = (int) Mathf.Min(Mathf.Ceil(sourcePosition.y  + halfStepY), sourceSize.y);
                             Color     readColor = new Color();
                             var       blocks    = 0.0f;
-                            for (j = xmin; j < ymax; j++)
+                            for (j = yMin; j < yMax; j++)
                             {
-                                for (int x = ymin; x < xmax; x++)
+                                for (int x = xMin; x < xMax; x++)
                                 {
-                                    readColor += texColors[(int)((j * nativeTexture.x) + x)];
+                                    readColor += texColors[(int)((j * sourceSize.x) + x)];
                                     ++blocks;
                                 }
                             }
