@@ -26,7 +26,7 @@ namespace Polygon2d.Tests
 		public string Run(params string[] commands)
 		{
 			// One game at a time on this machine: the content server's port is a setting of the game.
-			using (var gameLock = Lock())
+			using (Lock())
 			{
 				return RunAlone(commands);
 			}

@@ -164,7 +164,7 @@ namespace Polygon2d.Tests
 			Set(databaseManager, "_runtimeGameConfig", runtimeGameConfig);
 			RuntimeGameConfig.Server = "http://127.0.0.1:8765";
 
-			var changed = (bool?)null;
+			bool? changed = null;
 			var change = databaseManager.ChangeServer(result => changed = result);
 			while (change.MoveNext())
 			{

@@ -119,7 +119,7 @@ public class MNRateUsPopup
 	/// Presses the button of that title (Remind, Rate or Decline), if it is one of the three.
 	public bool Press(string buttonTitle)
 	{
-		Action answer = buttonTitle == RemindButton ? Remind : buttonTitle == RateButton ? Rate : buttonTitle == DeclineButton ? Decline : (Action)null;
+		Action answer = buttonTitle == RemindButton ? Remind : buttonTitle == RateButton ? Rate : buttonTitle == DeclineButton ? Decline : null;
 		answer?.Invoke();
 		return answer != null;
 	}

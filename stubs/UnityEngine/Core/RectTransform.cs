@@ -22,8 +22,7 @@ namespace UnityEngine
 			get
 			{
 				Rect p = ParentRect;
-				Vector2 a = Vector2.Scale(anchorMin + Vector2.Scale(anchorMax - anchorMin, pivot), p.size);
-				return p.position + a;
+				return p.position + Vector2.Scale(anchorMin + Vector2.Scale(anchorMax - anchorMin, pivot), p.size);
 			}
 		}
 
