@@ -968,9 +968,7 @@ namespace Briralix.Polygon2d
                             // text, so numbers and booleans arrive as strings.
                             if (pair.Value != null)
                             {
-                                var pKey = pair.Key;
-                                var pValue = pair.Value.ToString();
-                                firebaseParams.Add(new Parameter(pKey,pValue));
+                                firebaseParams.Add(new Parameter(pair.Key, pair.Value.ToString()));
                             }
                         }
                         FirebaseAnalytics.LogEvent(eventName, firebaseParams.ToArray());

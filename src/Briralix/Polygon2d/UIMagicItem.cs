@@ -65,8 +65,7 @@ namespace Briralix.Polygon2d
         protected virtual void Start()
         {
             _firstStart = false;
-            LayerSymbolItem temp = new LayerSymbolItem() { ItemType = _magicItem };
-            SetSymbol(temp, 0);
+            SetSymbol(new LayerSymbolItem() { ItemType = _magicItem }, 0);
         }
         
         public override void SetSymbol(LayerSymbolItem symbol, int index, int count = 1)
