@@ -34,7 +34,7 @@ namespace Briralix.CloudHelper
 
         private Coroutine _initCoroutine;
 
-        private const int TimeStampFixer = 10000;
+        private const long TimeStampFixer = System.TimeSpan.TicksPerMillisecond;
 
         public void Initialize()
         {
