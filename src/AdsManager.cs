@@ -529,8 +529,8 @@ public class AdsManager : MonoBehaviour, IInitializable, IDisposable, ILateDispo
     }
 
     /// <summary>
-    /// Orientation is restored first; hiding the cover, unpausing sound and the callback follow
-    /// once ResetAutorotate calls back.
+    /// Orientation is restored first where a ScreenManager is bound; hiding the cover, unpausing
+    /// sound and the callback follow once ResetAutorotate calls back.
     /// </summary>
     private void OnRewardedVideoHide(Action callback = null)
     {

@@ -306,20 +306,16 @@ namespace Briralix {
             ShowRewardedVideo(id);
         }
         private void ShowRewardedVideo(int id) {
-            if (_screenManager == null) {
-                _waitingRewardVideo = _globalCoroutineManager.StartCoroutine(WaitingRewardVideoCoroutine(_gameConfig.GetAdsWhiteScreenTime, false));
-                StartWaitingCallbackInvoke();
-                Appodeal.show(Appodeal.REWARDED_VIDEO, GetPlacement(id));
-                return;
-            }
-            // Rotation is unlocked for the video and restored in OnRewardedVideoHide.
-            _screenManager.SupportAllOrientation(() => {
+            Action show = () => {
                 // Fallback: if no onRewardedVideoShown arrives within the white-screen time, the
                 // overlay is removed and audio resumed.
                 _waitingRewardVideo = _globalCoroutineManager.StartCoroutine(WaitingRewardVideoCoroutine(_gameConfig.GetAdsWhiteScreenTime, false));
                 StartWaitingCallbackInvoke();
                 Appodeal.show(Appodeal.REWARDED_VIDEO, GetPlacement(id));
-            });
+            };
+            // Rotation is unlocked for the video, where a ScreenManager is bound, and restored in
+            // OnRewardedVideoHide.
+            if (_screenManager == null) show(); else _screenManager.SupportAllOrientation(show);
         }
 
         #endregion
@@ -509,21 +505,16 @@ namespace Briralix {
             DebugManager.LogWarning("onRewardedVideoClicked");
         }
         /// <summary>
-        /// Shared by the timeout and close paths; callback is optional and only the close path
-        /// passes one.
+        /// Shared by the timeout and close paths; callback is optional: the close path and the
+        /// timeout of a video that never showed pass one.
         /// </summary>
         private void OnRewardedVideoHide(Action callback = null) {
-            if (_screenManager == null) {
+            Action hide = () => {
                 HideCanvas();
                 AudioManager.UnPause();
                 AdvancedMethods.SafeInvoke(callback);
-                return;
-            }
-            _screenManager.ResetAutorotate(() => {
-                HideCanvas();
-                AudioManager.UnPause();
-                AdvancedMethods.SafeInvoke(callback);
-            });
+            };
+            if (_screenManager == null) hide(); else _screenManager.ResetAutorotate(hide);
         }
         public void onRewardedVideoFinished(double amount, string name) {
             _onRewardedVideoFinished = true;
