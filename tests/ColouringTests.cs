@@ -90,6 +90,13 @@ namespace Polygon2d.Tests
 				var menu = picture.Substring(picture.IndexOf("scene MainMenu"));
 				Assert.Contains("1006_UIImagePoolItem", Between(menu, "UIWorkHistoryTabPage", "UINewsTabPage"));
 				Assert.Equal(new[] { "2", "3" }, Numbers(menu.Substring(menu.IndexOf("scene Viewer"))));
+
+				// A tap on the continued picture adds this visit's colouring time to the time saved before.
+				var saved = Path.Combine(game.DataPath, "saves", "1006.save");
+				var before = Load<ProgressImagesLocalModel.SavedImageModel>(saved).Time;
+				game.Run(OpenTile.Concat(new[] { "tap 540 1297", "frames 60", "click UIViewerMenu/backButton", "frames 200" }).ToArray());
+				var after = Load<ProgressImagesLocalModel.SavedImageModel>(saved).Time;
+				Assert.True(after > before + 5, after + " after " + before);
 			}
 		}
 

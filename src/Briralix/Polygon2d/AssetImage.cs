@@ -416,9 +416,6 @@ namespace Briralix.Polygon2d
             {
                 if (isContinue == true)
                 {
-                    // Time saved from earlier sessions is added to the session start, so it
-                    // carries into the next ColoringTime update.
-                    _timeSession += ColoringTime;
                     // Replaying UseSymbolSignal non-manually marks finished symbols complete
                     // without cheers or symbol switching.
                     UsageSymbolsFromMask(Mask.Keys);
