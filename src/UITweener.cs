@@ -211,10 +211,12 @@ public abstract class UITweener<T, U> : IUITweener where T : Component
             yield return null;
         }
 
-        // Called only on natural completion; Stop does not invoke it.
-        AdvancedMethods.SafeInvoke(_finishCallback);
+        // Called only on natural completion; Stop does not invoke it. The callback and the handle
+        // are cleared before it runs, so a Play made inside it keeps its own.
+        var callback = _finishCallback;
         _finishCallback = null;
         _currentCoroutine = null;
+        AdvancedMethods.SafeInvoke(callback);
     }
 
     public virtual void SetFinishValue(U value)

@@ -151,6 +151,37 @@ namespace Polygon2d.Tests
 			}
 		}
 
+		// The cheer's fade-out is played from the end of its fade-in: it runs as the tween's own, so a stop stops it.
+		[Fact]
+		public void ATweenPlayedWhenAnotherEndsCanBeStopped()
+		{
+			var coroutines = new UnityEngine.GameObject("coroutines").AddComponent<Briralix.CoroutineManager>();
+			var cheer = new UnityEngine.GameObject("cheer", typeof(UnityEngine.CanvasGroup));
+			cheer.SetActive(false);
+			var tween = cheer.AddComponent<UICanvasAlphaTween>();
+			foreach (var (field, value) in new (string, object)[] { ("_obj", cheer.GetComponent<UnityEngine.CanvasGroup>()), ("_finishValue", 0f), ("_time", 0.5f),
+				("_speedCurve", new UnityEngine.AnimationCurve(new UnityEngine.Keyframe(0, 0, 1, 1), new UnityEngine.Keyframe(1, 1, 1, 1))) })
+			{
+				typeof(Briralix.UITweener<UnityEngine.CanvasGroup, float>).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(tween, value);
+			}
+			cheer.SetActive(true);
+			try
+			{
+				tween.Play(true, coroutines, () => tween.Play(false, coroutines));
+				UnityEngine.EngineLoop.RunFrames(20);
+				Assert.True(tween.Active);
+				tween.Stop();
+				var alpha = cheer.GetComponent<UnityEngine.CanvasGroup>().alpha;
+				UnityEngine.EngineLoop.RunFrames(5);
+				Assert.Equal(alpha, cheer.GetComponent<UnityEngine.CanvasGroup>().alpha);
+			}
+			finally
+			{
+				UnityEngine.Object.DestroyImmediate(cheer);
+				UnityEngine.Object.DestroyImmediate(coroutines.gameObject);
+			}
+		}
+
 		[Fact]
 		public void PanPinchZoomButtonAndDoubleTapMoveTheCameraWithinItsLimits()
 		{

@@ -208,15 +208,15 @@ namespace Briralix
                 yield return null;
             }
 
+			_currentCoroutine = null;
 			if (_finishCallback != null)
 			{
-				// The callback is cleared before it runs, so a Play made inside it keeps its own
-				// new callback.
+				// The callback and the handle are cleared before it runs, so a Play made inside it
+				// keeps its own new callback and coroutine.
 				var callback = _finishCallback;
 				_finishCallback = null;
 				callback.SafeInvoke();
             }
-			_currentCoroutine = null;
         }
 
 		/// <summary>
