@@ -130,8 +130,8 @@ namespace Briralix.Polygon2d
         }
 
         /// <summary>
-        /// Only the first instance computes the shared preview quality; every later instance wires
-        /// the click and debug id label. The first tile never gets the click listener.
+        /// Only the first instance computes the shared preview quality; every instance wires the
+        /// click and debug id label.
         /// </summary>
         protected override void Awake()
         {
@@ -156,17 +156,15 @@ namespace Briralix.Polygon2d
                     _previewQuality = _maxPreviewQuality;
                 }
             }
-            else
-            {
-                if (_button != null)
-                {
-                    _button.onClick.AddListener(OnClick);
-                }
 
-                if (_idText != null)
-                {
-                    _idText.enabled = DebugModeManager.isDebugBuild;
-                }
+            if (_button != null)
+            {
+                _button.onClick.AddListener(OnClick);
+            }
+
+            if (_idText != null)
+            {
+                _idText.enabled = DebugModeManager.isDebugBuild;
             }
         }
 
