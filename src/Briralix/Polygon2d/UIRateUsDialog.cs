@@ -28,6 +28,7 @@ namespace Briralix.Polygon2d
 
         [Inject] private readonly GameConfig _gameConfig;
         [Inject] private readonly UIBlackoutImage _blur;
+        [Inject] private readonly ZendeskManager _zendeskManager;
         /// <summary>
         /// -1 means no star chosen; the rate button stays disabled until a star is clicked.
         /// </summary>
@@ -40,7 +41,7 @@ namespace Briralix.Polygon2d
             _reviewButton.onClick.AddListener(OnOpenStore);
             _reviewCloseButton.onClick.AddListener(OnCloseRateClick);
             _contactCloseButton.onClick.AddListener(OnCloseRateClick);
-            _contactButton.onClick.AddListener(OnCloseRateClick);
+            _contactButton.onClick.AddListener(OnContactClick);
             OnOpen += OnOpenBanner;
             OnClose += OnCloseBanner;
         }
@@ -114,6 +115,12 @@ namespace Briralix.Polygon2d
             // Opening the store also sets the ads-disabled preference before leaving the app.
             UserPrefsManager.SetBoolean(GameEnums.UserPrefsKeys.AdsDisabled, true, true);
             InternetManager.OpenURL(string.Format("market://details?id={0}", _gameConfig.AndroidUrlId));
+            OnCloseRateClick();
+        }
+
+        private void OnContactClick()
+        {
+            _zendeskManager.ContactUs();
             OnCloseRateClick();
         }
 
