@@ -426,7 +426,7 @@ namespace Briralix {
         /// closeReward true would also force-close the video before restoring the screen; current
         /// callers pass false.
         /// </summary>
-        private IEnumerator WaitingRewardVideoCoroutine(float timeout, bool closeReward, bool cancelReward = true) {
+        private IEnumerator WaitingRewardVideoCoroutine(float timeout, bool closeReward) {
             ShowCanvas();
             if (timeout > 0) {
                 yield return new WaitForSeconds(timeout);
@@ -435,12 +435,12 @@ namespace Briralix {
                 Appodeal.hide(Appodeal.REWARDED_VIDEO);
             }
             // A video that never showed cancels; one that did is decided when it closes.
-            OnRewardedVideoHide(cancelReward ? () => {
+            OnRewardedVideoHide(() => {
                 _globalCallback = _rewardCancelCallback;
                 _rewardCallback = null;
                 _rewardCancelCallback = null;
                 _executeCallback = true;
-            } : null);
+            });
             DebugManager.Log("Rewarded video not loaded");
         }
         private IEnumerator WaitingInterstitialVideo() {
@@ -458,9 +458,7 @@ namespace Briralix {
                 _globalCoroutineManager.StopCoroutine(_waitingRewardVideo);
                 _waitingRewardVideo = null;
             }
-            // Restarted after the video appears, so the overlay and paused audio are also restored
-            // if no close callback comes within the timeout.
-            _waitingRewardVideo = _globalCoroutineManager.StartCoroutine(WaitingRewardVideoCoroutine(_gameConfig.GetAdsWhiteScreenTime, false, false));
+            // Sound stays paused, and the overlay stays, until OnRewardedVideoHide at the close.
             AudioManager.Pause();
             _signalBus.Fire<OnRewardedVideoShowSignal>();
             AnalyticsManager.LogRewardedAdShow(_rewardType);
@@ -505,8 +503,8 @@ namespace Briralix {
             DebugManager.LogWarning("onRewardedVideoClicked");
         }
         /// <summary>
-        /// Shared by the timeout and close paths; callback is optional: the close path and the
-        /// timeout of a video that never showed pass one.
+        /// Shared by the timeout and close paths; each passes the callback that decides the
+        /// reward or the cancel.
         /// </summary>
         private void OnRewardedVideoHide(Action callback = null) {
             Action hide = () => {
