@@ -159,11 +159,10 @@ namespace Polygon2d.Tests
 			var cheer = new UnityEngine.GameObject("cheer", typeof(UnityEngine.CanvasGroup));
 			cheer.SetActive(false);
 			var tween = cheer.AddComponent<UICanvasAlphaTween>();
-			foreach (var (field, value) in new (string, object)[] { ("_obj", cheer.GetComponent<UnityEngine.CanvasGroup>()), ("_finishValue", 0f), ("_time", 0.5f),
-				("_speedCurve", new UnityEngine.AnimationCurve(new UnityEngine.Keyframe(0, 0, 1, 1), new UnityEngine.Keyframe(1, 1, 1, 1))) })
-			{
-				typeof(Briralix.UITweener<UnityEngine.CanvasGroup, float>).GetField(field, System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(tween, value);
-			}
+			LibraryTests.Set(tween, "_obj", cheer.GetComponent<UnityEngine.CanvasGroup>());
+			LibraryTests.Set(tween, "_finishValue", 0f);
+			LibraryTests.Set(tween, "_time", 0.5f);
+			LibraryTests.Set(tween, "_speedCurve", new UnityEngine.AnimationCurve(new UnityEngine.Keyframe(0, 0, 1, 1), new UnityEngine.Keyframe(1, 1, 1, 1)));
 			cheer.SetActive(true);
 			try
 			{

@@ -270,7 +270,7 @@ namespace Polygon2d.Tests
 			}
 		}
 
-		private static void Set(object target, string field, object value)
+		internal static void Set(object target, string field, object value)
 		{
 			target.GetType().GetField(field, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(target, value);
 		}
